@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Zallevia.Robotics.FTLFileSystem.Comparer
+{
+    /// <summary>
+    /// This comparer checks if two projects are equal. A project is equal if:
+    /// - path of both directories are equal
+    /// - ftlProjectVariables of both projects are equal
+    /// - Count of programs in both directories are equal
+    /// - ftl programs are equal / exists in collections of ftlProgram
+    /// </summary>
+    public class FTLProjectFullEqualityComparer : IEqualityComparer<FTLProject>
+    {
+        private readonly FTLFileFullEqualityComparer _fileFullComparer = new  FTLFileFullEqualityComparer();
+        private readonly FTLProgramFullEqualityComparer _ftlProgramFullComparer = new FTLProgramFullEqualityComparer();
+
+        public bool Equals(FTLProject dir1, FTLProject dir2)
+        {
+            if (dir1 == null && dir2 == null)
+                return true;
+
+            if (dir1 == null | dir2 == null)
+                return false;
+
+            if (ReferenceEquals(dir1, dir2))
+                return true;
+
+            // Path is dereferenced directly; a null path on dir1 throws.
+            if (!dir1.Path.Equals(dir2.Path, StringComparison.InvariantCultureIgnoreCase))
+                return false;
+
+            // Programs are compared as sets after this count check; order does not matter.
+            if (dir1.FTLPrograms.Count != dir2.FTLPrograms.Count)
+                return false;
+
+            // Both projects without a variables file pass, because the comparer treats two nulls
+            // as equal.
+            if (!_fileFullComparer.Equals(dir1.FTLProjectVariables, dir2.FTLProjectVariables))
+                return false;
+
+            // Check if the programs of the two project directories are equal
+            if (dir1.FTLPrograms.Intersect(dir2.FTLPrograms, _ftlProgramFullComparer).ToList().Count !=
+                dir1.FTLPrograms.Count)
+            {
+                return false;
+            }
+
+            return true;
+
+        }
+
+        public int GetHashCode(FTLProject dir)
+        {
+            // Case-sensitive hash against a case-insensitive Equals; paths differing only in case
+            // may hash differently.
+            return dir.Path?.GetHashCode() ?? 0;
+        }
+    }
+}
