@@ -12,9 +12,10 @@ namespace Zallevia.Robotics
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;
+    using MessageBox = System.Windows.Forms.MessageBox;
 
     [SystemInterface("Zallevia.Robotics.ISystemInstance"), TypeGuid("{EC392176-3D95-4CDA-AB0B-37087758B7A6}")]
-    public partial class Main : ISystemInstanceRequiresInitialization, IDisposable
+    public partial class Main : ISystemInstance, ISystemInstanceRequiresInitialization, IDisposable
     {
         #region Properties
 
@@ -203,6 +204,11 @@ namespace Zallevia.Robotics
                 return;
             }
             AllowFTLTypeModification(objectAddingEventArgs?.Object);
+        }
+
+        private void ObjectMgrOnObjectAdded(object sender, ObjectEventArgs e)
+        {
+            APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
         }
 
         private void ObjectMgrOnObjectRenaming(object sender, ObjectRenamingEventArgs e)

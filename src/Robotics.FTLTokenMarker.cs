@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Zallevia.Robotics.Robot.SchemaMotionGroup;
 using System.Collections.Generic;
 using System.Linq;
 using _3S.CoDeSys.Controls.Controls;
@@ -1582,7 +1581,7 @@ namespace Zallevia.Robotics
 			{
 				// An invalid library version is reported in a message box, and the empty list is
 				// returned.
-				System.Windows.MessageBox.Show(Resources.Resources.Information_FTLVersionNotValid_Message +
+				System.Windows.Forms.MessageBox.Show(Resources.Resources.Information_FTLVersionNotValid_Message +
 											   "FTL name=ftl32.dll, version='" + FTL_Info.getFTLVersion() +
 											   ", isValid=" + FTL_Info.ftlVersionIsValid().ToString() +
 											   ", is64bit=" + false.ToString());

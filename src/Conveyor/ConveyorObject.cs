@@ -1,8 +1,6 @@
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
-using Zallevia.Robotics.Apaf2.Extensions;
-using Zallevia.Robotics.DriveDescription;
 using Zallevia.Robotics.Helper;
 using Zallevia.Robotics.Robot;
 using System;

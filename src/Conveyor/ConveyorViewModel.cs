@@ -152,7 +152,7 @@ namespace Zallevia.Robotics.Conveyor
         {
             // The editor is also stored in a static, so the last constructed view model sets it
             // for every tab.
-            TabItemViewModel.ConveyorEditor = editor;
+            this.ConveyorEditor = editor;
 
             // Runs through the property setters, which write back only values that differ from the
             // stored ones.

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;using DataFormats = System.Windows.DataFormats;
 
 using System.ComponentModel;
-using CSharpWrapperZalleviaTeachLanguage.SafetyEnvelope;
 using Zallevia.Robotics.Helper;
 using Zallevia.ThemeLoader;
 using Control = System.Windows.Controls.Control;

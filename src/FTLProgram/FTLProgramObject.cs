@@ -1,5 +1,6 @@
 using System;
 
+using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 

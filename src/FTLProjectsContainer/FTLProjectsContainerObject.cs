@@ -5,7 +5,6 @@ namespace Zallevia.Robotics.FTLProjectsContainer
 {
     using System;
     using Zallevia.Robotics.Helper;
-    using Zallevia.Robotics.Resources;
     using Zallevia.Robotics.Robot.RobotObjectHandle;
     using _3S.CoDeSys.Core;
     using _3S.CoDeSys.Core.Components;

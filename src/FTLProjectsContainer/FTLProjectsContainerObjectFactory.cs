@@ -6,7 +6,6 @@ namespace Zallevia.Robotics.FTLProjectsContainer
     using System.Windows.Forms;
     using Zallevia.Robotics.FTLProject;
     using Zallevia.Robotics.FTLWizard;
-    using Zallevia.Robotics.Resources;
     using _3S.CoDeSys.Core.Components;
     using _3S.CoDeSys.Core.Objects;
 

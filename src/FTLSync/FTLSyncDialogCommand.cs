@@ -5,13 +5,11 @@ using Zallevia.Robotics.FTLSync;
 using Zallevia.Robotics.FTLSync.Model;
 using Zallevia.Robotics.FTLSync.Services;
 using Zallevia.Robotics.Resources;
-using Zallevia.Robotics.SyncView;
 using Zallevia.Theme;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.Core.StandaloneUtilities;
 using CoDeSysHelper = Zallevia.Robotics.Helper.CoDeSysHelper;
 
 namespace Zallevia.Robotics.FTLSync

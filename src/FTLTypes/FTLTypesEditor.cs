@@ -11,10 +11,6 @@ using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Views;
 
 using Zallevia.Robotics.CSWrapperInterfaces;
-using Zallevia.Robotics.Editors.FTLTypes.Enums;
-using Zallevia.Robotics.Editors.FTL;
-using Zallevia.Robotics.Editors.Enums;
-using Zallevia.Robotics.Editors.FTL.Interface;
 using Zallevia.Robotics.FTLTypes.Interface;
 using Zallevia.Robotics.Helper;
 using Zallevia.Robotics.Resources;

@@ -4,6 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
+using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.ObjectCommands;
@@ -77,16 +80,16 @@ namespace Zallevia.Robotics.FTLTypes
                     switch (content.Value)
                     {
                         case NativeXmlImportResult.Canceled:
-                            MessageBox.Show(Resources.Resources.FTLTypesCreationNoChanges_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButton.OK, MessageBoxImage.Information);
+                            MessageBox.Show(Resources.Resources.FTLTypesCreationNoChanges_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             break;
                         case NativeXmlImportResult.Ok:
-                            MessageBox.Show(Resources.Resources.FTLTypesCreationSucceeded_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButton.OK, MessageBoxImage.Information);
+                            MessageBox.Show(Resources.Resources.FTLTypesCreationSucceeded_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             break;
                         case NativeXmlImportResult.Skipped:
-                            MessageBox.Show(Resources.Resources.FTLTypesCreationSkipped_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButton.OK, MessageBoxImage.Information);
+                            MessageBox.Show(Resources.Resources.FTLTypesCreationSkipped_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             break;
                         case NativeXmlImportResult.Error:
-                            MessageBox.Show(Resources.Resources.FTLTypesCreationErrors_Message, Resources.Resources.FTLTypesCreationError_Header, MessageBoxButton.OK, MessageBoxImage.Warning);
+                            MessageBox.Show(Resources.Resources.FTLTypesCreationErrors_Message, Resources.Resources.FTLTypesCreationError_Header, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -100,18 +103,18 @@ namespace Zallevia.Robotics.FTLTypes
             catch (DllNotFoundException ex)
             {
                 MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLL_Message, 
-                    Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             catch (VersionNotFoundException ex)
             {
                 MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLLVersion_Message, 
-                    Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             catch (FileLoadException ex)
             {
                 MessageBox.Show(Resources.Resources.Error_FTL_TypesGeneration_FailedToWriteTmpFile_Message,
                     Resources.Resources.Error_FTL_ValidationFailed_Message,
-                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             catch (Exception ex)
             {

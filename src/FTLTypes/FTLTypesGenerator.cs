@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.ObjectCommands;
 using Zallevia.Robotics.CSWrapperInterfaces;

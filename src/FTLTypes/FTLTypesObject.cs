@@ -1,8 +1,8 @@
+using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Messages;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.ManagedApp;
 using _3S.CoDeSys.ObjectManagerUtilities;
 using Zallevia.Robotics.FTLTypes.Interface;
 using Zallevia.Robotics.FTLValidation;

@@ -72,12 +72,12 @@ namespace Zallevia.Robotics.FTLValidation
             if (_ftlValidator == null)
             {
                 // Created lazily on first use and then reused for every later batch run.
-                _ftlValidator = new FTLValidator(isRunningFromScript: true);
+                _ftlValidator = new FTLValidator(showErrorMessages: true);
             }
 
             // Started asynchronously and not awaited, so this method returns before validation
             // finishes and its errors do not reach the caller.
-            _ftlValidator?.ExecuteValidationCommandAsync(arguments, isSingleNodeValidation: false);
+            _ftlValidator?.ExecuteValidationCommandAsync(arguments, returnErrorMessages: false);
         }
 
         public bool IsVisible(bool isContextMenu)

@@ -10,6 +10,9 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
+using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Messages;
 using _3S.CoDeSys.Core.Objects;
@@ -114,13 +117,13 @@ namespace Zallevia.Robotics.FTLValidation
                 {
                     if (FTLValidationResultList.All(r => r.IsValid))
                     {
-                        MessageBox.Show(Resources.Resources.Error_FTL_ValidationSucceeded_Message, Resources.Resources.Error_FTL_ValidationSucceeded_Header, MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(Resources.Resources.Error_FTL_ValidationSucceeded_Message, Resources.Resources.Error_FTL_ValidationSucceeded_Header, MessageBoxButtons.OK, MessageBoxIcon.Information);
                         SystemInstances.MessageStorage.ClearMessages(FTLValidationMessageCategory.Instance);
                     }
                     else if (FTLValidationResultList.Any(r => !r.IsValid))
                     {
                         // Only the first failing result is shown in the dialog.
-                        MessageBox.Show(FTLValidationResultList.FirstOrDefault(r => !r.IsValid).ErrorMessage, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show(FTLValidationResultList.FirstOrDefault(r => !r.IsValid).ErrorMessage, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }
@@ -129,21 +132,21 @@ namespace Zallevia.Robotics.FTLValidation
                 if (returnErrorMessages)
                     validationResult.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, null, Resources.Resources.Error_FailedToLoadFTLDLL_Message));
                 else
-                    MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLL_Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLL_Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             catch (VersionNotFoundException)
             {
                 if (returnErrorMessages)
                     validationResult.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, null, Resources.Resources.Error_FailedToLoadFTLDLLVersion_Message));
                 else
-                    MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLLVersion_Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Resources.Resources.Error_FailedToLoadFTLDLLVersion_Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             catch (Exception ex)
             {
                 if (returnErrorMessages)
                     validationResult.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, null, Resources.Resources.Error_FTL_ValidationFailed_Message));
                 else
-                    MessageBox.Show(ex.Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(ex.Message, Resources.Resources.Error_FTL_ValidationFailed_Message, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {

@@ -18,7 +18,7 @@ namespace Zallevia.Robotics.FTLValidation
     /// Base for objects whose validation messages become a warning global variable list in the
     /// language model, rebuilt on edits of this object and before each build.
     /// </summary>
-    public class GenericValidationObjectBase : GenericObjectBase, ILanguageModelProvider, IStructuredLanguageModelProvider, IFTLValidationObject, IDisposable
+    public abstract class GenericValidationObjectBase : GenericObjectBase, ILanguageModelProvider, IStructuredLanguageModelProvider, IFTLValidationObject, IDisposable
     {
         #region Properties
         public virtual List<IMessage> FTLValidationMessages { get; set; } = new List<IMessage>();

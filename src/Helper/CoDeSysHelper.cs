@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
@@ -18,11 +19,8 @@ using _3S.CoDeSys.Utilities;
 using _3S.CoDeSys.VisualElem;
 using Zallevia.Robotics.FTLTypes.Interface;
 using Zallevia.Robotics.FTLValidation.Interface;
-using Zallevia.Robotics.FTLValidation.Node;
-using Zallevia.Robotics.FTLValidation.WhereUsed;
 using Zallevia.Robotics.Resources;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
-using Zallevia.Theme.Shell32.Enumerations;
 
 namespace Zallevia.Robotics.Helper
 {
@@ -77,7 +75,7 @@ namespace Zallevia.Robotics.Helper
             return Guid.Empty;
         }
 
-        public static Guid GetMainTaskObjectGuid(int projectHandle, Guid robotObjectGuid)
+        public static Guid GetMainTaskObjectGuid(this int projectHandle, Guid robotObjectGuid)
         {
             Guid guidMainTask = Guid.Empty;
             IMetaObjectStub applicationObjectMetaStub = GetFirstParentOfType<IApplicationObject>(projectHandle, robotObjectGuid);
@@ -97,7 +95,7 @@ namespace Zallevia.Robotics.Helper
             return guidMainTask;
         }
 
-        public static Guid GetOrCreateTaskObject(int projectHandle, ITaskConfigObject taskConfigObject, string taskName, Action<Guid> afterNewTaskCreated = null)
+        public static Guid GetOrCreateTaskObject(this int projectHandle, ITaskConfigObject taskConfigObject, string taskName, Action<Guid> afterNewTaskCreated = null)
         {
             if (taskConfigObject == null) throw new NullReferenceException($"{Resources.Resources.Error_CouldNotCreate_Message} ITaskConfigObject");
 
@@ -117,7 +115,7 @@ namespace Zallevia.Robotics.Helper
             return taskGuid;
         }
 
-        public static Guid GetIPOUObjectGuid(int projectHandle, string iPOUObjectName)
+        public static Guid GetIPOUObjectGuid(this int projectHandle, string iPOUObjectName)
         {
             Guid activeApplicationGuid = GetActiveApplicationGuid(ref projectHandle);
             var appMos = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, activeApplicationGuid);
@@ -176,7 +174,7 @@ namespace Zallevia.Robotics.Helper
             }
         }
 
-        public static IEnumerable<Guid> FindObjectsOfType(int projectHandle, Type t, Guid activeApplicationGuid)
+        public static IEnumerable<Guid> FindObjectsOfType(this int projectHandle, Type t, Guid activeApplicationGuid)
         {
             foreach (Guid guid in FindAllObjectsOfType(projectHandle, t))
             {
@@ -194,7 +192,7 @@ namespace Zallevia.Robotics.Helper
         /// when the given project has no active application. Callers must use the updated handle
         /// for every later lookup against the returned GUID.
         /// </summary>
-        internal static Guid GetActiveApplicationGuid(ref int projectHandle)
+        internal static Guid GetActiveApplicationGuid(this ref int projectHandle)
         {
             // A lambda cannot capture a ref parameter, so the handle is copied to a local first.
             int internProjectHandle = projectHandle;
@@ -218,7 +216,7 @@ namespace Zallevia.Robotics.Helper
             return activeApplicationGuid;
         }
 
-        public static IDeviceObject16 GetEtherCatMaster(int projectHandle, Guid activeApplicationGuid)
+        public static IDeviceObject16 GetEtherCatMaster(this int projectHandle, Guid activeApplicationGuid)
         {
             Guid parentDeviceObjectGuid = GetFirstParentOfType<IDeviceObject>(projectHandle, activeApplicationGuid).ObjectGuid;
 
@@ -310,7 +308,7 @@ namespace Zallevia.Robotics.Helper
             return null;
         }
 
-        public static ITaskConfigObject6 GetOrCreateTaskConfigObject(int projectHandle, Guid applicationObjectGuid)
+        public static ITaskConfigObject6 GetOrCreateTaskConfigObject(this int projectHandle, Guid applicationObjectGuid)
         {
             var mos = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, applicationObjectGuid);
             foreach (var subObjectGuid in mos.SubObjectGuids)
@@ -347,7 +345,7 @@ namespace Zallevia.Robotics.Helper
             return node.ParentNode == null ? node : GetPlcNode(node.ParentNode);
         }
 
-        public static IMetaObjectStub GetFirstChildOfType<T>(int projectHandle, Guid objectGuid)
+        public static IMetaObjectStub GetFirstChildOfType<T>(this int projectHandle, Guid objectGuid)
         {
             if (objectGuid == Guid.Empty) return null;
 
@@ -367,7 +365,7 @@ namespace Zallevia.Robotics.Helper
             return null;
         }
 
-        public static IMetaObjectStub GetFirstParentOfType<T>(int projectHandle, Guid objectGuid)
+        public static IMetaObjectStub GetFirstParentOfType<T>(this int projectHandle, Guid objectGuid)
         {
             if (objectGuid == Guid.Empty) return null;
 
@@ -491,7 +489,7 @@ namespace Zallevia.Robotics.Helper
             return ReflectionHelper.CheckImplementsInterface(mos.ObjectType, typeof(T).FullName);
         }
 
-        public static void ModifyObject<TObj>(int projectHandle, Guid objectGuid, Func<TObj, IMetaObject> modifyFunc)
+        public static void ModifyObject<TObj>(this int projectHandle, Guid objectGuid, Func<TObj, IMetaObject> modifyFunc)
             where TObj : class
         {
             // A missing object is ignored silently, and modifyFunc is not called.
@@ -519,7 +517,7 @@ namespace Zallevia.Robotics.Helper
             }
         }
 
-        public static void RemoveObjectSecurely(int projectHandle, Guid objectGuid)
+        public static void RemoveObjectSecurely(this int projectHandle, Guid objectGuid)
         {
             // Guid.Empty is skipped, and any failure during removal is swallowed, so the caller
             // cannot tell whether the object was removed.

@@ -1,4 +1,3 @@
-using Zallevia.Robotics.Compiler.CodeModel.Declarations;
 using Zallevia.Robotics.FTLProgram;
 using Zallevia.Robotics.FTLTypes.Interface;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
@@ -15,19 +14,12 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Zallevia.Robotics.Robot.ProjectVariables;
 using ComponentModel = System.ComponentModel;
-using Zallevia.Robotics.Scara.ZAxis;
-using Zallevia.Robotics.Scara.Gripper;
-using Zallevia.Robotics.Compiler.CodeModelUtilities;
 using Zallevia.Robotics.Resources;
-using Zallevia.Robotics.TransferEditor;
 using _3S.CoDeSys.ApplicationObject;
 using Microsoft.Win32;
-using Zallevia.Robotics.RobotGlobalList;
 using Zallevia.Robotics.FTLValidation;
 using Zallevia.Robotics.FTLValidation.Interface;
-using Zallevia.Robotics.Utility;
 
 namespace Zallevia.Robotics.Helper
 {
@@ -70,7 +62,7 @@ namespace Zallevia.Robotics.Helper
         /// <returns></returns>
         public static IEnumerable<IFTLProjectContainerObject> GetFTLProjectContainerObjects(int projectHandle)
         {
-            List<IMetaObjectStub> ftlContainers = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.FTLProject.IFTLProjectContainerObject));
+            List<IMetaObjectStub> ftlContainers = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.IFTLProjectContainerObject));
             foreach (IMetaObjectStub container in ftlContainers)
             {
                 // This is a lazy iterator, so each object is read only when the caller enumerates
@@ -119,7 +111,7 @@ namespace Zallevia.Robotics.Helper
             {
                 throw new Exception(Robotics.Resources.Resources.Error_NoActiveApplicationFound_Message);
             }
-            List<IMetaObjectStub> ftlProjectObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.FTLProject.IFTLProjectObject));
+            List<IMetaObjectStub> ftlProjectObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.IFTLProjectObject));
             foreach (IMetaObjectStub projectObject in ftlProjectObjectStubs)
             {
                 IFTLProjectObject tftProjectObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, projectObject.ObjectGuid).Object as IFTLProjectObject;
@@ -414,7 +406,7 @@ namespace Zallevia.Robotics.Helper
             List<IRobotContainerObject> ftlGlobalVarListObject = new List<IRobotContainerObject>();
             try
             {
-                List<IMetaObjectStub> robotContainers = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.FTLProject.IRobotContainerObject));
+                List<IMetaObjectStub> robotContainers = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.IRobotContainerObject));
                 foreach (IMetaObjectStub container in robotContainers)
                 {
                     ftlGlobalVarListObject.Add((IRobotContainerObject)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, container.ObjectGuid).Object);
@@ -501,8 +493,8 @@ namespace Zallevia.Robotics.Helper
                 || typeof(IRobotContainerObject).IsAssignableFrom(type)
                 || typeof(IRobotObjectHandle).IsAssignableFrom(type)
                 || typeof(IRobotVariablesObject).IsAssignableFrom(type)
-                || typeof(Robotics.FTLProject.IFTLProjectContainerObject).IsAssignableFrom(type)
-                || typeof(Robotics.FTLProject.IFTLProjectObject).IsAssignableFrom(type)
+                || typeof(Robotics.IFTLProjectContainerObject).IsAssignableFrom(type)
+                || typeof(Robotics.IFTLProjectObject).IsAssignableFrom(type)
                 || typeof(IFTLProjectVariablesObject).IsAssignableFrom(type)
                 || typeof(IFTLProgramObject).IsAssignableFrom(type);
         }

@@ -69,7 +69,7 @@ namespace Zallevia.Robotics.Helper
         /// <returns>
         /// <para>A new instance of type <see cref="IKinematicFB"/>, if <paramref name="editor"/> has no kinematic, null is returned</para>
         /// </returns>
-        public static IKinematicFB GetMainKinematicFB(ICustomEditorObject editor)
+        public static IKinematicFB GetMainKinematicFB(this ICustomEditorObject editor)
         {
             IKinematicsConfig mainKinematics =
                 editor?.GetMainKinematics(false);
@@ -104,7 +104,7 @@ namespace Zallevia.Robotics.Helper
         /// <returns>
         /// <para>A new instance of type <see cref="IKinematicFB"/>, if <paramref name="editor"/> has no kinematic, null is returned</para>
         /// </returns>
-        public static IKinematicFB GetToolKinematicFB(ICustomEditorObject editor)
+        public static IKinematicFB GetToolKinematicFB(this ICustomEditorObject editor)
         {
             var toolKinematics =
                 editor?.GetToolKinematics(false);

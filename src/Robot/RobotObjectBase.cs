@@ -1,15 +1,12 @@
 using Zallevia.Robotics.Helper;
-using Zallevia.Robotics.Utilities;
 using _3S.CoDeSys.ObjectManagerUtilities;
 using Zallevia.Robotics.Messages;
 using Zallevia.Robotics.Resources;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core;
-using Zallevia.Robotics.Robot.Utilities;
 using _3S.CoDeSys.Utilities;
 using System;
-using _3S.CoDeSys.ActionObj;
 
 namespace Zallevia.Robotics.Robot
 {

@@ -2,11 +2,9 @@ using _3S.CoDeSys.Core.LanguageModel;
 using CSharpWrapperZalleviaTeachLanguage;
 using Zallevia.Robotics.Messages;
 using Zallevia.Robotics.Resources;
-using Zallevia.Robotics.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zallevia.Robotics.Common;
 
 namespace Zallevia.Robotics.Robot
 {

@@ -6,7 +6,6 @@ namespace Zallevia.Robotics.SingleAxis
     using _3S.CoDeSys;
     using _3S.CoDeSys.Core;
     using _3S.CoDeSys.Core.Components;
-    using _3S.CoDeSys.Core.Controls;
     using _3S.CoDeSys.Core.Objects;
     using _3S.CoDeSys.Core.Views;
     using _3S.CoDeSys.ObjectManagerUtilities;

@@ -6,13 +6,13 @@ namespace Zallevia.Robotics.SingleAxis
     using System.Runtime.CompilerServices;
     using System.Text;
 
+    using _3S.CoDeSys.Core;
+using _3S.CoDeSys.Core.Components;
     using _3S.CoDeSys.Core.LanguageModel;
     using _3S.CoDeSys.Core.Objects;
 
-    using AxisGroup;
     using Zallevia.Robotics.Helper;
     using Zallevia.Robotics.Robot;
-    using Zallevia.Robotics.Robot.Helper;
     using Zallevia.Robotics.Resources;
 
     /// <summary>

@@ -17,20 +17,20 @@ namespace Zallevia.Robotics.FTLSync.Interface
         /// Clears cached data so the next gather reads fresh content.
         /// </summary>
         void ClearCache();
-        IReadOnlyList<FTLProject> GetFtlProjects();
+        IReadOnlyList<FTLFileSystem.FTLProject> GetFtlProjects();
         /// <summary>
         /// includeContent decides whether file contents are loaded along with the structure.
         /// </summary>
-        Task<IReadOnlyList<FTLProject>> GatherFtlSyncDataAsync(bool includeContent, CancellationToken ct = default);
+        Task<IReadOnlyList<FTLFileSystem.FTLProject>> GatherFtlSyncDataAsync(bool includeContent, CancellationToken ct = default);
         /// <summary>
         /// Each overload gathers only the part reached from the given object, down to one file or
         /// one project.
         /// </summary>
         Task<FTLFile> GatherFtlSyncDataAsync(IRobotVariablesObject robotVariablesObject, bool includeContent, CancellationToken ct = default);
-        Task<IReadOnlyList<FTLProject>> GatherFtlSyncDataAsync(IRobotObjectHandle robotObjectHandle, bool includeContent, CancellationToken ct = default);
-        Task<FTLProject> GatherFtlSyncDataAsync(IFTLProjectObject projectObject, bool includeContent, CancellationToken ct = default);
-        Task<FTLProject> GatherFtlSyncDataAsync(IFTLProjectVariablesObject projectVariablesObject, bool includeContent, CancellationToken ct = default);
-        Task<FTLProject> GatherFtlSyncDataAsync(IFTLProgramObject programObject, bool includeContent, CancellationToken ct = default);
+        Task<IReadOnlyList<FTLFileSystem.FTLProject>> GatherFtlSyncDataAsync(IRobotObjectHandle robotObjectHandle, bool includeContent, CancellationToken ct = default);
+        Task<FTLFileSystem.FTLProject> GatherFtlSyncDataAsync(IFTLProjectObject projectObject, bool includeContent, CancellationToken ct = default);
+        Task<FTLFileSystem.FTLProject> GatherFtlSyncDataAsync(IFTLProjectVariablesObject projectVariablesObject, bool includeContent, CancellationToken ct = default);
+        Task<FTLFileSystem.FTLProject> GatherFtlSyncDataAsync(IFTLProgramObject programObject, bool includeContent, CancellationToken ct = default);
         /// <summary>
         /// Each update refreshes the content of one item found by its Guid and reports success as a
         /// bool.

@@ -164,7 +164,7 @@ namespace Zallevia.Robotics.FTLSync.Services
 
             // Writes go straight to the device only when it is connected; otherwise the helper
             // takes the other route it offers.
-            return await WriteFileToDeviceAsync(_onlineDevice, variablesFile.Content, variablesFile.Path, directlyToDevice: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
+            return await WriteFileToDeviceAsync(_onlineDevice, variablesFile.Content, variablesFile.Path, alreadyConnected: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
         }
 
         public async Task<bool> WriteFTLProgramAsync(int projectHandle, FTLFileSystem.FTLProgram program, CancellationToken ct = default(CancellationToken))
@@ -176,13 +176,13 @@ namespace Zallevia.Robotics.FTLSync.Services
 
             var result = true;
 
-            result &= await WriteFileToDeviceAsync(_onlineDevice, program.VariablesFile?.Content, program.VariablesFile?.Path, directlyToDevice: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
+            result &= await WriteFileToDeviceAsync(_onlineDevice, program.VariablesFile?.Content, program.VariablesFile?.Path, alreadyConnected: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
             if (ct.IsCancellationRequested)
             {
                 return false;
             }
 
-            result &= await WriteFileToDeviceAsync(_onlineDevice, program.CodeFile?.Content, program.CodeFile?.Path, directlyToDevice: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
+            result &= await WriteFileToDeviceAsync(_onlineDevice, program.CodeFile?.Content, program.CodeFile?.Path, alreadyConnected: _onlineDevice.IsConnected, ct).ConfigureAwait(false);
 
             return result;
         }

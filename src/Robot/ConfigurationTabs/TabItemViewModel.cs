@@ -20,12 +20,11 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
         private int _projectHandle;
 
         /// <summary>
-        /// These editor references are static, so constructing any tab view model replaces the
-        /// editor seen by all instances of every derived type.
+        /// The editor this view model was constructed with.
         /// </summary>
-        protected static ConveyorEditor ConveyorEditor;
-        protected static RobotEditor Editor;
-        protected static SingleAxisEditor SingleAxisEditor;
+        protected ConveyorEditor ConveyorEditor;
+        protected RobotEditor Editor;
+        protected SingleAxisEditor SingleAxisEditor;
 
         /// <summary>
         ///     The default guid which is used to generate LM for global error list

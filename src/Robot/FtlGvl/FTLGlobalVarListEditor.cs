@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
-using _3S.CoDeSys.Core.Editor;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Online;
 using _3S.CoDeSys.Core.Views;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using _3S.CoDeSys.ApplicationObject;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
-using _3S.CoDeSys.Core.Messaging;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.Core.Views;
 using _3S.CoDeSys.ObjectManager;

@@ -19,7 +19,6 @@ namespace Zallevia.Robotics.Robot.RobotObject
     using _3S.CoDeSys.VisualObject;
     using Helper;
     using MotionObject;
-    using Resources;
 
     [TypeGuid(ClassGuid)]
     public partial class RobotObjectFactory : IObjectFactory
@@ -607,6 +606,25 @@ namespace Zallevia.Robotics.Robot.RobotObject
                 }
 
                 return taskObjectToModify.MetaObject;
+            });
+        }
+
+        /// <summary>
+        /// Creates the SoftMotion planning task if needed and makes it the robot's planning task.
+        /// </summary>
+        private void CreateAndAddSoftmotionPlanningTask(int projectHandle, Guid robotObjectGuid)
+        {
+            var applicationObjectStub = projectHandle.GetFirstParentOfType<IApplicationObject>(robotObjectGuid);
+            var taskConfigObject = applicationObjectStub == null ? null : projectHandle.GetOrCreateTaskConfigObject(applicationObjectStub.ObjectGuid);
+            if (taskConfigObject == null)
+                return;
+
+            projectHandle.GetOrCreateTaskObject(taskConfigObject, SM_PLANNING_TASK_NAME);
+
+            projectHandle.ModifyObject<IRobotObject>(robotObjectGuid, robotObjectToModify =>
+            {
+                robotObjectToModify.Tasks = robotObjectToModify.CreateTasksObject(SM_PLANNING_TASK_NAME);
+                return robotObjectToModify.MetaObject;
             });
         }
 

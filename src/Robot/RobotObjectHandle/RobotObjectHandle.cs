@@ -12,7 +12,6 @@ using _3S.CoDeSys.DeviceObject;
 using Zallevia.Robotics.Helper;
 using Zallevia.Robotics.MotionObject;
 using Zallevia.Robotics.Resources;
-using Zallevia.Theme.Extensions;
 using Exception = System.Exception;
 
 namespace Zallevia.Robotics.Robot.RobotObjectHandle

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using _3S.CoDeSys.Core.Components;
-using _3S.CoDeSys.Core.Engine.Extended;
 using _3S.CoDeSys.Core.Views;
 using Zallevia.Robotics.Resources;
 

@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
+using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Components;
 using _3S.CoDeSys.Core.Compiler;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.Core.StandardObjects;
 using _3S.CoDeSys.ObjectManagerUtilities;
-using Zallevia.Robotics.Portal.PortalObjectHandle;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
-using Zallevia.Robotics.SpecialCodeSysObjectsExtensions;
 using Zallevia.Robotics.FTLValidation;
 
 namespace Zallevia.Robotics.Robot.RobotVariables

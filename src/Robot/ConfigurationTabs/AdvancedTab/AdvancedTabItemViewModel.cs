@@ -4,7 +4,6 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
     using _3S.CoDeSys.AxisGroupObject;
     using _3S.CoDeSys.Core;
     using Zallevia.Robotics.Helper;
-    using Zallevia.Robotics.Resources;
     using Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab;
     using Zallevia.Robotics.Robot.RobotObject;
     using System;
@@ -140,7 +139,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
         private void OnSelectToolKinematicCommand()
         {
-            KinematicsHelper.TryCreateKinematicsSelector(TabItemViewModel.Editor, true);
+            KinematicsHelper.TryCreateKinematicsSelector(this.Editor, true);
             ReloadToolKinematicsConfigurator();
         }
 
@@ -167,7 +166,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
         private void ReloadToolKinematicsConfigurator()
         {
             RefillToolKinematicViewItems();
-            var toolKinematic = TabItemViewModel.Editor?.GetToolKinematics(/*readOnly:*/false);
+            var toolKinematic = this.Editor?.GetToolKinematics(/*readOnly:*/false);
 
             // No tool kinematics
             if (toolKinematic == null)
@@ -211,10 +210,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
         private void UpdateIsToolKinematicsConfigurable()
         {
-            var axisGroupObject = TabItemViewModel.Editor?.GetAxisGroupObject(/*readOnly*/ false);
+            var axisGroupObject = this.Editor?.GetAxisGroupObject(/*readOnly*/ false);
             if (axisGroupObject?.MainKinematics != null)
             {
-                IsToolKinematicConfigurable = KinematicsHelper.IsPositionKinematic(TabItemViewModel.Editor, axisGroupObject.MainKinematics);
+                IsToolKinematicConfigurable = KinematicsHelper.IsPositionKinematic(this.Editor, axisGroupObject.MainKinematics);
             }
 
             // If the main kinematics is missing, the previous IsToolKinematicConfigurable value is
@@ -228,7 +227,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             {
                 // A null control factory yields null without an exception and falls through to the
                 // error check below.
-                return _controlCreation?.CreateAxisMapping(TabItemViewModel.Editor, isToolKinematic);
+                return _controlCreation?.CreateAxisMapping(this.Editor, isToolKinematic);
             }
             catch (NullReferenceException)
             {
@@ -240,9 +239,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
             // An error is recorded only when tool kinematics exist and the main kinematics is
             // recognised by IsZalleviaKinematic; otherwise a null mapping is silent.
-            if (TabItemViewModel.Editor?.GetToolKinematics(/*readOnly:*/false) != null)
+            if (this.Editor?.GetToolKinematics(/*readOnly:*/false) != null)
             {
-                if (KinematicsHelper.IsZalleviaKinematic(TabItemViewModel.Editor?.GetMainKinematics(/*readOnly:*/false)))
+                if (KinematicsHelper.IsZalleviaKinematic(this.Editor?.GetMainKinematics(/*readOnly:*/false)))
                 {
                     AddErrorMessage(isToolKinematic);
                 }
@@ -295,12 +294,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 // compared with the stored limit.
                 string possibleOldRepositionMode = _repositionMode.ToMovementType().ToString();
                 bool repositionUndefined = possibleOldRepositionMode != Common.RepositionModeType.None.ToUserReadableString();
-                IRobotObject currentRobObj = TabItemViewModel.Editor?.GetRobotObjectToRead();
+                IRobotObject currentRobObj = this.Editor?.GetRobotObjectToRead();
                 if (repositionUndefined && currentRobObj != null)
                 {
                     if (currentRobObj.Limits?.RepositionMode != possibleOldRepositionMode)
                     {
-                        IRobotObject modifyRobObj = TabItemViewModel.Editor?.GetRobotObjectToModifyByEditor();
+                        IRobotObject modifyRobObj = this.Editor?.GetRobotObjectToModifyByEditor();
                         // Without a modifiable robot object the edit is rejected and the field
                         // reverts to the stored mode, with None shown as an empty string.
                         if (modifyRobObj == null)
@@ -333,7 +332,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             // object value, with Axis when no object is readable.
             get
             {
-                IRobotObject obj = TabItemViewModel.Editor?.GetRobotObjectToRead();
+                IRobotObject obj = this.Editor?.GetRobotObjectToRead();
                 _orientationMode = obj != null ? obj.Limits.OrientationMode : Common.OrientationModeType.Axis.ToString();
                 return _orientationMode.ToUserReadableOrientationModeString();
             }
@@ -345,10 +344,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 }
                 _orientationMode = value;
                 string newOrimode = _orientationMode.ToOrientationModeType().ToString();
-                IRobotObject obj = TabItemViewModel.Editor?.GetRobotObjectToRead();
+                IRobotObject obj = this.Editor?.GetRobotObjectToRead();
                 if (obj?.Limits.OrientationMode != newOrimode)
                 {
-                    var modifyRobotObj = TabItemViewModel.Editor?.GetRobotObjectToModifyByEditor();
+                    var modifyRobotObj = this.Editor?.GetRobotObjectToModifyByEditor();
                     // Without a modifiable robot object the field reverts to Axis or GreatCircle
                     // from the stored value.
                     if (modifyRobotObj == null)
@@ -376,7 +375,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             }
             _reloading = true;
             // The main mapping is rebuilt only when the main kinematics is an IKinematicsConfig.
-            if (TabItemViewModel.Editor?.GetMainKinematics(/*readOnly:*/false) is IKinematicsConfig)
+            if (this.Editor?.GetMainKinematics(/*readOnly:*/false) is IKinematicsConfig)
             {
                 ReloadAxisMappingMainKinematic();
             }
@@ -405,7 +404,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
             // Remove those tool kinematic that contradict the hand axis count
             var items = new List<ToolKinematicViewItem>(ToolKinematicViewItems);
-            var maxHandAxis = KinematicTabItemViewModel.EvaluatePossibleHandAxisCount(TabItemViewModel.Editor?.GetMainKinematics(/*readOnly:*/false), items);
+            var maxHandAxis = KinematicTabItemViewModel.EvaluatePossibleHandAxisCount(this.Editor?.GetMainKinematics(/*readOnly:*/false), items);
             // Items needing more hand axes than the main kinematics allows are removed; for
             // example with a limit of 2, an item with Count 3 is dropped.
             var itemsToRemove = items.Where(item => item.Count > maxHandAxis);
@@ -423,7 +422,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
         private void SetDefaultRepositionModeStringAndVisibility()
         {
-            IRobotObject robot = TabItemViewModel.Editor?.GetRobotObjectToRead();
+            IRobotObject robot = this.Editor?.GetRobotObjectToRead();
 
             // Stays empty when no robot object is readable, which leaves the reposition mode
             // blank.

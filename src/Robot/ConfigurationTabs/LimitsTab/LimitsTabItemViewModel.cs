@@ -5,16 +5,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
     using System.Collections.ObjectModel;
     using System.Linq;
     using global::Zallevia.Robotics.Helper;
-    using global::Zallevia.Robotics.ObjectEditor;
     using global::Zallevia.Robotics.Resources;
     using global::Zallevia.Robotics.Robot.ConfigurationTabs;
     using global::Zallevia.Robotics.Robot.RobotObject;
-    using global::Zallevia.Robotics.Settings.View;
-    using global::Zallevia.Robotics.Settings.Model;
     using _3S.CoDeSys.AxisGroupObject;
     using _3S.CoDeSys.Core.Objects;
     using _3S.CoDeSys.DeviceObject;
-    using Common = Common.Common;
 
     /// <summary>
     /// View model for the Limits tab. Every limit property reads from and writes to the robot

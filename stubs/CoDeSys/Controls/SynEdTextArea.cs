@@ -1,0 +1,28 @@
+// Stand-in for CODESYS: the text area of the SynEdControl text editor (a plain rich text box that lets its editor see command keys first).
+using System.Windows.Forms;
+
+namespace _3S.CoDeSys.Controls
+{
+    public class SynEdTextArea : RichTextBox
+    {
+        internal System.Func<Keys, bool> CommandKeyHandler;
+
+        public SynEdTextArea()
+        {
+            Multiline = true;
+            WordWrap = false;
+            AcceptsTab = true;
+            HideSelection = false;
+            DetectUrls = false;
+            ScrollBars = RichTextBoxScrollBars.Both;
+            Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 9.75f);
+        }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (CommandKeyHandler != null && CommandKeyHandler(keyData))
+                return true;
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+    }
+}
