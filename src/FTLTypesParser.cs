@@ -27,7 +27,7 @@ namespace Zallevia.Robotics
                 return result;
             }
             // analyze the types text
-            foreach (var typesLine in typesText.Split('\n'))
+            foreach (var typesLine in typesText.Replace("\r", "").Split('\n'))
             {
                 // Only lines starting exactly with // are skipped; indented comments are still
                 // examined.
@@ -48,7 +48,7 @@ namespace Zallevia.Robotics
                             if (typeName.Equals("EXTERN", StringComparison.InvariantCultureIgnoreCase) && types.Length >= 3)
                             {
                                 // type type EXTERN Name should be added 3. item
-                                result.Add(types[2]);
+                                result.Add(types[2].Equals("DO", StringComparison.InvariantCultureIgnoreCase) && types.Length >= 4 ? types[3] : types[2]);
                             }
                             else
                             {

@@ -15,6 +15,6 @@ namespace Zallevia.Robotics
 
         double DistanceKeepInWorkObjects { get; set; }
 
-        bool EnableCheckbox { get; }
+        bool EnableCheckbox { get; set; }
     }
 }

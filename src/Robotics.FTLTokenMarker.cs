@@ -123,7 +123,7 @@ namespace Zallevia.Robotics
 			"ROL",
 			"CheckBit",
 			"SetBit",
-			"RestBit",
+			"ResetBit",
 			"MAPTO",
 			"IS_MAPPED"
 		};
@@ -141,7 +141,7 @@ namespace Zallevia.Robotics
 		private Guid _parentProgramEditorGuid;
 		private readonly int _projectHandle;
 		private readonly Dictionary<string, IntelliSenseItem> _intelliSenseItems;
-		private readonly Dictionary<string, IntelliSenseItem> _staticIntelliSenseItems;
+		private readonly Dictionary<string, IntelliSenseItem> _staticIntelliSenseItems = new Dictionary<string, IntelliSenseItem>();
 		private readonly IFTLTokenParser _ftlTokenParser;
 		private readonly IFTLTypesParser _ftlTypesParser;
 		private static ICSWrapperErrorLogger _errorLogger = new ErrorLogger();
@@ -184,9 +184,9 @@ namespace Zallevia.Robotics
 
 				_intelliSenseItems = new Dictionary<string, IntelliSenseItem>();
 				ErrorLogger = new ErrorLogger();
-				_staticIntelliSenseItems = InitStaticIntelliSenseItems();
 				_ftlTokenParser = new FTLTokenParser();
 				_ftlTypesParser = new FTLTypesParser();
+				_staticIntelliSenseItems = InitStaticIntelliSenseItems();
 			}
 			catch (Exception exception)
 			{
@@ -798,7 +798,7 @@ namespace Zallevia.Robotics
 			}
 			catch (Exception exception)
 			{
-				APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_FailedToSetToolKinematic_Message + "\n\n" + exception.Message);
+				APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_FailedToParseToken_Message + "\n\n" + exception.Message);
 			}
 
 			return null;

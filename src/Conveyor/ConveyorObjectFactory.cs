@@ -116,6 +116,7 @@ namespace Zallevia.Robotics.Conveyor
                     ConveyorObjectToModify.Resolution = ConveyorWizard.Resolution;
                     ConveyorObjectToModify.DuplicationTolerance = ConveyorWizard.DuplicationTolerance;
                     ConveyorObjectToModify.DistanceKeepInWorkObjects = ConveyorWizard.DistanceKeepInWorkObjects;
+                    ConveyorObjectToModify.EnableCheckbox = ConveyorWizard.EnableCheckbox;
                     return ConveyorObjectToModify.MetaObject;
                 }
             );

@@ -138,6 +138,14 @@ namespace Zallevia.Robotics.Conveyor
                 }
 
                 _isDistanceKeepChecked = value;
+                if (ConveyorEditor?.GetConveyorObjectToRead()?.EnableCheckbox != value)
+                {
+                    var conveyorObject = ConveyorEditor?.GetConveyorObjectToModifyByEditor();
+                    if (conveyorObject != null)
+                    {
+                        conveyorObject.EnableCheckbox = value;
+                    }
+                }
                 OnPropertyChanged();
             }
         }
@@ -163,7 +171,7 @@ namespace Zallevia.Robotics.Conveyor
         {
             // Does nothing unless the editor's object is a conveyor, leaving all properties on
             // their getter fallbacks.
-            if (Editor?.GetObjectToRead().Object is IConveyorObject conveyorObject)
+            if (ConveyorEditor?.GetObjectToRead()?.Object is IConveyorObject conveyorObject)
             {
                 ConveyorName = conveyorObject?.Name ?? ConveyorObject.DefaultName;
                 ConveyorResolution = conveyorObject?.Resolution ?? 1.0;
@@ -174,18 +182,11 @@ namespace Zallevia.Robotics.Conveyor
         }
 
         /// <summary>
-        /// Detaches from the online device of the project; if none is found the handlers stay
-        /// attached.
+        /// Detaches the base class's handlers from the online device of the project.
         /// </summary>
         internal void PrepareDispose(int projectHandle)
         {
-            ErrorMessages?.Clear();
-            var device = CoDeSysHelper.GetOnlineDevice(projectHandle);
-            if (device != null)
-            {
-                device.AfterDeviceLogin -= OnDeviceOnlineStateChange;
-                device.AfterDeviceLogout -= OnDeviceOnlineStateChange;
-            }
+            PrepareDispose();
         }
 
         private void OnDeviceOnlineStateChange(object sender, OnlineEventArgs unused)

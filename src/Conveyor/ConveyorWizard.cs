@@ -43,6 +43,11 @@ namespace Zallevia.Robotics.Conveyor
         /// </summary>
         public double DistanceKeepInWorkObjects { get; set; } = 600;
 
+        /// <summary>
+        /// Gets whether the distance-keep check box is checked.
+        /// </summary>
+        public bool EnableCheckbox => DistanceKeepCheckBox.Checked;
+
         #region UI / UX
 
         /// <summary>

@@ -50,9 +50,9 @@ namespace Zallevia.Robotics.FTLFileSystem
             if (string.IsNullOrEmpty(path))
                 return FTLFileType.Unknown;
 
-            // Both file-name constants hold the same text, so an exact match is project variables
-            // while any other path ending in that name is robot variables.
-            if (path.Equals(PROJECT_VARIABLES_FILENAME))
+            // Both file-name constants hold the same text: inside a project folder it is project
+            // variables, elsewhere robot variables.
+            if (path.EndsWith(PROJECT_DIRECTORY_EXTENSION + PathSeparator + PROJECT_VARIABLES_FILENAME))
                 return FTLFileType.ProjectVariables;
 
             if (path.EndsWith(ROBOT_VARIABLES_FILENAME))

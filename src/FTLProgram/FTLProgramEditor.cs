@@ -499,11 +499,11 @@ namespace Zallevia.Robotics.FTLProgram
         /// Picks the pane by sign and treats the value as a 1-based line number: a negative value
         /// selects line |line| in the variables pane, a positive one selects that line in the
         /// statements pane. For example, -3 selects line index 2 of the variables pane and 5
-        /// selects line index 4 of the statements pane. 0 and -1 do nothing.
+        /// selects line index 4 of the statements pane. 0 does nothing.
         /// </summary>
         public void Select(long line, int _unused)
         {
-            if (line == 0 || line == -1) return;
+            if (line == 0) return;
             try{ 
                 if (line < 0)
                 {

@@ -110,12 +110,12 @@ namespace Zallevia.Robotics.FTLSync
                     {
                         // Selecting a non-FTL object in selected-object mode is an error rather
                         // than a silent full sync.
-                        throw new ArgumentException(Resources.Resources.Error_FTL_FailedToSyncObjectType, selectedMetaObject.Name);
+                        throw new ArgumentException(string.Format(Resources.Resources.Error_FTL_FailedToSyncObjectType, selectedMetaObject.Name));
                     }
                 }
             }
 
-            APEnvironment.SyncViewService.ShowSyncView(project.Handle, nodeGuid, CompareMode.Full);
+            APEnvironment.SyncViewService.ShowSyncView(project.Handle, nodeGuid, FTLSyncHelper.CurrentSyncCommandType == FTLSyncHelper.SyncCommandTypes.SelectedObject ? CompareMode.SelectedObject : CompareMode.Full);
         }
 
         public bool IsVisible(bool isContextMenu)

@@ -78,7 +78,7 @@ namespace Zallevia.Robotics.FTLSync
                     var robotObjectHandle = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ftlProject.MetaObject.ObjectGuid);
 
                     /* Get Application node. */
-                    Guid applicationObjectGuid = CoDeSysHelper.GetFirstParentOfType<_3S.CoDeSys.ApplicationObject.IApplicationObject>(projectHandle, robotObjectHandle?.ObjectGuid ?? Guid.Empty).ObjectGuid;
+                    Guid applicationObjectGuid = CoDeSysHelper.GetFirstParentOfType<_3S.CoDeSys.ApplicationObject.IApplicationObject>(projectHandle, robotObjectHandle?.ObjectGuid ?? Guid.Empty)?.ObjectGuid ?? Guid.Empty;
                     /* Check if both nodes are from the currently active application. */
                     Guid activeApplicationGuid = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
 

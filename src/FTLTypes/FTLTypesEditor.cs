@@ -333,6 +333,10 @@ namespace Zallevia.Robotics.FTLTypes
             {
                 TypesEditor.Undo();
             }
+            else if (commandGuid == Common.GUID_EDITREDO)
+            {
+                TypesEditor.Redo();
+            }
             else if (commandGuid == Common.GUID_EDITCUT)
             {
                 TypesEditor.Cut();

@@ -55,7 +55,7 @@ namespace Zallevia.Robotics.FTLTypes
             if (arguments.Length != 0)
             {
                 // The command takes no arguments; any argument count other than zero is rejected.
-                throw new BatchTooManyArgumentsException(new[] {nameof(FTLTypesGenerationCommand)}, arguments.Length, 1);
+                throw new BatchTooManyArgumentsException(new[] {nameof(FTLTypesGenerationCommand)}, arguments.Length, 0);
             }
 
             if (APEnvironment.Engine?.Projects?.PrimaryProject == null)
@@ -65,10 +65,8 @@ namespace Zallevia.Robotics.FTLTypes
 
             try
             {
-                // The task runs synchronously and is waited on with Result, so exceptions arrive
-                // wrapped in AggregateException and reach only the general catch, not the specific
-                // ones below.
-                FTLTypesImport importResult = GenerateFTLTypesAsync(APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0).Result;
+                // GetResult rethrows the task's exception itself, so the specific catches below match.
+                FTLTypesImport importResult = GenerateFTLTypesAsync(APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0).GetAwaiter().GetResult();
                 NativeXmlImportResult? content = importResult?.XmlContent;
                 // An empty FTLTypes source ends the command silently unless generation reported an
                 // error.

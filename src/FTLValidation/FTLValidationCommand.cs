@@ -72,7 +72,7 @@ namespace Zallevia.Robotics.FTLValidation
             if (_ftlValidator == null)
             {
                 // Created lazily on first use and then reused for every later batch run.
-                _ftlValidator = new FTLValidator(showErrorMessages: true);
+                _ftlValidator = new FTLValidator(showErrorMessages: false);
             }
 
             // Started asynchronously and not awaited, so this method returns before validation

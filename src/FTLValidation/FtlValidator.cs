@@ -85,7 +85,7 @@ namespace Zallevia.Robotics.FTLValidation
                         return validationResult;
                     if (FTLHelper.IsValidFTLType(selectedMos.ObjectType))
                     {
-                        FTLValidationResultList = await ValidateAsync(selectedMos.ObjectGuid, returnErrorMessages);
+                        FTLValidationResultList = await ValidateAsync(selectedMos.ObjectGuid, !returnErrorMessages);
                     }
                     else
                     {
@@ -94,12 +94,12 @@ namespace Zallevia.Robotics.FTLValidation
                         if (returnErrorMessages)
                             validationResult.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, selectedMos.ObjectType, string.Format(Resources.Resources.Error_FTL_FailedToValidateObjectType, selectedMos.Name)));
                         else
-                            throw new ArgumentException(Resources.Resources.Error_FTL_FailedToValidateObjectType, selectedMos.Name);
+                            throw new ArgumentException(string.Format(Resources.Resources.Error_FTL_FailedToValidateObjectType, selectedMos.Name));
                     }
                 }
                 else
                 {
-                    FTLValidationResultList = await ValidateAsync(showErrorMessages: returnErrorMessages);
+                    FTLValidationResultList = await ValidateAsync(showErrorMessages: !returnErrorMessages);
                 }
                 foreach (IFTLValidationResult ftlValidationResult in FTLValidationResultList)
                 {
@@ -229,8 +229,8 @@ namespace Zallevia.Robotics.FTLValidation
                     validationDepth = FTLValidationDepth.Program;
                 }
             }
-            ValidateApiFilesAsync(interpretedValidationResults);
-            ValidateFTLGvlAsync(projectHandle, activeApplictionGuid, interpretedValidationResults);
+            await ValidateApiFilesAsync(interpretedValidationResults);
+            await ValidateFTLGvlAsync(projectHandle, activeApplictionGuid, interpretedValidationResults);
 
             if (ct.IsCancellationRequested)
                 return new List<IFTLValidationResult>()
@@ -245,7 +245,7 @@ namespace Zallevia.Robotics.FTLValidation
                 return interpretedValidationResults;
             }
 
-            ValidateFTLTypesAsync(projectHandle, activeApplictionGuid, interpretedValidationResults);
+            await ValidateFTLTypesAsync(projectHandle, activeApplictionGuid, interpretedValidationResults);
 
             if (ct.IsCancellationRequested)
                 return new List<IFTLValidationResult>()
@@ -314,7 +314,7 @@ namespace Zallevia.Robotics.FTLValidation
                     robotVarsObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, activeRobotVariablesMos.ObjectGuid).Object;
                 }
                 CSharpWrapperFTLResult validationResultRobotVars;
-                validationResultRobotVars = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects, firstFTLProjectVariablesObject, null);
+                validationResultRobotVars = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects);
                 InterpretValidationResult(validationResultRobotVars, interpretedValidationResults, _errorLogger.ErrorQueue.ToArray(), ApiHelper.API_FILENAME, projectObject, firstFTLProjectVariablesObject, robotVarsObject, null, null);
 
                 // If robot variables already fail, the remaining steps for this project are not
@@ -367,7 +367,7 @@ namespace Zallevia.Robotics.FTLValidation
             return interpretedValidationResults;
         }
 
-        private async void ValidateApiFilesAsync(List<IFTLValidationResult> interpretedValidationResults)
+        private async Task ValidateApiFilesAsync(List<IFTLValidationResult> interpretedValidationResults)
         {
             InterpretValidationResult(
                 await ValidateUsingCSharpWrapperAsync(_apiSources),
@@ -375,7 +375,7 @@ namespace Zallevia.Robotics.FTLValidation
                 null, null, null, null, null);
         }
 
-        private async void ValidateFTLGvlAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLGvlAsync(int projectHandle, Guid activeApplications,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             List<IMessage> ftlGvlMessages = await GetFtlGvlFTLValidationMessagesAsync(_apiSources, projectHandle,
@@ -403,7 +403,7 @@ namespace Zallevia.Robotics.FTLValidation
 
         }
 
-        private async void ValidateFTLTypesAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLTypesAsync(int projectHandle, Guid activeApplications,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             CSharpWrapperFTLResult validatonResultFtlTypes = await ValidateUsingCSharpWrapperAsync(_apiSources);
@@ -568,9 +568,9 @@ namespace Zallevia.Robotics.FTLValidation
             IObject firstFTLProjectVariablesObject, IObject robotVariablesObject, IFTLProgramData ftlProgramData = null, IObject ftlTypesMos = null)
         {
             List<IFTLValidationResult> interpretedDictionary = new List<IFTLValidationResult>();
-            string failedObjectTypeString = "";
             foreach (IFTLErrorLogEntry errorLogEntry in errorLogEntries)
             {
+                string failedObjectTypeString = "";
                 string objectTypeString = "";
                 Type type = null;
                 bool isProgramVariablesLine = false;
@@ -869,7 +869,7 @@ namespace Zallevia.Robotics.FTLValidation
 
                 //we increase the line by 1 so we start with the first line and not with the 0'ths
                 int line = errorLogEntry != null ? ++errorLogEntry.Line : -1;
-                string lineString = (errorLogEntry?.Line == -1) ? "" : Resources.Resources.Error_FTLValidator_Line + " " + line;
+                string lineString = (line <= 0) ? "" : Resources.Resources.Error_FTLValidator_Line + " " + line;
                 string columnString = errorLogEntry?.Column == -1 ? "" : Resources.Resources.Error_FTLValidator_Column + " " + errorLogEntry?.Column;
 
                 return Resources.Resources.Error_FTLValidator_ErrorIn + " " + fileNameAndType + ":\n" +

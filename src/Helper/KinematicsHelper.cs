@@ -90,7 +90,7 @@ namespace Zallevia.Robotics.Helper
             }
             catch (Exception exception)
             {
-                APEnvironment.Engine?.MessageService?.Error(Resources.Resources.Error_FailedToSetToolKinematic_Message + "' IKinematicFB'" + Environment.NewLine + exception.Message);
+                APEnvironment.Engine?.MessageService?.Error(Resources.Resources.Error_MainKinematicNotConfigured + "' IKinematicFB'" + Environment.NewLine + exception.Message);
                 return null;
             }
 

@@ -13,13 +13,14 @@ namespace Zallevia.Robotics.Helper
     internal static class LanguageModelHelper
     {
         /// <summary>
-        /// Returns the names of all objects of the primary project whose name starts with SM_Drive.
+        /// Returns the names of all objects whose name starts with SM_Drive, in the project of the
+        /// newly added language model, else in the primary project.
         /// </summary>
-        /// <param name="e">Language model event arguments (not used).</param>
+        /// <param name="e">Language model event arguments of the newly added language model, or null.</param>
         /// <returns>Names of all objects of the primary project whose name starts with SM_Drive.</returns>
         public static IEnumerable<string> GetAllAxisReferenceNames(AddLanguageModelEventArgs e)
         {
-            int projectHandle = APEnvironment.Engine.Projects.PrimaryProject.Handle;
+            int projectHandle = e?.ProjectHandle ?? APEnvironment.Engine.Projects.PrimaryProject.Handle;
 
             // Get all drives
             var objectManager = APEnvironment.ObjectMgr;

@@ -54,9 +54,6 @@ namespace Zallevia.Robotics.MotionObject
             this.MotionTabPage.Controls.Add(this.SelectedKinematicLabel);
             this.MotionTabPage.Controls.Add(this.RobotNameTextBox);
             this.MotionTabPage.Controls.Add(this.MotionNameLabel);
-            this.ErrorProvider.SetError(this.MotionTabPage, resources.GetString("MotionTabPage.Error"));
-            this.ErrorProvider.SetIconAlignment(this.MotionTabPage, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("MotionTabPage.IconAlignment"))));
-            this.ErrorProvider.SetIconPadding(this.MotionTabPage, ((int)(resources.GetObject("MotionTabPage.IconPadding"))));
             this.MotionTabPage.Name = "MotionTabPage";
             this.MotionTabPage.UseVisualStyleBackColor = true;
             // 
@@ -94,6 +91,7 @@ namespace Zallevia.Robotics.MotionObject
             this.ErrorProvider.SetIconPadding(this.RobotNameTextBox, ((int)(resources.GetObject("RobotNameTextBox.IconPadding"))));
             this.RobotNameTextBox.Name = "RobotNameTextBox";
             this.RobotNameTextBox.Validating += this.MotionNameTextBox_Validating_1;
+            this.RobotNameTextBox.Validating += this.MotionNameTextBox_Validating;
             this.RobotNameTextBox.Validated += this.MotionNameTextBox_Validated;
             // 
             // MotionNameLabel

@@ -284,6 +284,7 @@ namespace Zallevia.Robotics.MotionObject
         /// <summary> 	Evaluate tool kinematics selection. </summary>
         private void EvaluateToolKinematicsSelection()
         {
+            ToolKinematic = null;
             //Only possible with a valid main kinematic
             if ((MainKinematic == null) || !KinematicsHelper.IsPositionKinematic((ICustomEditorObject)_robotEditor, MainKinematic))
             {
@@ -298,6 +299,12 @@ namespace Zallevia.Robotics.MotionObject
                 _filteredToolKinematics
             );
             _filteredToolKinematics.RemoveAll(item => item.Count > maxHandAxis);
+
+            // The tool kinematic is taken only when it is one of the filtered ones.
+            KinematicsHelper.TryCreateKinematicsSelector((ICustomEditorObject)_robotEditor, true);
+            var toolKinematic = ((ICustomEditorObject)_robotEditor).GetToolKinematics(false);
+            ToolKinematic = _filteredToolKinematics.Any(item => toolKinematic?.FBName?.Contains(item.Name) ?? false) ? toolKinematic : null;
+            SetReducedAxisSpeedSettings(true);
         }
 
         /// <summary>

@@ -40,6 +40,12 @@ namespace Zallevia.Robotics.Robot
             LastStatements?.Clear();
             LastStatements?.AddRange(seq.Statements);
 
+            // recreate tree and valid variables every time we visit a sequence, so that all its
+            // declaration lists are kept. A new tree object is made rather than cleared, so a
+            // reference taken earlier keeps the old result.
+            ValidVariableNames.Clear();
+            ValidFTLVariables = new FtlTree();
+
             foreach (var current in seq.Statements)
             {
                 current.AcceptVisitor(this);
@@ -56,7 +62,7 @@ namespace Zallevia.Robotics.Robot
 
         public void visit(IExpressionStatement expstat)
         {
-            expstat.AcceptVisitor(this);
+            expstat.Expression.AcceptVisitor(this);
         }
 
         public void visit(IAssignmentExpression assign)
@@ -109,13 +115,6 @@ namespace Zallevia.Robotics.Robot
 
         private void AnalyzeDeclarationStatement(IVariableDeclarationListStatement varDeclListStatement)
         {
-            // recreate tree and valid variables every time we visit this statement
-            ValidVariableNames.Clear();
-
-            // A new tree object is made rather than cleared, so a reference taken earlier keeps
-            // the old result.
-            ValidFTLVariables = new FtlTree();
-
             foreach (var decl in varDeclListStatement.Declarations)
             {
                 if (decl.DeclaredType == null)
@@ -155,12 +154,13 @@ namespace Zallevia.Robotics.Robot
                     string end = first.UpperBorder.ToString();
 
                     // Bounds that are not integer literals, such as constants, fail to parse and
-                    // give an error, but validArray stays true, so the names are still checked.
+                    // give an error, but validArray stays true, so the names are still checked
+                    // (as the plain base type).
                     if (!int.TryParse(start, out lowerBound) || !int.TryParse(end, out upperBound))
                     {
                         string errorMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + Resources.Resources.Error_FTL_InvalidIdentifier + ": " + string.Format(Resources.Resources.Error_FTL_InvalidArrayBorders, decl.DeclaredType, start, end);
                         decl.AddError(errorMesg);
-
+                        lowerBound = upperBound = -1;
                     }
 
                 }

@@ -41,11 +41,11 @@ namespace Zallevia.Robotics.SingleAxis
         }
 
         /// <summary>
-        /// Returning false means this object is never offered under an existing parent object.
+        /// Only robot containers may hold a single axis.
         /// </summary>
         public bool AcceptsParentObject(IObject parentObject)
         {
-            return false;
+            return parentObject is IRobotContainerObject;
         }
 
         public IObject Create()

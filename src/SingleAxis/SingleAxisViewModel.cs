@@ -377,7 +377,7 @@ namespace Zallevia.Robotics.SingleAxis
             var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
             if (SingleAxisObject != null)
             {
-                _selectedAxisName = SingleAxisObject?.SingleAxisObjectName ?? ConveyorObject.DefaultName;
+                _selectedAxisName = SingleAxisObject?.SingleAxisObjectName ?? SingleAxis.SingleAxisObject.DefaultName;
 
                 _delayBreakRelease = SingleAxisObject?.DelayBreakRelease ?? "T#500MS";
                 _timeoutPowerOn = SingleAxisObject?.TimeoutPowerOn ?? "T#10S";

@@ -90,12 +90,14 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.HomingAccelerationTextBox, ((int)(resources.GetObject("HomingAccelerationTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingAccelerationTextBox, "HomingAccelerationTextBox");
             this.HomingAccelerationTextBox.Name = "HomingAccelerationTextBox";
+            this.HomingAccelerationTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingVelocityZeroTextBox
             // 
             this.ErrorProvider.SetIconPadding(this.HomingVelocityZeroTextBox, ((int)(resources.GetObject("HomingVelocityZeroTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingVelocityZeroTextBox, "HomingVelocityZeroTextBox");
             this.HomingVelocityZeroTextBox.Name = "HomingVelocityZeroTextBox";
+            this.HomingVelocityZeroTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingAccelerationLabel
             // 
@@ -107,6 +109,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.HomingVelocitySwitchTextBox, ((int)(resources.GetObject("HomingVelocitySwitchTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingVelocitySwitchTextBox, "HomingVelocitySwitchTextBox");
             this.HomingVelocitySwitchTextBox.Name = "HomingVelocitySwitchTextBox";
+            this.HomingVelocitySwitchTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingVelocityZeroLabel
             // 
@@ -118,6 +121,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.HomingOffsetTextBox, ((int)(resources.GetObject("HomingOffsetTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingOffsetTextBox, "HomingOffsetTextBox");
             this.HomingOffsetTextBox.Name = "HomingOffsetTextBox";
+            this.HomingOffsetTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingVelocitySwitchLabel
             // 
@@ -129,6 +133,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.HomingMethodTextBox, ((int)(resources.GetObject("HomingMethodTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingMethodTextBox, "HomingMethodTextBox");
             this.HomingMethodTextBox.Name = "HomingMethodTextBox";
+            this.HomingMethodTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingOffsetLabel
             // 
@@ -140,6 +145,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.HomingTimeoutTextBox, ((int)(resources.GetObject("HomingTimeoutTextBox.IconPadding"))));
             resources.ApplyResources(this.HomingTimeoutTextBox, "HomingTimeoutTextBox");
             this.HomingTimeoutTextBox.Name = "HomingTimeoutTextBox";
+            this.HomingTimeoutTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingMethodLabel
             // 
@@ -151,6 +157,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.ProgramStopFactorTextBox, ((int)(resources.GetObject("ProgramStopFactorTextBox.IconPadding"))));
             resources.ApplyResources(this.ProgramStopFactorTextBox, "ProgramStopFactorTextBox");
             this.ProgramStopFactorTextBox.Name = "ProgramStopFactorTextBox";
+            this.ProgramStopFactorTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // HomingTimeoutLabel
             // 
@@ -162,6 +169,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.TimeoutPowerOnTextBox, ((int)(resources.GetObject("TimeoutPowerOnTextBox.IconPadding"))));
             resources.ApplyResources(this.TimeoutPowerOnTextBox, "TimeoutPowerOnTextBox");
             this.TimeoutPowerOnTextBox.Name = "TimeoutPowerOnTextBox";
+            this.TimeoutPowerOnTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // ProgramStopFactorLabel
             // 
@@ -173,6 +181,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.DelayBreakReleaseTextBox, ((int)(resources.GetObject("DelayBreakReleaseTextBox.IconPadding"))));
             resources.ApplyResources(this.DelayBreakReleaseTextBox, "DelayBreakReleaseTextBox");
             this.DelayBreakReleaseTextBox.Name = "DelayBreakReleaseTextBox";
+            this.DelayBreakReleaseTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.Value_Validating);
             // 
             // TimeoutPowerOnLabel
             // 
@@ -184,6 +193,7 @@ namespace Zallevia.Robotics.SingleAxis
             this.ErrorProvider.SetIconPadding(this.AxisNameTextBox, ((int)(resources.GetObject("AxisNameTextBox.IconPadding"))));
             resources.ApplyResources(this.AxisNameTextBox, "AxisNameTextBox");
             this.AxisNameTextBox.Name = "AxisNameTextBox";
+            this.AxisNameTextBox.Validated += new System.EventHandler(this.NameValue_Validated);
             // 
             // DelayBreakReleaseLabel
             // 

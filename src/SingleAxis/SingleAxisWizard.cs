@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 using Zallevia.Robotics.Helper;
 
@@ -48,6 +49,27 @@ namespace Zallevia.Robotics.SingleAxis
         private void NameValue_Validated(object sender, System.EventArgs e)
         {
             CheckName();
+        }
+
+        /// <summary>
+        /// Reads a value box into its value; a number that does not parse (invariant culture) keeps
+        /// the last value and the focus.
+        /// </summary>
+        private void Value_Validating(object sender, CancelEventArgs e)
+        {
+            var box = (TextBox)sender;
+            bool isNumber = double.TryParse(box.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out double value);
+            if (box == DelayBreakReleaseTextBox) DelayBreakRelease = box.Text;
+            else if (box == TimeoutPowerOnTextBox) TimeoutPowerOn = box.Text;
+            else if (box == HomingTimeoutTextBox) HomingTimeout = box.Text;
+            else if (!isNumber || (box == HomingMethodTextBox && value != (int)value)) e.Cancel = true;
+            else if (box == ProgramStopFactorTextBox) ProgramStopFactor = value;
+            else if (box == HomingMethodTextBox) HomingMethod = (int)value;
+            else if (box == HomingOffsetTextBox) HomingOffset = value;
+            else if (box == HomingVelocitySwitchTextBox) HomingVelocitySwitch = value;
+            else if (box == HomingVelocityZeroTextBox) HomingVelocityZero = value;
+            else HomingAcceleration = value;
+            ErrorProvider.SetError(box, e.Cancel ? Resources.Resources.Error_ConveyorValue : "");
         }
 
         private void CheckName(CancelEventArgs e = null)

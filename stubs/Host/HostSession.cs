@@ -176,6 +176,8 @@ namespace CoDeSysHost
             var page = WizardPageOf(factory, parentGuid);
             if (factory.ObjectNameControl != null) factory.ObjectNameControl.Text = name;
             Leave(factory.ObjectNameControl);
+            // Mono finalizes a page at exit, when an error icon left on it can no longer be laid out.
+            if (page != null) GC.SuppressFinalize(page);
             foreach (var v in wizardValues ?? Enumerable.Empty<KeyValuePair<string, string>>())
             {
                 SetControl(page ?? throw new ArgumentException($"'{factory.Name}' has no wizard page."), v.Key, v.Value);

@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Zallevia.Robotics.FTLFileSystem;
 using Zallevia.Robotics.FTLSync.Interface;
+using Zallevia.Robotics.FTLSync.Repositories;
 using Zallevia.Robotics.FTLSync.Services;
 using Zallevia.Robotics.FTLSync.UI;
 using Zallevia.Robotics.FTLValidation;
 using Zallevia.Robotics.Helper;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
-using _3S.CoDeSys.Core.Components;
 
 namespace Zallevia.Robotics.FTLSync.Model
 {
@@ -22,12 +22,6 @@ namespace Zallevia.Robotics.FTLSync.Model
     /// </summary>
     public class FTLSyncDialogViewModel : ObservableBase, IDisposable
     {
-        /// <summary>
-        /// TypeGuids under which the local and the controller repository are registered.
-        /// </summary>
-        public const string LocalRepositoryGuid = "{5B0E7C1A-2F4D-4B7E-9C61-3A8D2E9F4B10}";
-        public const string RemoteRepositoryGuid = "{8C3D1F62-7A5B-4E09-B2D4-6F1E0A9C3D27}";
-
         private readonly int _projectHandle;
         private readonly Guid _codesysObjectGuid;
         private readonly CompareMode _compareMode;
@@ -60,13 +54,12 @@ namespace Zallevia.Robotics.FTLSync.Model
         }
 
         /// <summary>
-        /// The view model over the registered repositories and the two sync services.
+        /// The view model over the project's and the controller's repository and sync service.
         /// </summary>
         public static FTLSyncDialogViewModel Create(int projectHandle, Guid codesysObjectGuid, CompareMode compareMode)
         {
             return new FTLSyncDialogViewModel(projectHandle, codesysObjectGuid, compareMode,
-                ComponentManager.Singleton.TryCreateInstance<IFTLSyncFileRepository>(new Guid(LocalRepositoryGuid)),
-                ComponentManager.Singleton.TryCreateInstance<IFTLRemoteSyncFileRepository>(new Guid(RemoteRepositoryGuid)),
+                new FTLSyncFileRepository(), new FTLRemoteSyncFileRepository(),
                 new FTLSyncService(), new FTLRemoteSyncService());
         }
 

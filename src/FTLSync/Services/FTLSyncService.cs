@@ -286,13 +286,11 @@ namespace Zallevia.Robotics.FTLSync.Services
             IMetaObjectStub robotVariablesObject = CoDeSysHelper.GetFirstChildOfType<IRobotVariablesObject>(projectHandle, robotObjectHandle.ObjectGuid);
             if (robotVariablesObject == null)
             {
-                // A missing robot variables object is created as an FTLProjectVariablesObject,
-                // while an existing one is updated as RobotVariablesObject.
-                var projectVariablesObject = new FTLProjectVariablesObject()
+                var newRobotVariablesObject = new RobotVariablesObject()
                 {
-                    Variables = variables
+                    RobotVariables = variables
                 };
-                APEnvironment.ObjectMgr.AddObject(projectHandle, robotObjectHandle.ObjectGuid, Guid.NewGuid(), projectVariablesObject, FTLProjectVariablesObject.DefaultName, 0);
+                APEnvironment.ObjectMgr.AddObject(projectHandle, robotObjectHandle.ObjectGuid, Guid.NewGuid(), newRobotVariablesObject, RobotVariablesObject.DefaultName, 0);
             }
             else
             {

@@ -46,8 +46,6 @@ namespace Zallevia.Robotics.Robot.FtlGvl
       "VAR_GLOBAL\r\n" +
       "END_VAR";
 
-    private ITextVarDeclObject _interface;
-
     private LocalUniqueIdGenerator _localUniqueIdGenerator;
 
     private Guid _plcDeviceObjectGuid = Guid.Empty;
@@ -166,24 +164,6 @@ namespace Zallevia.Robotics.Robot.FtlGvl
     #endregion
 
     #region Global var list related (Interface property, Snippets)
-
-    [DefaultSerialization("Interface")]
-    [StorageVersion("1.2.0.0")]
-    [DefaultDuplication(DuplicationMethod.Deep)]
-    [StorageDefaultValue(null)]
-    public new ITextVarDeclObject Interface
-    {
-      get
-      {
-        return _interface;
-      }
-      set
-      {
-        _interface = value;
-        // The setter dereferences the value, so assigning null throws.
-        _interface.OwnerObject = this;
-      }
-    }
 
     [DefaultSerialization("FTLTypesGuid")]
     [StorageVersion("1.2.0.0")]
@@ -307,6 +287,8 @@ namespace Zallevia.Robotics.Robot.FtlGvl
       lm.AddGlobalVariableList(varInfoGlobVarlist);
 
       ValidFTLVariables = RobotVariableDeclarationVisitor?.ValidFTLVariables;
+      InvalidVariableNames = RobotVariableDeclarationVisitor?.LastStatements?.OfType<IVariableDeclarationListStatement>().SelectMany(s => s.Declarations)
+        .SelectMany(d => d.VariableNames).Select(n => n.ToString()).Except(RobotVariableDeclarationVisitor.ValidVariableNames).ToList();
 
       string errorString = "!!!'ERROR'!!!";
       // A statement is treated as invalid when its text contains the error marker. Each one

@@ -173,8 +173,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
         }
 
         /// <summary>
-        /// Replaces the tab control with a new, fill-docked instance. It is not added to Controls
-        /// here, so the new instance is not a child of this editor.
+        /// Replaces the tab control with a new, fill-docked instance and adds it to Controls.
         /// </summary>
         private void ReInitializeVerticalTabControl()
         {
@@ -182,6 +181,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             {
                 Dock = DockStyle.Fill
             };
+            Controls.Add(VerticalTabControl);
         }
 
         /// <summary>

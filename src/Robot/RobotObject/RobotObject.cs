@@ -155,10 +155,10 @@ namespace Zallevia.Robotics.Robot.RobotObject
 		}
 
 		/// <summary>
-		/// This constructor chains to the parameterless one through the implicit base() call only
-		/// if the base does that. It sets Id, which rejects 0, and zeroes the tool offsets.
+		/// This constructor chains to the parameterless one. It sets Id, which rejects 0, and
+		/// zeroes the tool offsets.
 		/// </summary>
-		public RobotObject(uint id)
+		public RobotObject(uint id) : this()
 		{
 			Id = id;
 

@@ -202,7 +202,9 @@ namespace _3S.CoDeSys.ObjectManager
         {
             GetEntry(nProjectHandle, objectGuid);
             Raise(ObjectModifying, this, new ObjectCancelEventArgs(nProjectHandle, objectGuid));
-            return new MetaObjectView(this, nProjectHandle, objectGuid, true);
+            var view = new MetaObjectView(this, nProjectHandle, objectGuid, true);
+            if (view.Object != null) view.Object.MetaObject = view;
+            return view;
         }
 
         public void SetObject(IMetaObject metaObject, bool bCommit) => SetObject(metaObject, bCommit, null);
@@ -361,7 +363,7 @@ namespace _3S.CoDeSys.ObjectManager
         private ObjectEntry Entry => _om.GetEntry(ProjectHandle, ObjectGuid);
         public Type ObjectType => IsRoot ? null : Entry.Object?.GetType();
         public bool IsFolder => !IsRoot && Entry.Object is IFolderObject;
-        public IPSNode ParentNode => IsRoot ? null : new PSNode(_om, ProjectHandle, Entry.ParentGuid);
+        public IPSNode ParentNode => IsRoot || Entry.ParentGuid == Guid.Empty ? null : new PSNode(_om, ProjectHandle, Entry.ParentGuid);
         public string GetName(bool bWithNamespace) => IsRoot ? "" : Entry.Name;
         private IEnumerable<Guid> ChildGuids => IsRoot ? _om.GetRootObjects(ProjectHandle) : Entry.Children.ToArray();
         public IPSNode[] GetNodes() => ChildGuids.Select(g => (IPSNode)new PSNode(_om, ProjectHandle, g)).ToArray();

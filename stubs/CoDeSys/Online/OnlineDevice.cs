@@ -195,6 +195,8 @@ namespace _3S.CoDeSys.Online
                 {
                     if (!overwrite && File.Exists(path)) throw new IOException("File exists: " + _deviceFile);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    // The file is the whole stream (the caller's progress counts its Length).
+                    if (_hostStream.CanSeek) _hostStream.Seek(0, SeekOrigin.Begin);
                     using (var target = File.Create(path)) Copy(_hostStream, target);
                 }
                 else

@@ -293,7 +293,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 // The display string is converted to a movement type and back to text before being
                 // compared with the stored limit.
                 string possibleOldRepositionMode = _repositionMode.ToMovementType().ToString();
-                bool repositionUndefined = possibleOldRepositionMode != Common.RepositionModeType.None.ToUserReadableString();
+                bool repositionUndefined = possibleOldRepositionMode != Common.RepositionModeType.None.ToString();
                 IRobotObject currentRobObj = this.Editor?.GetRobotObjectToRead();
                 if (repositionUndefined && currentRobObj != null)
                 {
@@ -306,7 +306,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                         {
                             // set back to view
                             _repositionMode = currentRobObj.Limits?.RepositionMode == Common.RepositionModeType.None.ToString() ? "" :
-                                currentRobObj.Limits?.RepositionMode == Common.RepositionModeType.PTP.ToString() ? Common.RepositionModeType.PTP.ToString() : Common.RepositionModeType.Linear.ToString();
+                                currentRobObj.Limits?.RepositionMode == Common.RepositionModeType.PTP.ToString() ? Common.RepositionModeType.PTP.ToUserReadableString() : Common.RepositionModeType.Linear.ToUserReadableString();
                         }
                         else
                         {
@@ -431,7 +431,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             {
                 string mainKinematicFbName = robot.MainKinematics.FBName;
                 if (!string.IsNullOrEmpty(robot.Limits?.RepositionMode.ToUserReadableString()) &&
-                    robot.Limits?.RepositionMode.ToUserReadableString() != Common.RepositionModeType.None.ToString())
+                    robot.Limits?.RepositionMode.ToUserReadableString() != Common.RepositionModeType.None.ToUserReadableString())
                 {
                     mode = robot.Limits.RepositionMode;
                 }
@@ -448,7 +448,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             else if (robot != null)
             {
                 if (!string.IsNullOrEmpty(robot.Limits?.RepositionMode.ToUserReadableString()) &&
-                    robot.Limits?.RepositionMode.ToUserReadableString() != Common.RepositionModeType.None.ToString())
+                    robot.Limits?.RepositionMode.ToUserReadableString() != Common.RepositionModeType.None.ToUserReadableString())
                 {
                     mode = robot.Limits.RepositionMode;
                 }

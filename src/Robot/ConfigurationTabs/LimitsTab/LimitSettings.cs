@@ -82,10 +82,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             // OrientationMode is pasted verbatim as an enum member name, so it must match a member
             // of SMC_ORIENTATION_MODE or the generated code will not compile on the PLC.
             strBuilder.AppendFormat(",\tOrientationMode := SM3_Robotics.SMC_ORIENTATION_MODE.{0}", OrientationMode);
-            // RepositionMode is stored as a user-readable string. Null, empty or the readable form
-            // of None omits the field entirely. Any other value that is not exactly the PTP name
-            // is written as repos_mode_lin, so an unknown string falls back to linear.
-            if (!string.IsNullOrEmpty(RepositionMode) && RepositionMode != Common.RepositionModeType.None.ToUserReadableString())
+            // RepositionMode is stored as the enum's invariant name. Null, empty or None omits the
+            // field entirely. Any other value that is not exactly the PTP name is written as
+            // repos_mode_lin, so an unknown string falls back to linear.
+            if (!string.IsNullOrEmpty(RepositionMode) && RepositionMode != Common.RepositionModeType.None.ToString())
             {
                 strBuilder.AppendFormat(",\tRepositionMode := FR_REPOS_MODE.repos_mode_{0}", RepositionMode == Common.RepositionModeType.PTP.ToString() ? "ptp" : "lin");
             }
@@ -190,7 +190,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
 
         /* Reposition mode  */
         [DefaultSerialization("RepositionMode"), StorageVersion("1.2.0.0"), StorageDefaultValue(""), DefaultDuplication(DuplicationMethod.Reference)]
-        public string RepositionMode { get; set; } = Common.RepositionModeType.None.ToUserReadableString();
+        public string RepositionMode { get; set; } = Common.RepositionModeType.None.ToString();
 
         /* Tool Settings */
         [DefaultSerialization("ToolSettings"), StorageVersion("1.2.0.0"), StorageDefaultValue(null), DefaultDuplication(DuplicationMethod.Reference)]

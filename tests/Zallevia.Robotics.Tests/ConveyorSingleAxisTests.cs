@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CoDeSysHost;
+using Xunit;
+using Zallevia.Robotics.Conveyor;
+using Zallevia.Robotics.SingleAxis;
+
+namespace Zallevia.Robotics.Tests
+{
+    /// <summary>Conveyors and single axes (issue 9) added, edited, renamed and removed through the host stand-in.</summary>
+    public class ConveyorSingleAxisTests
+    {
+        private static KeyValuePair<string, string>[] Values(params string[] pairs) =>
+            pairs.Select(p => p.Split('=')).Select(p => new KeyValuePair<string, string>(p[0], p[1])).ToArray();
+
+        private static Guid Container(HostSession session) => session.Add(session.ApplicationGuid, "Zallevia Robotics", "Robots");
+
+        /// <summary>The editor's SetObject raises EditorIsInitialized, whose panel builds the WPF view (absent under Mono): the object is set before.</summary>
+        private static T Editor<T>(HostSession session, Guid guid) where T : _3S.CoDeSys.Core.Views.IEditorView, new()
+        {
+            var editor = new T();
+            try { editor.Editor.SetObject(session.ProjectHandle, guid); } catch (Exception) { }
+            return editor;
+        }
+
+        [Fact]
+        public void AddedConveyorPutsItsWizardValuesInItsGvl()
+        {
+            using (var session = HostSession.Start())
+            {
+                var robots = Container(session);
+                var belt = session.Add(robots, "Conveyor", "Belt1", Values("ResolutionValue2=2.5", "DuplicationToleranceValue2=3", "DistanceKeepValue2=450"));
+                var text = session.Build();
+                Assert.Contains("// GVL Belt1_Conveyor_GVL", text);
+                Assert.Contains("Belt1 : FR_Conveyor := (\n\tResolution := 2.5, \n\tDuplicationTolerance := 3, \n\tDistanceKeepInWorkObjects := 450\n);".Replace("\n", Environment.NewLine), text);
+                Assert.True(((IConveyorObject)session.ObjectOf(belt)).EnableCheckbox);
+            }
+        }
+
+        [Fact]
+        public void UncheckedDistanceKeepIsKeptAndItsBoxIgnored()
+        {
+            using (var session = HostSession.Start())
+            {
+                var belt = session.Add(Container(session), "Conveyor", "Belt2", Values("DistanceKeepCheckBox=false", "DistanceKeepValue2=800"));
+                var conveyor = (IConveyorObject)session.ObjectOf(belt);
+                Assert.False(conveyor.EnableCheckbox);
+                Assert.Equal(600, conveyor.DistanceKeepInWorkObjects);
+                Assert.False(new ConveyorViewModel(Editor<ConveyorEditor>(session, belt)).IsDistanceKeepChecked);
+            }
+        }
+
+        [Theory]
+        [InlineData("1Belt", "ResolutionValue2=1")]
+        [InlineData("Belt", "ResolutionValue2=abc")]
+        public void ConveyorWizardRefusesAnInvalidNameOrValue(string name, string value)
+        {
+            using (var session = HostSession.Start())
+            {
+                var robots = Container(session);
+                Assert.Throws<ArgumentException>(() => session.Add(robots, "Conveyor", name, Values(value)));
+                Assert.DoesNotContain(session.Children(robots), g => session.ObjectOf(g) is IConveyorObject);
+            }
+        }
+
+        [Fact]
+        public void ConveyorViewModelEditsTheObjectUntilLoggedIn()
+        {
+            using (var session = HostSession.Start())
+            {
+                var belt = session.Add(Container(session), "Conveyor", "Belt1");
+                var vm = new ConveyorViewModel(Editor<ConveyorEditor>(session, belt));
+                Assert.True(vm.IsDistanceKeepChecked);
+                vm.ConveyorResolution = 4;
+                vm.IsDistanceKeepChecked = false;
+                Assert.Contains("\tResolution := 4, ", session.Build());
+                Assert.False(((IConveyorObject)session.ObjectOf(belt)).EnableCheckbox);
+
+                session.Login();
+                Assert.False(vm.IsModificationEnabled);
+                session.Logout();
+                Assert.True(vm.IsModificationEnabled);
+
+                // The panel's OnHandleDestroyed calls the internal PrepareDispose(projectHandle).
+                typeof(ConveyorViewModel).GetMethod("PrepareDispose", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(int) }, null)
+                    .Invoke(vm, new object[] { session.ProjectHandle });
+                session.Login();
+                Assert.True(vm.IsModificationEnabled);
+            }
+        }
+
+        [Fact]
+        public void AddedSingleAxisKeepsItsWizardValuesAndDeclaresNothingWithoutAxis()
+        {
+            using (var session = HostSession.Start())
+            {
+                var axis = session.Add(Container(session), "SingleAxis", "Axis1", Values("DelayBreakReleaseTextBox=T#300MS", "TimeoutPowerOnTextBox=T#5S",
+                    "ProgramStopFactorTextBox=55.5", "HomingTimeoutTextBox=T#30S", "HomingMethodTextBox=35", "HomingOffsetTextBox=1.5",
+                    "HomingVelocitySwitchTextBox=20", "HomingVelocityZeroTextBox=2", "HomingAccelerationTextBox=100"));
+                var o = (ISingleAxisObject)session.ObjectOf(axis);
+                Assert.Equal(new object[] { "Axis1", "T#300MS", "T#5S", 55.5, "T#30S", 35, 1.5, 20.0, 2.0, 100.0 },
+                    new object[] { o.SingleAxisObjectName, o.DelayBreakRelease, o.TimeoutPowerOn, o.ProgramStopFactor, o.HomingTimeout, o.HomingMethod, o.HomingOffset, o.HomingVelocitySwitch, o.HomingVelocityZero, o.HomingAcceleration });
+                var text = session.Build();
+                Assert.Contains("// GVL Axis1_SingleAxis_GVL", text);
+                Assert.DoesNotContain("FM_ZALLEVIA_AXIS_REF", text);
+            }
+        }
+
+        [Fact]
+        public void SingleAxisWizardRefusesAFractionalHomingMethod()
+        {
+            using (var session = HostSession.Start())
+            {
+                Assert.Throws<ArgumentException>(() => session.Add(Container(session), "SingleAxis", "Axis1", Values("HomingMethodTextBox=1.5")));
+            }
+        }
+
+        [Fact]
+        public void SingleAxisViewModelListsTheDrivesAndDeclaresTheSelectedAxis()
+        {
+            using (var session = HostSession.Start())
+            {
+                session.Add(session.DeviceGuid, "SoftMotion axis", "SM_Drive_Virtual");
+                var axis = session.Add(Container(session), "SingleAxis", "Axis1", Values("HomingMethodTextBox=17"));
+                var vm = new SingleAxisViewModel(Editor<SingleAxisEditor>(session, axis));
+                Assert.Equal(new[] { "SM_Drive_Virtual" }, vm.AxisReferenceItems);
+                Assert.Equal("Axis1", vm.SelectedAxisName);
+
+                session.Add(session.DeviceGuid, "SoftMotion axis", "SM_Drive_Second");
+                Assert.Equal(new[] { "SM_Drive_Virtual", "SM_Drive_Second" }, vm.AxisReferenceItems);
+
+                vm.SelectedAxisReference = "SM_Drive_Second";
+                vm.HomingOffset = 2.5;
+                var text = session.Build();
+                Assert.Contains("Axis1 : FM_AxisControl.FM_ZALLEVIA_AXIS_REF := (", text);
+                Assert.Contains("\tAxis := SM_Drive_Second, ", text);
+                Assert.Contains("\tdiHomingMethod := 17,", text);
+                Assert.Contains("\tlrHomingOffset := 2.5,", text);
+
+                session.Remove(session.Find("SM_Drive_Second"));
+                vm.RefreshAxisReferenceItemsCommand.Execute(null);
+                Assert.Equal(new[] { "SM_Drive_Virtual" }, vm.AxisReferenceItems);
+                Assert.Null(((ISingleAxisObject)session.ObjectOf(axis)).SelectedAxisReference);
+            }
+        }
+
+        [Fact]
+        public void RenamingRenamesTheVariableAndRemovingDropsTheLanguageModel()
+        {
+            using (var session = HostSession.Start())
+            {
+                var robots = Container(session);
+                var belt = session.Add(robots, "Conveyor", "Belt1");
+                var axis = session.Add(robots, "SingleAxis", "Axis1");
+                session.Rename(belt, "Belt9");
+                session.Rename(axis, "Axis9");
+                Assert.Contains("Belt9 : FR_Conveyor", session.Build());
+                Assert.Equal("Axis9", ((ISingleAxisObject)session.ObjectOf(axis)).SingleAxisObjectName);
+
+                session.Remove(belt);
+                session.Remove(axis);
+                var text = session.Build();
+                Assert.DoesNotContain("Belt9", text);
+                Assert.DoesNotContain("Axis9", text);
+            }
+        }
+    }
+}
