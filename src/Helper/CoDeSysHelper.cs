@@ -499,7 +499,7 @@ namespace Zallevia.Robotics.Helper
             // throws.
             if (!(APEnvironment.ObjectMgr.GetObjectToModify(projectHandle, objectGuid).Object is TObj objectToModify))
             {
-                throw new NullReferenceException(string.Format(Resources.Resources.Error_CouldNotModifyObject_Message, nameof(TObj), objectGuid));
+                throw new NullReferenceException(string.Format(Resources.Resources.Error_CouldNotModifyObject_Message, typeof(TObj).Name, objectGuid));
             }
 
 

@@ -142,6 +142,7 @@ namespace Zallevia.Robotics.Tests
                 vm.RefreshAxisReferenceItemsCommand.Execute(null);
                 Assert.Equal(new[] { "SM_Drive_Virtual" }, vm.AxisReferenceItems);
                 Assert.Null(((ISingleAxisObject)session.ObjectOf(axis)).SelectedAxisReference);
+                vm.Dispose();
             }
         }
 

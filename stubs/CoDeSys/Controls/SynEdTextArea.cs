@@ -6,6 +6,7 @@ namespace _3S.CoDeSys.Controls
     public class SynEdTextArea : RichTextBox
     {
         internal System.Func<Keys, bool> CommandKeyHandler;
+        internal System.Action FormatReset;
 
         public SynEdTextArea()
         {
@@ -16,6 +17,19 @@ namespace _3S.CoDeSys.Controls
             DetectUrls = false;
             ScrollBars = RichTextBoxScrollBars.Both;
             Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 9.75f);
+        }
+
+        // Mono re-formats all text with Font/ForeColor after raising HandleCreated (or on a colour change): colour it again.
+        protected override void OnHandleCreated(System.EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            FormatReset?.Invoke();
+        }
+
+        protected override void OnForeColorChanged(System.EventArgs e)
+        {
+            base.OnForeColorChanged(e);
+            FormatReset?.Invoke();
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)

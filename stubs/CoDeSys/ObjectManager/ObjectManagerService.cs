@@ -31,7 +31,9 @@ namespace _3S.CoDeSys.ObjectManager
         {
             _om = om; ProjectHandle = projectHandle; ObjectGuid = objectGuid; IsToModify = toModify;
         }
-        private ObjectEntry Entry => _om.GetEntry(ProjectHandle, ObjectGuid);
+        private ObjectEntry _entry;
+        /// <summary>A meta object read before its object was removed keeps showing it as it was.</summary>
+        private ObjectEntry Entry => _entry = _entry == null || _om.ExistsObject(ProjectHandle, ObjectGuid) ? _om.GetEntry(ProjectHandle, ObjectGuid) : _entry;
         public int ProjectHandle { get; }
         public Guid ObjectGuid { get; }
         public bool IsToModify { get; internal set; }

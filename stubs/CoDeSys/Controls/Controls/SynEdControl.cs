@@ -141,6 +141,7 @@ namespace _3S.CoDeSys.Controls.Controls
         {
             _area = new SynEdTextArea { Dock = DockStyle.Fill, Name = "TextArea" };
             _area.CommandKeyHandler = OnCommandKey;
+            _area.FormatReset = RecolorAll;
             _area.TextChanged += OnAreaTextChanged;
             _area.KeyPress += OnAreaKeyPress;
             _popup = new ListBox { Visible = false, Width = 260, Height = 140, IntegralHeight = false };
