@@ -27,6 +27,7 @@ namespace Zallevia.Robotics.Tests
             public readonly DialogAnswerer Dialogs = new DialogAnswerer();
             public readonly List<string> Answered = new List<string>();
             public readonly Guid Program;
+            public string LastBuild;
 
             /// <summary>Robot1 with its robot variables, FTLProject (variables, program Main) and the FTLGvl, all clean.</summary>
             public Fixture()
@@ -71,8 +72,8 @@ namespace Zallevia.Robotics.Tests
                 return dialog ?? "(no dialog)";
             }
 
-            /// <summary>The FTL category's messages as "object@line: text".</summary>
-            public List<string> Messages => S.MessageStorage.GetMessages(FTLValidationMessageCategory.Instance)
+            /// <summary>The FTL category's messages as "object@line: text", which the objects report with their warning lists on the next build.</summary>
+            public List<string> Messages => (LastBuild = S.Build()) == null ? null : S.MessageStorage.GetMessages(FTLValidationMessageCategory.Instance)
                 .Select(m => S.NameOf(m.ObjectGuid) + "@" + m.Position + ": " + m.Text).ToList();
 
             public void Dispose()
@@ -108,8 +109,8 @@ namespace Zallevia.Robotics.Tests
                 AssertMessage(messages, "Main@-2:", "unknown type 'FOO'");
                 AssertMessage(messages, "Main@3:", "unknown identifier 'b'");
                 AssertMessage(messages, "Main@2:", "IF is not closed by END_IF");
-                var models = f.S.LanguageModelManager.ListLanguageModels(f.S.ProjectHandle);
-                Assert.Contains("GVL Main_WARNING_GVL", models);
+                Assert.Contains("GVL Main_WARNING_GVL", f.LastBuild);
+                Assert.DoesNotContain("_WARNING_GVL", f.S.Build().Replace("FTLGvl_WARNING_GVL", ""));
             }
         }
 

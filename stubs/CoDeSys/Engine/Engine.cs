@@ -31,14 +31,12 @@ namespace _3S.CoDeSys.Engine
 
         public void OnAllSystemInstancesAvailable() { }
 
-        /// <summary>Puts the object's language model again (through the language model manager) when the object provides one.</summary>
+        /// <summary>
+        /// Marks the object's language model as out of date. It is not put at once: the next build asks every object
+        /// of the project that provides a language model for it, this one included.
+        /// </summary>
         public void UpdateLanguageModel(int nProjectHandle, Guid objectGuid)
         {
-            var om = ComponentManager.Singleton.InstanceFactory.TryGetSystemInstance<IObjectManager>();
-            if (om == null || !om.ExistsObject(nProjectHandle, objectGuid)) return;
-            var provider = om.GetObjectToRead(nProjectHandle, objectGuid).Object as ILanguageModelProvider;
-            if (provider == null) return;
-            ComponentManager.Singleton.InstanceFactory.TryGetSystemInstance<ILanguageModelManager>()?.PutLanguageModel(provider, false);
         }
 
         public IProgressCallback StartLengthyOperation()
