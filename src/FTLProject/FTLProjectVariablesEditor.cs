@@ -131,9 +131,9 @@ namespace Zallevia.Robotics.FTLProject
 
         public Control[] Panes => new Control[0];
 
-        public string Caption => FTLProjectVariablesObject.DefaultName;
+        public virtual string Caption => FTLProjectVariablesObject.DefaultName;
 
-        public string Description => FTLProjectVariablesObject.DefaultName;
+        public virtual string Description => FTLProjectVariablesObject.DefaultName;
 
         public Icon SmallIcon => Resources.Resources.ftl_variables;
 
@@ -191,9 +191,8 @@ namespace Zallevia.Robotics.FTLProject
                 // The flag is cleared in the finally block, so a failed read cannot leave
                 // write-back switched off.
                 _programmaticChange = true;
-                var projectVariablesObject = GetObjectToRead()?.Object as IFTLProjectVariablesObject;
                 // A missing object or one of another type shows an empty pane.
-                ProjectVariablesEditor.Text = projectVariablesObject != null ? projectVariablesObject.Variables : "";
+                ProjectVariablesEditor.Text = ReadVariables(GetObjectToRead()?.Object) ?? "";
             }
             finally
             {
@@ -224,7 +223,7 @@ namespace Zallevia.Robotics.FTLProject
             FTLHelper.SetSyntaxStyles(ProjectVariablesEditor.Properties);
         }
 
-        private IFTLProjectVariablesObject GetFTLProjectVariablesToModifyByEditor()
+        private IObject GetFTLProjectVariablesToModifyByEditor()
         {
             // The text was set by UpdateTextBox, so there is no user edit to store.
             if (_programmaticChange)
@@ -239,8 +238,7 @@ namespace Zallevia.Robotics.FTLProject
                 return null;
             }
 
-            var projectVariables = metaObjectToModify.Object as IFTLProjectVariablesObject;
-            return projectVariables; // Can be null
+            return metaObjectToModify.Object; // Can be null
         }
 
         private void UpdateVariables()
@@ -249,7 +247,17 @@ namespace Zallevia.Robotics.FTLProject
             if (variables == null)
                 return;
 
-            variables.Variables = ProjectVariablesEditor.Text;
+            WriteVariables(variables, ProjectVariablesEditor.Text);
+        }
+
+        /// <summary>The variables text of the edited object; null for an object of another type.</summary>
+        protected virtual string ReadVariables(IObject variables) => (variables as IFTLProjectVariablesObject)?.Variables;
+
+        /// <summary>Stores the text in the edited object; an object of another type is left as it is.</summary>
+        protected virtual void WriteVariables(IObject variables, string text)
+        {
+            if (variables is IFTLProjectVariablesObject projectVariables)
+                projectVariables.Variables = text;
         }
 
         public override bool Equals(object obj)

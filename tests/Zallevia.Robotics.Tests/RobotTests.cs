@@ -201,8 +201,8 @@ namespace Zallevia.Robotics.Tests
                 s.ObjectManager.SetObject(meta, true, null);
 
                 var editor = s.Open(variables);
-                Assert.Equal("a : BOOL", editor.View.Control.Controls.Find("VariablesEditor", true).Single().Text);
-                HostSession.SetControl(editor.View.Control, "VariablesEditor", "speed : REAL");
+                Assert.Equal("a : BOOL", editor.View.Control.Controls.Find("ProjectVariablesEditor", true).Single().Text);
+                HostSession.SetControl(editor.View.Control, "ProjectVariablesEditor", "speed : REAL");
                 s.Close(editor);
                 Assert.Equal("speed : REAL", ((IRobotVariablesObject)s.ObjectOf(variables)).RobotVariables);
             }
