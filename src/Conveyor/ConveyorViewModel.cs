@@ -188,17 +188,5 @@ namespace Zallevia.Robotics.Conveyor
         {
             PrepareDispose();
         }
-
-        private void OnDeviceOnlineStateChange(object sender, OnlineEventArgs unused)
-        {
-            var onlineDevice = sender as IOnlineDevice;
-            if (onlineDevice != null)
-            {
-                // Editing is allowed only while the device is disconnected.
-                IsModificationEnabled = !onlineDevice.IsConnected;
-            }
-
-            ReloadControlVisibility();
-        }
     }
 }
