@@ -158,10 +158,6 @@ namespace Zallevia.Robotics.Conveyor
         /// <inheritdoc />
         public ConveyorViewModel(ConveyorEditor editor) : base(editor)
         {
-            // The editor is also stored in a static, so the last constructed view model sets it
-            // for every tab.
-            this.ConveyorEditor = editor;
-
             // Runs through the property setters, which write back only values that differ from the
             // stored ones.
             GetConveyorParametersFromWizard();

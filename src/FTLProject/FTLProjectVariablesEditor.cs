@@ -250,10 +250,14 @@ namespace Zallevia.Robotics.FTLProject
             WriteVariables(variables, ProjectVariablesEditor.Text);
         }
 
-        /// <summary>The variables text of the edited object; null for an object of another type.</summary>
+        /// <summary>
+        /// The variables text of the edited object; null for an object of another type.
+        /// </summary>
         protected virtual string ReadVariables(IObject variables) => (variables as IFTLProjectVariablesObject)?.Variables;
 
-        /// <summary>Stores the text in the edited object; an object of another type is left as it is.</summary>
+        /// <summary>
+        /// Stores the text in the edited object; an object of another type is left as it is.
+        /// </summary>
         protected virtual void WriteVariables(IObject variables, string text)
         {
             if (variables is IFTLProjectVariablesObject projectVariables)

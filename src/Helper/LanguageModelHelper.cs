@@ -17,7 +17,7 @@ namespace Zallevia.Robotics.Helper
         /// newly added language model, else in the primary project.
         /// </summary>
         /// <param name="e">Language model event arguments of the newly added language model, or null.</param>
-        /// <returns>Names of all objects of the primary project whose name starts with SM_Drive.</returns>
+        /// <returns>Names of all objects of that project whose name starts with SM_Drive.</returns>
         public static IEnumerable<string> GetAllAxisReferenceNames(AddLanguageModelEventArgs e)
         {
             int projectHandle = e?.ProjectHandle ?? APEnvironment.Engine.Projects.PrimaryProject.Handle;

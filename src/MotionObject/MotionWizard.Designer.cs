@@ -91,7 +91,6 @@ namespace Zallevia.Robotics.MotionObject
             this.ErrorProvider.SetIconPadding(this.RobotNameTextBox, ((int)(resources.GetObject("RobotNameTextBox.IconPadding"))));
             this.RobotNameTextBox.Name = "RobotNameTextBox";
             this.RobotNameTextBox.Validating += this.MotionNameTextBox_Validating_1;
-            this.RobotNameTextBox.Validating += this.MotionNameTextBox_Validating;
             this.RobotNameTextBox.Validated += this.MotionNameTextBox_Validated;
             // 
             // MotionNameLabel
