@@ -368,12 +368,12 @@ namespace Zallevia.Robotics.Conveyor
         }
 
         /// <summary>
-        /// Parses with the invariant culture, so "1.5" is accepted and "1,5" reads as 15 through
-        /// NumberStyles.Number's thousands separator.
+        /// Parses with the invariant culture and no thousands separator, so "1.5" is accepted and
+        /// "1,5" is refused.
         /// </summary>
         private double? CheckValue(System.Windows.Forms.TextBox textBox, CancelEventArgs e)
         {
-            NumberStyles style = NumberStyles.Number;
+            NumberStyles style = NumberStyles.Float;
 
             // Null text fails TryParse and falls to the error path, where textBox.Text is read
             // again.

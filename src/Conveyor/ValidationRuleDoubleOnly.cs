@@ -12,7 +12,7 @@ namespace Zallevia.Robotics.Conveyor
     {
         /// <summary>
         /// NumberStyles.Float allows sign, exponent and surrounding white space but no thousands
-        /// separator, unlike the wizard's NumberStyles.Number.
+        /// separator, as the wizard does.
         /// </summary>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {

@@ -7,7 +7,7 @@ namespace Zallevia.Robotics.SingleAxis
     using System.Text;
 
     using _3S.CoDeSys.Core;
-using _3S.CoDeSys.Core.Components;
+    using _3S.CoDeSys.Core.Components;
     using _3S.CoDeSys.Core.LanguageModel;
     using _3S.CoDeSys.Core.Objects;
 

@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Zallevia.Robotics.Helper;
+using Zallevia.Robotics.ValidationRules;
 
 namespace Zallevia.Robotics.SingleAxis
 {
@@ -14,7 +16,8 @@ namespace Zallevia.Robotics.SingleAxis
         public string SingleAxisObjectName { get; set; } = "SingleAxis";
 
         /// <summary>
-        /// Time values are kept as text in the "T#500MS" form and are never parsed here.
+        /// Time values are kept as text in the "T#500MS" form, checked against the CODESYS time
+        /// pattern but never parsed here.
         /// </summary>
         public string DelayBreakRelease = "T#500MS";
         public string TimeoutPowerOn = "T#10S";
@@ -52,30 +55,63 @@ namespace Zallevia.Robotics.SingleAxis
         }
 
         /// <summary>
-        /// Reads a value box into its value; a number that does not parse (invariant culture) keeps
-        /// the last value and the focus.
+        /// Reads a value box into its value; a time that does not match the CODESYS time pattern or
+        /// a number that does not parse (invariant culture) keeps the last value and the focus.
         /// </summary>
         private void Value_Validating(object sender, CancelEventArgs e)
         {
             var box = (TextBox)sender;
             bool isNumber = double.TryParse(box.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out double value);
-            if (box == DelayBreakReleaseTextBox) DelayBreakRelease = box.Text;
-            else if (box == TimeoutPowerOnTextBox) TimeoutPowerOn = box.Text;
-            else if (box == HomingTimeoutTextBox) HomingTimeout = box.Text;
-            else if (!isNumber || (box == HomingMethodTextBox && value != (int)value)) e.Cancel = true;
-            else if (box == ProgramStopFactorTextBox) ProgramStopFactor = value;
-            else if (box == HomingMethodTextBox) HomingMethod = (int)value;
-            else if (box == HomingOffsetTextBox) HomingOffset = value;
-            else if (box == HomingVelocitySwitchTextBox) HomingVelocitySwitch = value;
-            else if (box == HomingVelocityZeroTextBox) HomingVelocityZero = value;
-            else HomingAcceleration = value;
-            ErrorProvider.SetError(box, e.Cancel ? Resources.Resources.Error_ConveyorValue : "");
+            bool isTime = box == DelayBreakReleaseTextBox || box == TimeoutPowerOnTextBox || box == HomingTimeoutTextBox;
+            if (isTime && !Regex.IsMatch(box.Text, ValidationRuleIsCodesysTime.CODESYS_TIME_REGEX))
+            {
+                e.Cancel = true;
+            }
+            else if (box == DelayBreakReleaseTextBox)
+            {
+                DelayBreakRelease = box.Text;
+            }
+            else if (box == TimeoutPowerOnTextBox)
+            {
+                TimeoutPowerOn = box.Text;
+            }
+            else if (box == HomingTimeoutTextBox)
+            {
+                HomingTimeout = box.Text;
+            }
+            else if (!isNumber || (box == HomingMethodTextBox && value != (int)value))
+            {
+                e.Cancel = true;
+            }
+            else if (box == ProgramStopFactorTextBox)
+            {
+                ProgramStopFactor = value;
+            }
+            else if (box == HomingMethodTextBox)
+            {
+                HomingMethod = (int)value;
+            }
+            else if (box == HomingOffsetTextBox)
+            {
+                HomingOffset = value;
+            }
+            else if (box == HomingVelocitySwitchTextBox)
+            {
+                HomingVelocitySwitch = value;
+            }
+            else if (box == HomingVelocityZeroTextBox)
+            {
+                HomingVelocityZero = value;
+            }
+            else
+            {
+                HomingAcceleration = value;
+            }
+            ErrorProvider.SetError(box, !e.Cancel ? "" : isTime ? Resources.Resources.ValidationResult_InvalidTime_Message : Resources.Resources.Error_ConveyorValue);
         }
 
         private void CheckName(CancelEventArgs e = null)
         {
-            // On failure the error icon is set, but it is not cleared again here when a later
-            // entry is valid.
             if (!Common.IsValidName(AxisNameTextBox?.Text, out var error))
             {
                 ErrorProvider.SetError(AxisNameTextBox, Resources.Resources.Error_SingleAxisName + " " + error);
@@ -84,6 +120,7 @@ namespace Zallevia.Robotics.SingleAxis
             {
                 // Assigned only on success, so SingleAxisObjectName never takes an invalid name.
                 SingleAxisObjectName = AxisNameTextBox.Text;
+                ErrorProvider.SetError(AxisNameTextBox, "");
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Zallevia.Robotics.ValidationRules
             ValidationResult result = ValidationResult.ValidResult;
             // Parsing uses the invariant culture whatever culture is passed, so "1.5" is accepted
             // and "1,5" is not.
-            if (double.TryParse(value as string, System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture, out double parsedValue) == false)
+            if (double.TryParse(value as string, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out double parsedValue) == false)
             {
                 // parsedValue is always 0 here, because TryParse sets its output to 0 when it
                 // fails.

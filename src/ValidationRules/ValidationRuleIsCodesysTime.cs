@@ -23,7 +23,7 @@ namespace Zallevia.Robotics.ValidationRules
         /// The time must have at least one of the format codes following T# for example, t#5ms
         ///	Composite time values are allowed. For example, T#1m2s
         /// </summary>
-        public const string CODESYS_TIME_REGEX = @"^(T#|t#)([0-9]+(D|d))?([0-9]+(H|h))?([0-9]+(M|m))?([0-9]+(S|s))?([0-9]+(MS|ms|Ms|mS))?$";
+        public const string CODESYS_TIME_REGEX = @"^(T#|t#)(?=[0-9])([0-9]+(D|d))?([0-9]+(H|h))?([0-9]+(M|m))?([0-9]+(S|s))?([0-9]+(MS|ms|Ms|mS))?$";
 
         /// <summary>
         /// Performs validation checks on a value.

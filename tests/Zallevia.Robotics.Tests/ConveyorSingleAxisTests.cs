@@ -8,7 +8,7 @@ using Zallevia.Robotics.SingleAxis;
 
 namespace Zallevia.Robotics.Tests
 {
-    /// <summary>Conveyors and single axes (issue 9) added, edited, renamed and removed through the host stand-in.</summary>
+    /// <summary>Conveyors and single axes added through their wizards, edited, renamed and removed through the host stand-in.</summary>
     public class ConveyorSingleAxisTests
     {
         private static KeyValuePair<string, string>[] Values(params string[] pairs) =>
@@ -54,6 +54,7 @@ namespace Zallevia.Robotics.Tests
         [Theory]
         [InlineData("1Belt", "ResolutionValue2=1")]
         [InlineData("Belt", "ResolutionValue2=abc")]
+        [InlineData("Belt", "ResolutionValue2=1,5")]
         public void ConveyorWizardRefusesAnInvalidNameOrValue(string name, string value)
         {
             using (var session = HostSession.Start())
@@ -107,12 +108,14 @@ namespace Zallevia.Robotics.Tests
             }
         }
 
-        [Fact]
-        public void SingleAxisWizardRefusesAFractionalHomingMethod()
+        [Theory]
+        [InlineData("HomingMethodTextBox=1.5")]
+        [InlineData("DelayBreakReleaseTextBox=abc")]
+        public void SingleAxisWizardRefusesAFractionalHomingMethodOrABadTime(string value)
         {
             using (var session = HostSession.Start())
             {
-                Assert.Throws<ArgumentException>(() => session.Add(Container(session), "SingleAxis", "Axis1", Values("HomingMethodTextBox=1.5")));
+                Assert.Throws<ArgumentException>(() => session.Add(Container(session), "SingleAxis", "Axis1", Values(value)));
             }
         }
 

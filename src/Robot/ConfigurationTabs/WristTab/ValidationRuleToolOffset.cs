@@ -18,9 +18,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
             var result = ValidationResult.ValidResult;
 
             var stringValue = value as string;
-            var style = NumberStyles.Number;
-            // Invariant culture with NumberStyles.Number means "1,000.5" parses as 1000.5, while
-            // "1,5" parses as 15, since the comma is read as a group separator.
+            var style = NumberStyles.Float;
+            // Invariant culture with NumberStyles.Float allows no group separator, so "1,5" and
+            // "1,000.5" are refused.
             var parsedValue = double.TryParse(stringValue ?? "", style, CultureInfo.InvariantCulture, out double valueDecimal);
 
             // Value is cast directly to string here, so a value of another type throws instead of
