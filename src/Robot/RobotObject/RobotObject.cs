@@ -102,8 +102,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
 			// Implicit code for AxisGroup objects are off by default. We need them, so we switch them on here.
 			_axisObjectLmCreation?.EnableAxisGroupImplicitCodeCreation();
 
-			// Each instance subscribes to global managers. Dispose detaches the load and removal
-			// handlers but never BeforeCompile.
+			// Each instance subscribes to global managers; Dispose detaches them.
 			APEnvironment.LanguageModelMgr.BeforeCompile += LanguageModelMgrOnBeforeCompile;
 
 			Main.ProjectLoadFinished += OnProjectLoadFinished;
@@ -357,10 +356,10 @@ namespace Zallevia.Robotics.Robot.RobotObject
 					}
 
 					APEnvironment.LanguageModelMgr.PutLanguageModel(this, false);
-				}
 
-				// Implicit code creation
-				_axisObjectLmCreation?.CreateImplicitCalls(this);
+					// Implicit code creation
+					_axisObjectLmCreation?.CreateImplicitCalls(this);
+				}
 			}
 			catch (InvalidProjectHandleException)
 			{
@@ -443,6 +442,11 @@ namespace Zallevia.Robotics.Robot.RobotObject
         public void Dispose()
         {
             Main.ProjectLoadFinished -= OnProjectLoadFinished;
+
+            if (APEnvironment.LanguageModelMgr != null)
+            {
+                APEnvironment.LanguageModelMgr.BeforeCompile -= LanguageModelMgrOnBeforeCompile;
+            }
 
             if (APEnvironment.ObjectMgr != null)
             {
