@@ -74,9 +74,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
         /// <param name="commit">Should the coordinate system be commited</param>
         public void Save(bool commit)
         {
-            // Throws if called before the editor has finished initializing, since the view model
-            // is still null then.
-            KinematicTabItemViewModel.MainKinematicsConfigurator?.Save(commit);
+            // Does nothing before the editor has finished initializing, since the view model is
+            // still null then.
+            KinematicTabItemViewModel?.MainKinematicsConfigurator?.Save(commit);
         }
 
         /// <summary>
