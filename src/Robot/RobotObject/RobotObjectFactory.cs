@@ -252,9 +252,9 @@ namespace Zallevia.Robotics.Robot.RobotObject
                     taskObject.TaskGroup = SM_PLANNING_TASK_GROUP;
                 }
 
-                // The task group list is replaced, so any group other than "IEC-Tasks" and the new
-                // planning group is dropped from the configuration.
-                taskConfigObjectToModify.SetTaskGroups(new[] { ieTaskGroup, planningTaskGroup });
+                // The existing groups are kept; the planning group is added when it is missing.
+                if (taskConfigObjectToModify.GetTaskGroup(SM_PLANNING_TASK_GROUP) == null)
+                    taskConfigObjectToModify.SetTaskGroups(taskConfigObjectToModify.TaskGroups.Concat(new[] { planningTaskGroup }).ToArray());
 
                 return taskConfigObjectToModify?.MetaObject;
             });
