@@ -175,8 +175,8 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
                 // set robot constellation settings
                 var linkedRobotObject = robotObjectHandle.LinkedRobotObject;
 
-                // Limits are copied whole first, then only RepositionMode is overwritten, derived
-                // from the main kinematics function block name.
+                // Limits are copied whole; an unset RepositionMode is then derived from the main
+                // kinematics function block name.
                 CoDeSysHelper.ModifyObject<IRobotObject>(projectHandle, createdRobotGuid, robotObjectToModify =>
                 {
                     robotObjectToModify.MainKinematics = linkedRobotObject.MainKinematics;
@@ -185,7 +185,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
                     robotObjectToModify.BaseSettings = linkedRobotObject.BaseSettings;
                     robotObjectToModify.ToolSettings = linkedRobotObject.ToolSettings;
 
-                    if (linkedRobotObject.MainKinematics?.FBName != null)
+                    if (linkedRobotObject.MainKinematics?.FBName != null && robotObjectToModify.Limits?.RepositionMode == Common.RepositionModeType.None.ToString())
                     {
                         // Stays empty when the block name is neither a default-linear kinematic
                         // nor starts with the Zallevia identifier.
