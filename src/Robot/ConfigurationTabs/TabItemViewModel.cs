@@ -111,7 +111,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
                 onlineDevice.AfterDeviceLogin += OnDeviceOnlineStateChange;
                 onlineDevice.AfterDeviceLogout += OnDeviceOnlineStateChange;
             }
-            // This subscription is removed only in Dispose, not in PrepareDispose.
+            // This subscription is removed in PrepareDispose and in Dispose.
             APEnvironment.LanguageModelMgr.BeforeCompile += LanguageModelMgrOnBeforeCompile;
         }
 
@@ -140,8 +140,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
         /// </summary>
         protected internal void PrepareDispose()
         {
-            // Clearing the errors before the next compile drops the error list from the generated
-            // language model.
+            // Clearing the errors and putting the model once more, below, drops the error list
+            // from the language model, since no later compile asks this view model.
             ErrorMessages?.Clear();
             var onlineDevice = CoDeSysHelper.GetOnlineDevice(_projectHandle);
             if (onlineDevice != null)
@@ -149,6 +149,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
                 onlineDevice.AfterDeviceLogin -= OnDeviceOnlineStateChange;
                 onlineDevice.AfterDeviceLogout -= OnDeviceOnlineStateChange;
             }
+
+            if (APEnvironment.LanguageModelMgr != null)
+            {
+                APEnvironment.LanguageModelMgr.BeforeCompile -= LanguageModelMgrOnBeforeCompile;
+            }
+            LanguageModelMgrOnBeforeCompile(this, null);
         }
 
         /// <summary>
