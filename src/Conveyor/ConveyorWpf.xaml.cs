@@ -61,10 +61,10 @@ namespace Zallevia.Robotics.Conveyor
 
                 // The wheel handler is attached to the new panel, which is created on every change
                 // of the property.
-                windowsFormsHost.Child.MouseWheel += ChildOnMouseWheel;
+                windowsFormsHost.Child.MouseWheel += conveyorWpf.ChildOnMouseWheel;
                 // The scroll viewer is looked up once here, at assignment time, so a host that is
                 // not yet in the visual tree finds none.
-                _scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormsHost);
+                conveyorWpf._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormsHost);
             }
             catch (Win32Exception)
             {
@@ -72,11 +72,10 @@ namespace Zallevia.Robotics.Conveyor
         }
 
         /// <summary>
-        /// Static and shared by all instances: the most recently assigned conveyor decides which
-        /// viewer scrolls.
+        /// The scroll viewer above this view's host.
         /// </summary>
-        private static ScrollViewer _scrollViewer;
-        private static void ChildOnMouseWheel(object sender, MouseEventArgs e)
+        private ScrollViewer _scrollViewer;
+        private void ChildOnMouseWheel(object sender, MouseEventArgs e)
         {
             // WinForms swallows wheel input, so it is forwarded by hand; one notch (Delta 120)
             // scrolls up by 120 units.

@@ -15,9 +15,9 @@ namespace Zallevia.Robotics.SingleAxis
 			typeof(ISingleAxisObject), typeof(SingleAxisWpf), new PropertyMetadata(null,SingleAxisChanged));
 
 		/// <summary>
-		/// Static, so every instance shares one scroll viewer and the last axis assigned wins.
+		/// The scroll viewer above this view's host.
 		/// </summary>
-		private static ScrollViewer _scrollViewer;
+		private ScrollViewer _scrollViewer;
 
 		public ISingleAxisObject SingleAxis
 		{
@@ -48,10 +48,10 @@ namespace Zallevia.Robotics.SingleAxis
 						Controls = {(System.Windows.Forms.UserControl) dependencyPropertyChangedEventArgs.NewValue}
 					};
 
-					settings.SingleAxisWindowsFormsHost.Child.MouseWheel += ChildOnMouseWheel;
+					settings.SingleAxisWindowsFormsHost.Child.MouseWheel += settings.ChildOnMouseWheel;
 
 					// May find no ScrollViewer, leaving the field null so wheel events do nothing.
-					_scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(settings.SingleAxisWindowsFormsHost);
+					settings._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(settings.SingleAxisWindowsFormsHost);
 				}
 				catch(System.ComponentModel.Win32Exception)
 				{
@@ -62,7 +62,7 @@ namespace Zallevia.Robotics.SingleAxis
 			}
 		}
 
-		private static void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			// Subtracting Delta makes the content move up when the wheel turns away from the user,
 			// e.g. Delta 120 at offset 300 gives offset 180.

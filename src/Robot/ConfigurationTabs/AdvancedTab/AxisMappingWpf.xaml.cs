@@ -20,10 +20,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 new PropertyMetadata(null, AxisMappingChanged));
 
         /// <summary>
-        /// Static, so all instances share the last found scroll viewer; the wheel handler scrolls
-        /// whichever host was assigned most recently.
+        /// The scroll viewer above this view's host.
         /// </summary>
-        private static ScrollViewer _scrollViewer;
+        private ScrollViewer _scrollViewer;
 
         public I3SControl AxisMapping
         {
@@ -33,7 +32,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
         private static void AxisMappingChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var windowsFormHost = (dependencyObject as AxisMappingWpf)?.AxisMappingWindowsFormsHost;
+            var view = dependencyObject as AxisMappingWpf;
+            var windowsFormHost = view?.AxisMappingWindowsFormsHost;
             if (windowsFormHost == null)
             {
                 return;
@@ -53,18 +53,18 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 windowsFormHost.Child = new System.Windows.Forms.Panel() { Dock = DockStyle.Fill, Controls = { (System.Windows.Forms.UserControl)dependencyPropertyChangedEventArgs.NewValue } };
                 // Wheel events over the Forms child do not reach WPF, so they are forwarded to the
                 // enclosing scroll viewer.
-                windowsFormHost.Child.MouseWheel += ChildOnMouseWheel;
-                _scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormHost);
+                windowsFormHost.Child.MouseWheel += view.ChildOnMouseWheel;
+                view._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormHost);
             }
             // Exception can be thrown and the MouseWheel event needs to be unsubscribed because of:
             // https://stackoverflow.com/questions/28317137/win32exception-modifyworldtransform-failed-with-error-487
             catch (Win32Exception)
             {
-                windowsFormHost.Child.MouseWheel -= ChildOnMouseWheel;
+                windowsFormHost.Child.MouseWheel -= view.ChildOnMouseWheel;
             }
         }
 
-        private static void ChildOnMouseWheel(object sender, MouseEventArgs e)
+        private void ChildOnMouseWheel(object sender, MouseEventArgs e)
         {
             // Wheel delta is subtracted: a delta of 120 (one notch up) moves the offset 120 units
             // toward the top.

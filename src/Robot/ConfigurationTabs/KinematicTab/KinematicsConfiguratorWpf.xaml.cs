@@ -15,10 +15,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
     public partial class KinematicsConfiguratorWpf : UserControl
     {
         /// <summary>
-        /// Static, so the scroll viewer belongs to the most recently attached configurator among
-        /// all instances.
+        /// The scroll viewer above this view's host.
         /// </summary>
-        private static ScrollViewer _scrollViewer;
+        private ScrollViewer _scrollViewer;
         public static readonly DependencyProperty KinematicsConfiguratorProperty = DependencyProperty.Register(
             "KinematicsConfigurator", typeof(_3S.CoDeSys.AxisGroupEditor.IKinematicsConfigurator),
             typeof(KinematicsConfiguratorWpf), new PropertyMetadata(null, KinematicsConfiguratorChanged));
@@ -41,8 +40,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
                                                           DependencyPropertyChangedEventArgs
                                                               dependencyPropertyChangedEventArgs)
         {
-            var windowsFormsHost =
-                (dependencyObject as KinematicsConfiguratorWpf)?.KinematicsConfiguratorWindowsFormsHost;
+            var view = dependencyObject as KinematicsConfiguratorWpf;
+            var windowsFormsHost = view?.KinematicsConfiguratorWindowsFormsHost;
             if (windowsFormsHost == null)
                 return;
 
@@ -66,13 +65,13 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
                                      };
              // The hosted Windows Forms control swallows wheel input, so the delta is passed on to
              // the surrounding WPF scroll viewer by hand.
-             windowsFormsHost.Child.MouseWheel += ChildOnMouseWheel;
+             windowsFormsHost.Child.MouseWheel += view.ChildOnMouseWheel;
             // Looked up once at attach time; when no scroll viewer is above the host it stays null
             // and wheel events are ignored.
-            _scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormsHost);
+            view._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormsHost);
         }
 
-         private static void ChildOnMouseWheel(object sender, MouseEventArgs e)
+         private void ChildOnMouseWheel(object sender, MouseEventArgs e)
          {
              // A positive delta scrolls up, e.g. a delta of 120 at offset 300 moves the view to
              // offset 180.

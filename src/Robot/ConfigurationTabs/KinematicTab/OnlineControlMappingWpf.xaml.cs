@@ -10,10 +10,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
     public partial class OnlineControlMappingWpf
     {
         /// <summary>
-        /// Static, so it holds the scroll viewer found for the most recently attached control and
-        /// is shared by every instance of this view.
+        /// The scroll viewer above this view's host.
         /// </summary>
-        private static ScrollViewer _scrollViewer;
+        private ScrollViewer _scrollViewer;
 
         public static readonly DependencyProperty OnlineControlProperty =
             DependencyProperty.Register(nameof(OnlineControl), typeof(System.Windows.Forms.UserControl),
@@ -31,7 +30,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
         /// </summary>
         private static void OnlineControlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var elementHost = (dependencyObject as OnlineControlMappingWpf)?.OnlineControlWindowsFormsHost;
+            var view = dependencyObject as OnlineControlMappingWpf;
+            var elementHost = view?.OnlineControlWindowsFormsHost;
             if (elementHost == null) return;
             if (dependencyPropertyChangedEventArgs.NewValue == null)
             {
@@ -42,11 +42,11 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
             elementHost.Child = (System.Windows.Forms.UserControl)dependencyPropertyChangedEventArgs.NewValue;
             // The hosted Windows Forms control consumes wheel messages itself, so they are relayed
             // here to keep the surrounding page scrollable.
-            elementHost.Child.MouseWheel += ChildOnMouseWheel;
-            _scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(elementHost);
+            elementHost.Child.MouseWheel += view.ChildOnMouseWheel;
+            view._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(elementHost);
         }
 
-        private static void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             // Subtracting the delta makes a wheel turn away from the user (positive delta, e.g.
             // 120) move the view up by 120 units.

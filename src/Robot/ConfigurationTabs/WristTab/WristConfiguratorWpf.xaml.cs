@@ -18,10 +18,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
                new PropertyMetadata(null, WristConfiguratorChanged));
 
         /// <summary>
-        /// Shared by all instances; the latest assigned configurator decides which scroll viewer
-        /// the wheel moves.
+        /// The scroll viewer above this view's host.
         /// </summary>
-        private static ScrollViewer _scrollViewer;
+        private ScrollViewer _scrollViewer;
 
         public IKinematicsConfigurator WristConfigurator
         {
@@ -31,7 +30,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
 
         private static void WristConfiguratorChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var windowsFormHost = (dependencyObject as WristConfiguratorWpf)?.WristConfiguratorWindowsFormsHost;
+            var view = dependencyObject as WristConfiguratorWpf;
+            var windowsFormHost = view?.WristConfiguratorWindowsFormsHost;
             if (windowsFormHost == null)
             {
                 return;
@@ -42,16 +42,19 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
                 windowsFormHost.Child = null;
                 return;
             }
-            // Each change builds a new panel; the previous child is replaced without unsubscribing
-            // its wheel handler.
+            // Each change builds a new panel; the previous child's wheel handler is removed first.
+            if (windowsFormHost.Child != null)
+            {
+                windowsFormHost.Child.MouseWheel -= view.ChildOnMouseWheel;
+            }
             windowsFormHost.Child = new System.Windows.Forms.Panel() { Dock = DockStyle.Fill, Controls = { ((IKinematicsConfigurator)dependencyPropertyChangedEventArgs.NewValue).Control } };
-            windowsFormHost.Child.MouseWheel += ChildOnMouseWheel;
+            windowsFormHost.Child.MouseWheel += view.ChildOnMouseWheel;
             // Searched when the value changes, so if the host is not yet in the visual tree no
             // viewer is found and the wheel does nothing.
-            _scrollViewer = XamlHelper.GetParentObject<ScrollViewer>(windowsFormHost);
+            view._scrollViewer = XamlHelper.GetParentObject<ScrollViewer>(windowsFormHost);
         }
 
-        private static void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             _scrollViewer?.ScrollToVerticalOffset(_scrollViewer.VerticalOffset - e.Delta);
         }
