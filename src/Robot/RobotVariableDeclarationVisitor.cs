@@ -128,11 +128,9 @@ namespace Zallevia.Robotics.Robot
                     continue;
                 }
 
-                // -1 means "not an array"; a declaration whose bounds really are -1 is also stored
-                // as a plain type.
                 int lowerBound = -1, upperBound = -1;
 
-                bool validArray = true;
+                bool validArray = true, isArray = false;
 
                 if (decl.DeclaredType is IArrayType)
                 {
@@ -156,11 +154,11 @@ namespace Zallevia.Robotics.Robot
                     // Bounds that are not integer literals, such as constants, fail to parse and
                     // give an error, but validArray stays true, so the names are still checked
                     // (as the plain base type).
-                    if (!int.TryParse(start, out lowerBound) || !int.TryParse(end, out upperBound))
+                    isArray = int.TryParse(start, out lowerBound) && int.TryParse(end, out upperBound);
+                    if (!isArray)
                     {
                         string errorMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + Resources.Resources.Error_FTL_InvalidIdentifier + ": " + string.Format(Resources.Resources.Error_FTL_InvalidArrayBorders, decl.DeclaredType, start, end);
                         decl.AddError(errorMesg);
-                        lowerBound = upperBound = -1;
                     }
 
                 }
@@ -197,7 +195,7 @@ namespace Zallevia.Robotics.Robot
                                 FtlType mtype;
                                 // Both bounds parsed, so the entry becomes an array of the base
                                 // type, for example [0..9] gives lowerBound 0 and upperBound 9.
-                                if (lowerBound != -1 && upperBound != -1)
+                                if (isArray)
                                 {
                                     mtype = new FtlArray()
                                     {
