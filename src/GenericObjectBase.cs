@@ -7,7 +7,7 @@ namespace Zallevia.Robotics
     /// Base for robot objects: subclasses decide only which parents and child types are valid, and
     /// the relationship checks are built from those two rules.
     /// </summary>
-    public abstract class GenericObjectBase : GenericObject2, IObject
+    public abstract class GenericObjectBase : GenericObject2, IObject2
     {
         #region ifelse prevention
 
