@@ -6,9 +6,11 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using _3S.CoDeSys.AxisGroupEditor;
+using _3S.CoDeSys.AxisGroupObject;
 using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.LibManObject;
+using _3S.CoDeSys.TaskConfig;
 using CoDeSysHost;
 using Xunit;
 using Zallevia.Robotics.MotionObject;
@@ -24,7 +26,7 @@ using Zallevia.Robotics.Robot.RobotVariables;
 
 namespace Zallevia.Robotics.Tests
 {
-    /// <summary>Robot jobs (issue 4): container, robot, robot language model, editor view models, FTLGvl, robot variables, edit commands.</summary>
+    /// <summary>The robot through the host: container, robot, robot language model, editor view models, FTLGvl, robot variables, edit commands.</summary>
     public class RobotTests
     {
         private const string Handle = RobotObjectHandleFactory.ClassGuid;
@@ -74,8 +76,9 @@ namespace Zallevia.Robotics.Tests
         }
 
         /// <summary>
-        /// Job 2 and 3 through the host program: under the test runner the entry assembly is not CODESYS.exe, so the robot
-        /// factory's version check (rightly) leaves out the visualization manager; CODESYS.exe runs the script itself.
+        /// Adding robots with their tasks and visualization, renaming and removing them, through the host program: under the
+        /// test runner the entry assembly is not CODESYS.exe, so the robot factory's version check (rightly) leaves out the
+        /// visualization manager; CODESYS.exe runs the script itself.
         /// </summary>
         [Fact]
         public void HostAddsRobotHandleWithLinkedRobotTasksVisuAndChildrenFollowingRenameAndRemove()
@@ -118,6 +121,76 @@ namespace Zallevia.Robotics.Tests
             var removed = output.Substring(output.IndexOf("> (end)"));
             Assert.DoesNotContain("Robot2", removed);
             Assert.Contains("Robot1_PRG [POUObject]", removed);
+        }
+
+        [Fact]
+        public void ARemovedRobotAddsNothingToTheNextBuild()
+        {
+            using (var s = HostSession.Start())
+            using (Answering())
+            {
+                var container = s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                AddRobot(s, container, "RobA");
+                s.Remove(AddRobot(s, container, "RobB"));
+                s.Build();
+
+                Assert.Contains("RobA_AxisGroup", AxisObjectLMCreation.ImplicitCalls.Keys);
+                Assert.DoesNotContain("RobB_AxisGroup", AxisObjectLMCreation.ImplicitCalls.Keys);
+            }
+        }
+
+        /// <summary>
+        /// The robot factory sets up the task groups only inside CODESYS.exe (it checks the entry assembly), so the host
+        /// session runs in a domain entered through CODESYS.exe (asked for its usage only, it opens no window).
+        /// </summary>
+        [Fact]
+        public void AddingARobotOnAMulticoreTargetKeepsTheUsersTaskGroup()
+        {
+            var domain = AppDomain.CreateDomain("CODESYS", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CODESYS.exe"), new[] { "--script" });
+                domain.DoCallBack(AddRobotOnMulticoreTarget);
+                Assert.Equal("IEC-Tasks, Vision, Planning", domain.GetData("groups"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void AddRobotOnMulticoreTarget()
+        {
+            using (var s = HostSession.Start())
+            using (new DialogAnswerer())
+            {
+                var device = s.ObjectManager.GetObjectToModify(s.ProjectHandle, s.DeviceGuid);
+                ((_3S.CoDeSys.DeviceObject.DeviceObject)device.Object).Cores = 2;
+                s.ObjectManager.SetObject(device, true, null);
+                var tasks = s.ObjectManager.GetObjectToModify(s.ProjectHandle, s.TaskConfigGuid);
+                var config = (ITaskConfigObject7)tasks.Object;
+                var vision = config.CreateTaskGroup();
+                vision.Groupname = "Vision";
+                config.SetTaskGroups(config.TaskGroups.Concat(new[] { vision }).ToArray());
+                s.ObjectManager.SetObject(tasks, true, null);
+
+                AddRobot(s, s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics"), "Robot1");
+                AppDomain.CurrentDomain.SetData("groups", string.Join(", ", ((ITaskConfigObject7)s.ObjectOf(s.TaskConfigGuid)).TaskGroups.Select(g => g.Groupname)));
+            }
+        }
+
+        [Fact]
+        public void RenamingTheRobotsGlobalVariablesIsRefused()
+        {
+            using (var s = HostSession.Start())
+            using (Answering())
+            {
+                AddRobot(s, s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics"), "Robot1");
+                var variables = s.Find("Robot1/GlobalVariables");
+
+                Assert.Throws<InvalidOperationException>(() => s.Rename(variables, "Variables2"));
+                Assert.Equal("GlobalVariables", s.NameOf(variables));
+            }
         }
 
         [Theory]
