@@ -109,11 +109,10 @@ namespace Zallevia.Robotics.FTLValidation
                             validationResult.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, ftlValidationResult.ObjectType, ftlValidationResult.ErrorMessage));
                     }
                 }
-                // In message mode the success info is always appended, even after errors. Readers
-                // must check the error entries as well.
-                if (returnErrorMessages)
+                // In message mode the success info is appended only when no error was listed.
+                if (returnErrorMessages && validationResult.Count == 0)
                     validationResult.Add(new FTLSyncMessage(true, FTLSyncHelper.SyncMessageType.Info, null, Resources.Resources.Error_FTL_ValidationSucceeded_Message));
-                else
+                else if (!returnErrorMessages)
                 {
                     if (FTLValidationResultList.All(r => r.IsValid))
                     {
@@ -304,8 +303,8 @@ namespace Zallevia.Robotics.FTLValidation
 
                 IFTLProjectVariablesObject firstFTLProjectVariablesObject = variableObjects.First();
                 IMetaObjectStub activeRobotMos = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid);
-                // The robot variables of this project's robot are only used to attach messages.
-                // The validation itself uses every robot variables object of the application.
+                // The project is validated against the robot variables of its own robot, and their
+                // messages are attached to them.
                 IMetaObjectStub activeRobotVariablesMos = CoDeSysHelper.GetFirstChildOfType<IRobotVariablesObject>(projectHandle, activeRobotMos.ObjectGuid);
                 IObject robotVarsObject = null;
 
@@ -313,19 +312,20 @@ namespace Zallevia.Robotics.FTLValidation
                 {
                     robotVarsObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, activeRobotVariablesMos.ObjectGuid).Object;
                 }
+                List<IRobotVariablesObject> projectRobotVariables = robotVariableObjects.Where(v => v.MetaObject?.ObjectGuid == activeRobotVariablesMos?.ObjectGuid).ToList();
                 CSharpWrapperFTLResult validationResultRobotVars;
-                validationResultRobotVars = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects);
+                validationResultRobotVars = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables);
                 InterpretValidationResult(validationResultRobotVars, interpretedValidationResults, _errorLogger.ErrorQueue.ToArray(), ApiHelper.API_FILENAME, projectObject, firstFTLProjectVariablesObject, robotVarsObject, null, null);
 
                 // If robot variables already fail, the remaining steps for this project are not
                 // run, and the results so far are returned at once.
-                if (validationResultRobotVars.ReturnCode != 0 && interpretedValidationResults.Count > 0)
+                if (_errorLogger.ErrorQueue.Any(e => e.Filetype == filetype.FILETYPE_PROJECT_GLOBAL_VARS))
                 {
                     return interpretedValidationResults;
                 }
 
                 CSharpWrapperFTLResult validationResultProjectVars;
-                validationResultProjectVars = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects, firstFTLProjectVariablesObject);
+                validationResultProjectVars = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject);
                 InterpretValidationResult(validationResultProjectVars, interpretedValidationResults, _errorLogger.ErrorQueue.ToArray(), ApiHelper.API_FILENAME, projectObject, firstFTLProjectVariablesObject, robotVarsObject, null, null);
 
                 if (firstFTLProjectVariablesObject.MetaObject != null)
@@ -333,7 +333,7 @@ namespace Zallevia.Robotics.FTLValidation
 
                 List<IFTLProgramData> ftlProgramDictionaries = FTLHelper.GetSubordinateFtlPrograms(((IObject)projectObject).MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid)).ToList();
 
-                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects, firstFTLProjectVariablesObject, ftlProgramDictionaries.Select(p => p.FtlProgramForDll).ToList());
+                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlProgramDictionaries.Select(p => p.FtlProgramForDll).ToList());
 
                 // The programs are checked together first. Only if the project variables or the
                 // joint check fail is each program checked again on its own, so that errors can be
@@ -348,7 +348,7 @@ namespace Zallevia.Robotics.FTLValidation
                         {
                             continue;
                         }
-                        CSharpWrapperFTLResult validationResultProgram = await ValidateUsingCSharpWrapperAsync(_apiSources, robotVariableObjects, firstFTLProjectVariablesObject, new List<program>() { ftlProgram.FtlProgramForDll });
+                        CSharpWrapperFTLResult validationResultProgram = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, new List<program>() { ftlProgram.FtlProgramForDll });
                         InterpretValidationResult(validationResultProgram, interpretedValidationResults, _errorLogger.ErrorQueue.ToArray(), ApiHelper.API_FILENAME, projectObject, firstFTLProjectVariablesObject, robotVarsObject, ftlProgram, null);
                         if (ftlProgram.Program.MetaObject != null)
                             APEnvironment.Engine.UpdateLanguageModel(ftlProgram.Program.MetaObject.ProjectHandle, ftlProgram.Program.MetaObject.ObjectGuid);
@@ -492,7 +492,7 @@ namespace Zallevia.Robotics.FTLValidation
             // not empty.
             if (ftlGvlObject != null && !string.IsNullOrEmpty(ftlGvlObject.Interface.TextDocument.Text))
             {
-                CSharpWrapperFTLResult result = await ValidateUsingCSharpWrapperAsync(apiSources, new List<IRobotVariablesObject>(), new FTLProjectVariablesObject(),
+                await ValidateUsingCSharpWrapperAsync(apiSources, new List<IRobotVariablesObject>(), new FTLProjectVariablesObject(),
                     new List<program>()
                     {
                     new program()
@@ -504,7 +504,7 @@ namespace Zallevia.Robotics.FTLValidation
                     }
                 );
 
-                if (result.ReturnCode != 0)
+                if (_errorLogger.ErrorQueue.Any(e => e.Filename == "gvl"))
                 {
                     // One message is built for the whole GVL text, and one for each name listed as
                     // invalid at line 463. Each message is added only if the object's message list
@@ -661,22 +661,20 @@ namespace Zallevia.Robotics.FTLValidation
                          errorLogEntry.Filetype == filetype.FILETYPE_API &&
                          errorLogEntry.Filename.Contains(FTLTypesObject.DefaultName))
                 {
-                    CoDeSysHelper.ModifyObject<GenericValidationObjectBase>(ftlTypesMos.MetaObject.ProjectHandle,
-                        ftlTypesMos.MetaObject.ObjectGuid, (ftlTypesToModify) =>
+                    // The message is added to the object's list without a modification, so that the
+                    // next build puts it with the warning list, as for programs.
+                    GenericValidationObjectBase ftlTypes = ftlTypesMos as GenericValidationObjectBase;
+                    FTLValidationMessage vm = new FTLValidationMessage(ftlTypes.MetaObject.ProjectHandle,
+                        ftlTypes.MetaObject.ObjectGuid, errorLogEntry.Line, 0,
+                        (short) errorLogEntry.Column, validationErrorMessage, Severity.Warning);
+                    if (ftlTypes?.FTLValidationMessages != null)
+                    {
+                        if (!ftlTypes.FTLValidationMessages.Any(m => m.Text.Equals(validationErrorMessage)) &&
+                            ftlTypes != null)
                         {
-                            FTLValidationMessage vm = new FTLValidationMessage(ftlTypesToModify.MetaObject.ProjectHandle,
-                                ftlTypesToModify.MetaObject.ObjectGuid, errorLogEntry.Line, 0,
-                                (short) errorLogEntry.Column, validationErrorMessage, Severity.Warning);
-                            if (ftlTypesToModify?.FTLValidationMessages != null)
-                            {
-                                if (!ftlTypesToModify.FTLValidationMessages.Any(m => m.Text.Equals(validationErrorMessage)) &&
-                                    ftlTypesToModify != null)
-                                {
-                                    ftlTypesToModify.FTLValidationMessages.Add(vm);
-                                }
-                            }
-                            return ftlTypesToModify?.MetaObject;
-                        });
+                            ftlTypes.FTLValidationMessages.Add(vm);
+                        }
+                    }
                 }
                 else if (ftlProgramData == null && errorLogEntry.Filetype == filetype.FILETYPE_PROJECT_GLOBAL_VARS)
                 {
@@ -685,10 +683,7 @@ namespace Zallevia.Robotics.FTLValidation
                     if (robotVariablesObject?.MetaObject?.ProjectHandle == null)
                         continue;
 
-                    RobotVariablesObject rvo =
-                        APEnvironment.ObjectMgr
-                            .GetObjectToModify(robotVariablesObject.MetaObject.ProjectHandle,
-                                robotVariablesObject.MetaObject.ObjectGuid).Object as RobotVariablesObject;
+                    RobotVariablesObject rvo = robotVariablesObject as RobotVariablesObject;
                     if (rvo?.MetaObject != null && robotVariablesObject?.MetaObject != null)
                     {
                         FTLValidationMessage vm = new FTLValidationMessage(robotVariablesObject.MetaObject.ProjectHandle,
@@ -700,29 +695,22 @@ namespace Zallevia.Robotics.FTLValidation
                         {
                             rvo.FTLValidationMessages.Add(vm);
                         }
-                        // The modified robot variables object is written back so that the new
-                        // message is kept.
-                        APEnvironment.ObjectMgr.SetObject(rvo.MetaObject, true, null);
                     }
                 }
                 else if (ftlProgramData == null && errorLogEntry.Filetype == filetype.FILETYPE_PROJECT_VAR)
                 {
-                    CoDeSysHelper.ModifyObject<GenericValidationObjectBase>(firstFTLProjectVariablesObject.MetaObject.ProjectHandle,
-                        firstFTLProjectVariablesObject.MetaObject.ObjectGuid, (ftlProjectVarsToModify) =>
+                    GenericValidationObjectBase ftlProjectVars = firstFTLProjectVariablesObject as GenericValidationObjectBase;
+                    FTLValidationMessage vm = new FTLValidationMessage(ftlProjectVars?.MetaObject.ProjectHandle ?? default(int),
+                        ftlProjectVars?.MetaObject?.ObjectGuid ?? default(Guid), errorLogEntry.Line, 0,
+                        (short)errorLogEntry.Column, validationErrorMessage, Severity.Warning);
+                    if (ftlProjectVars?.FTLValidationMessages != null)
+                    {
+                        if (!ftlProjectVars.FTLValidationMessages.Any(m => m.Text.Equals(validationErrorMessage)) &&
+                            ftlProjectVars != null)
                         {
-                            FTLValidationMessage vm = new FTLValidationMessage(ftlProjectVarsToModify?.MetaObject.ProjectHandle ?? default(int),
-                                ftlProjectVarsToModify?.MetaObject?.ObjectGuid ?? default(Guid), errorLogEntry.Line, 0,
-                                (short)errorLogEntry.Column, validationErrorMessage, Severity.Warning);
-                            if (ftlProjectVarsToModify?.FTLValidationMessages != null)
-                            {
-                                if (!ftlProjectVarsToModify.FTLValidationMessages.Any(m => m.Text.Equals(validationErrorMessage)) &&
-                                    ftlProjectVarsToModify != null)
-                                {
-                                    ftlProjectVarsToModify.FTLValidationMessages.Add(vm);
-                                }
-                            }
-                            return ftlProjectVarsToModify?.MetaObject;
-                        });
+                            ftlProjectVars.FTLValidationMessages.Add(vm);
+                        }
+                    }
                 }
                 else if (errorLogEntry.Filename.Equals(ftlProgramData?.FtlProgramForDll.name))
                 {

@@ -226,6 +226,9 @@ namespace Zallevia.Robotics.Helper
                     CoDeSysHelper.ModifyObject<T>(projectHandle, metaObjectGuid, (T ftlObjectToModify) =>
                     {
                         updatedFTLProgramObject = ftlObjectToModify;
+                        // Validation messages still pending from an earlier run are dropped before
+                        // the save, so that its language model does not put them again.
+                        (ftlObjectToModify as IFTLValidationObject)?.FTLValidationMessages?.Clear();
                         return ftlObjectToModify?.MetaObject;
                     });
                     // This yields whatever the callback received. It is null if the callback saw
@@ -308,6 +311,9 @@ namespace Zallevia.Robotics.Helper
                             return null;
                         }
 
+                        // Validation messages still pending from an earlier run are dropped before
+                        // the save, so that its language model does not put them again.
+                        ftlProgramToModify.FTLValidationMessages?.Clear();
                         return ftlProgramToModify.MetaObject;
                     });
                     // Every matching program is wrapped in FTLProgramData, even if the object
