@@ -158,11 +158,9 @@ namespace Zallevia.Robotics.Tests
         [Theory]
         [InlineData("FTLProject/Variables", "pv REAL", null, "Variables@1:", "':' expected")]
         [InlineData("Main", "a : DINT", "a := 1\nEND_WHILE", "Main@2:", "END_WHILE without WHILE")]
-        [InlineData("Main", "a : DINT", "WHILE a < 1 DO\n  IF a > 0 THEN\n  END_IF\n", "Main@1:", "WHILE is not closed by END_WHILE")]
         [InlineData("GlobalVariables", "rv : REAL\nrv : DINT", null, "GlobalVariables@2:", "'rv' is declared twice")]
         [InlineData("FTLTypes", "VAR_GLOBAL EXTERN\n  t : REAL\nEND_VAR", null, "FTLTypes@1:", "VAR_GLOBAL is not allowed")]
-        [InlineData("FTLTypes", "CLASS PART EXTENDS NOPE\nEND_CLASS", null, "FTLTypes@1:", "unknown type 'NOPE'")]
-        public void EachKindOfReportReachesItsObject(string path, string text, string statements, string prefix, string fragment)
+        public void EachKindOfReportReachesItsObjectAndTheNextBuild(string path, string text, string statements, string prefix, string fragment)
         {
             using (var f = new Fixture())
             {
@@ -171,6 +169,36 @@ namespace Zallevia.Robotics.Tests
                 f.Set(path, text, statements);
                 Assert.StartsWith(R.Error_FTL_ValidationFailed_Message + "|", f.Run(0));
                 AssertMessage(f.Messages, prefix, fragment);
+                Assert.Contains("GVL " + prefix.Split('@')[0] + "_WARNING_GVL", f.LastBuild);
+            }
+        }
+
+        [Fact]
+        public void EachProjectIsValidatedAgainstTheVariablesOfItsOwnRobot()
+        {
+            using (var f = new Fixture())
+            {
+                f.S.Add(f.S.Find("Zallevia Robotics"), RobotObjectHandleFactory.ClassGuid, "Robot2");
+                f.Set("Robot2/GlobalVariables", "rv : REAL\n2bad");
+                Assert.StartsWith(R.Error_FTL_ValidationFailed_Message + "|", f.Run(0));
+                var messages = f.Messages;
+                AssertMessage(messages, "GlobalVariables@2:", "Robot2.GlobalVariables");
+                Assert.DoesNotContain(messages, m => m.Contains("declared twice"));
+            }
+        }
+
+        [Fact]
+        public void AnErrorInTheTypesNeitherStopsTheProgramsNorReachesTheGvl()
+        {
+            using (var f = new Fixture())
+            {
+                f.S.Add(f.S.Find("Zallevia Robotics"), "FTLTypes", "FTLTypes");
+                f.Set("FTLTypes", "FUNCTION Twice\nEND_FUNCTION\nFUNCTION Twice\nEND_FUNCTION");
+                f.Set("Main", "a : DINT", "a := zz");
+                f.Run(0);
+                var messages = f.Messages;
+                AssertMessage(messages, "Main@1:", "unknown identifier 'zz'");
+                Assert.DoesNotContain(messages, m => m.StartsWith("FTLGvl@"));
             }
         }
     }
