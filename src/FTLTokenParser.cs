@@ -20,9 +20,8 @@ namespace Zallevia.Robotics
         {
             List<string> result = new List<string>();
             // check for correct variables text
-            if (variablesText == null || !(variablesText.Contains('\n') || variablesText.Contains(' ')))
+            if (variablesText == null)
             {
-                // A single word with neither newline nor space yields an empty list.
                 return result;
             }
             // analyze the variable text

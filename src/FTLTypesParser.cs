@@ -20,10 +20,8 @@ namespace Zallevia.Robotics
         {
             List<string> result = new List<string>();
             // check for correct types text
-            if (typesText == null || !typesText.Contains('\n'))
+            if (typesText == null)
             {
-                // Text without a newline is treated as invalid and yields an empty list, so even a
-                // single declaration line with no line break returns nothing.
                 return result;
             }
             // analyze the types text
@@ -37,9 +35,7 @@ namespace Zallevia.Robotics
                     if (typesLine.StartsWith("FUNCTION", StringComparison.InvariantCultureIgnoreCase))
                     {
                         // typeline contains function and name
-                        var types = typesLine.Split(' ');
-                        // Split uses single spaces, so a double space produces an empty entry and
-                        // an empty name can be added.
+                        var types = typesLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (types.Length >= 2)
                         {
                             string typeName = types[1];
@@ -61,7 +57,7 @@ namespace Zallevia.Robotics
                     if (typesLine.StartsWith("CLASS", StringComparison.InvariantCultureIgnoreCase))
                     {
                         // typeline contains class and name
-                        var types = typesLine.Split(' ');
+                        var types = typesLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         // Same rule as for functions: "CLASS EXTERN Bar" yields Bar, "CLASS Bar"
                         // yields Bar.
                         if (types.Length >= 2)

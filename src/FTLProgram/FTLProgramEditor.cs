@@ -374,9 +374,8 @@ namespace Zallevia.Robotics.FTLProgram
         }
 
         /// <summary>
-        /// The cached object belongs to the previous project/object and must not be reused. Only
-        /// the statements pane's token marker is told the new object; the variables pane's marker
-        /// is left as it is.
+        /// The cached object belongs to the previous project/object and must not be reused. The
+        /// token markers of both panes are told the new object.
         /// </summary>
         public void SetObject(int projectHandle, Guid objectGuid)
         {
@@ -387,6 +386,11 @@ namespace Zallevia.Robotics.FTLProgram
             if (CodeEditor?.Buffer?.TokenMarker is CSWrapperInterfaces.IFTLTokenMarker marker)
             {
                 marker.ParentProgramEditorGuid = objectGuid;
+            }
+
+            if (VariablesEditor?.Buffer?.TokenMarker is CSWrapperInterfaces.IFTLTokenMarker variablesMarker)
+            {
+                variablesMarker.ParentProgramEditorGuid = objectGuid;
             }
         }
 

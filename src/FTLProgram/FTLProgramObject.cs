@@ -70,12 +70,11 @@ namespace Zallevia.Robotics.FTLProgram
         }
 
         /// <summary>
-        /// A project holding MAX_PROGRAMS or more children refuses another program; the count
-        /// includes the variables object, so the actual program limit is one less.
+        /// A project holding MAX_PROGRAMS or more programs refuses another program.
         /// </summary>
         public static bool _IsValidParent(IObject parentObject)
         {
-            if (parentObject?.MetaObject?.SubObjectGuids != null && parentObject.MetaObject.SubObjectGuids.Length >= Common.MAX_PROGRAMS)
+            if (APEnvironment.ObjectMgrUtilities.GetChildObjectCount(parentObject, typeof(IFTLProgramObject)) >= Common.MAX_PROGRAMS)
                 return false;
 
             return parentObject is IFTLProjectObject;

@@ -76,10 +76,19 @@ namespace Zallevia.Robotics.FTLTypes
             }
 
             // Path.GetTempFileName creates a zero-byte file, but the returned path gets ".export"
-            // appended, so the content is written to a separate, new file next to it.
+            // appended, so the content is written to a separate, new file next to it. Both files
+            // are deleted after the import, also when it fails.
             string tmpFile=CreateTmpExportFile();
-            UpdateTmpFile(tmpFile, xmlContent);
-            return APEnvironment.NativeXmlImportService.Import(importFolder, new string[] { tmpFile }, FilterEntries, null);
+            try
+            {
+                UpdateTmpFile(tmpFile, xmlContent);
+                return APEnvironment.NativeXmlImportService.Import(importFolder, new string[] { tmpFile }, FilterEntries, null);
+            }
+            finally
+            {
+                File.Delete(tmpFile);
+                File.Delete(Path.ChangeExtension(tmpFile, null));
+            }
         }
 
         /// <summary>
@@ -105,8 +114,7 @@ namespace Zallevia.Robotics.FTLTypes
                 throw new FileLoadException("Unable to create TEMP file or set its attributes: " + ex.Message);
             }
 
-            // Example: "C:\Temp\tmp1A2B.tmp" becomes "C:\Temp\tmp1A2B.tmp.export"; the empty .tmp
-            // file itself stays on disk.
+            // Example: "C:\Temp\tmp1A2B.tmp" becomes "C:\Temp\tmp1A2B.tmp.export".
             return tmpfile + ".export";
         }
 
