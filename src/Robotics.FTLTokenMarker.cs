@@ -141,7 +141,7 @@ namespace Zallevia.Robotics
 		private Guid _parentProgramEditorGuid;
 		private readonly int _projectHandle;
 		private readonly Dictionary<string, IntelliSenseItem> _intelliSenseItems;
-		private readonly Dictionary<string, IntelliSenseItem> _staticIntelliSenseItems = new Dictionary<string, IntelliSenseItem>();
+		private readonly Dictionary<string, IntelliSenseItem> _staticIntelliSenseItems;
 		private readonly IFTLTokenParser _ftlTokenParser;
 		private readonly IFTLTypesParser _ftlTypesParser;
 		private static ICSWrapperErrorLogger _errorLogger = new ErrorLogger();
@@ -310,7 +310,7 @@ namespace Zallevia.Robotics
 								syned.IntelliSense.SetSelection(tempPreSelection, false);
 							}
 						}
-						else if (syned.IntelliSense == null)
+						else
 						{
 							// A digit opens the list only when it continues a word, so typing a
 							// number does not start completion.
@@ -1035,10 +1035,13 @@ namespace Zallevia.Robotics
 				index++;
 			}
 
-			// Counts the non-zero slots of the digit buffer, so a number of a single character
-			// takes the branch below it. For "12 " the scan stops one character past the last
-			// digit and the step back puts the end right after "2".
-			if (digit.Count(c => c != 0) > 1)
+			// At the line's end the last character read is not checked yet: the end steps back
+			// over it unless it belongs to the number. For "12 " the step back puts the end right
+			// after "2", for "(5)" right after "5".
+			bool isNumberPart = numberState == NumberState.BASEX
+				? (radix == 16 ? IsHexDigit(currentChar) : currentChar == '0' || currentChar == '1')
+				: currentChar >= '0' && currentChar <= '9';
+			if (!isNumberPart)
 			{
 				bool isConstructPrevention = false;
 
@@ -1441,8 +1444,7 @@ namespace Zallevia.Robotics
 		/// <summary>
 		/// Rebuilds the shared result dictionary on each call. The project is read again on every
 		/// keystroke. The sources are added in order: static, global variables, global types,
-		/// project, program. A key already added by an earlier source makes AddRange throw, and the
-		/// outer catch then returns only what was collected up to that point.
+		/// project, program. A key already added by an earlier source is skipped.
 		/// </summary>
 		private IntelliSenseItem[] GetMatchingIntelliSenseItemsSorted(string text)
 		{
@@ -1453,16 +1455,16 @@ namespace Zallevia.Robotics
 				_intelliSenseItems.AddRange(_staticIntelliSenseItems.Where(item => item.Key.StartsWith(text, StringComparison.CurrentCultureIgnoreCase)));
 
 				var globalVariables = GetGlobalFTLVariables().Where(item => item.Key.StartsWith(text, StringComparison.CurrentCultureIgnoreCase));
-				_intelliSenseItems.AddRange(globalVariables);
+				_intelliSenseItems.AddRange(globalVariables.Where(item => !_intelliSenseItems.ContainsKey(item.Key)));
 
 				var globalTypes = GetGlobalFTLTypes().Where(item => item.Key.StartsWith(text, StringComparison.CurrentCultureIgnoreCase));
-				_intelliSenseItems.AddRange(globalTypes);
+				_intelliSenseItems.AddRange(globalTypes.Where(item => !_intelliSenseItems.ContainsKey(item.Key)));
 
 				var projectVariables = GetProjectFTLVariables().Where(item => item.Key.StartsWith(text, StringComparison.CurrentCultureIgnoreCase));
-				_intelliSenseItems.AddRange(projectVariables);
+				_intelliSenseItems.AddRange(projectVariables.Where(item => !_intelliSenseItems.ContainsKey(item.Key)));
 
 				var programVariables = GetProgramFTLVariables().Where(item => item.Key.StartsWith(text, StringComparison.CurrentCultureIgnoreCase));
-				_intelliSenseItems.AddRange(programVariables);
+				_intelliSenseItems.AddRange(programVariables.Where(item => !_intelliSenseItems.ContainsKey(item.Key)));
 			}
 			catch
 			{

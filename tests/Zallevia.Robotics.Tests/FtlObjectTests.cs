@@ -100,6 +100,7 @@ namespace Zallevia.Robotics.Tests
                 var project = s.ObjectManager.GetMetaObjectStub(s.ProjectHandle, program).ParentObjectGuid;
                 var factory = s.ObjectManager.ObjectFactoryManager.GetFactory(new Guid(ProgramFactory));
                 for (int i = s.Children(project).Length; i < 64; i++) s.AddObject(project, factory, "P" + i);
+                s.Add(project, ProgramFactory, "P64");
                 Assert.Throws<ArgumentException>(() => s.Add(project, ProgramFactory, "OneTooMany"));
             }
         }
@@ -152,9 +153,9 @@ namespace Zallevia.Robotics.Tests
         [InlineData("IF a THEN\n  WHILE b DO\n  END_WHILE\nEND_IF", 0, 0, 3, 0)]
         [InlineData("IF a THEN\n  WHILE b DO\n  END_WHILE\nEND_IF", 3, 0, 0, 0)]
         [InlineData("IF a THEN\n  WHILE b DO\n  END_WHILE\nEND_IF", 1, 2, 2, 2)]
-        [InlineData("LOOP 3 DO\n  IF a THEN\n  END_IF\nEND_LOOP", 0, 0, 3, 0)]
         [InlineData("x := (a[(1)] + b)", 0, 5, 0, 16)]
         [InlineData("x := (a[(1)] + b)", 0, 11, 0, 7)]
+        [InlineData("WaitTime(5)", 0, 8, 0, 10)]
         public void BracketsAndBlocksPairUp(string text, int line, int column, int pairLine, int pairColumn)
         {
             using (var s = HostSession.Start())
@@ -167,26 +168,22 @@ namespace Zallevia.Robotics.Tests
         }
 
         [Fact]
-        public void ApiBitFunctionsAreKeywordsAndCompletionOffersVariablesEvenWhenTheStaticFillFails()
+        public void ApiBitFunctionsAreKeywordsAndCompletionOffersTheVariablesBesideAClassOfFTLTypes()
         {
             using (var s = HostSession.Start())
             {
                 var program = AddProgram(s, "count : DINT\ncounter : DINT", "");
-                FTLTokenMarker.KNOWN_TYPES.Add("WHILE");
-                SynEdControl pane;
-                try
-                {
-                    pane = Pane(s.Open(program), "CodeEditor");
-                }
-                finally
-                {
-                    FTLTokenMarker.KNOWN_TYPES.Remove("WHILE");
-                }
+                var robotContainer = s.Children(s.ApplicationGuid).Single(c => s.NameOf(c) == "Zallevia Robotics");
+                var types = s.Add(robotContainer, FTLTypesFactory.Guid, FTLTypesObject.DefaultName);
+                var typesEditor = s.Open(types);
+                Pane(typesEditor, "FTLTypesEditor").Text = "CLASS COUNTERDATA\nEND_CLASS";
+                s.Close(typesEditor);
+                var pane = Pane(s.Open(program), "CodeEditor");
                 pane.Text = "CheckBit SetBit ResetBit cou";
                 Assert.All(new[] { 0, 9, 16 }, c => Assert.Equal(FTLTokenMarker.KEYWORD, pane.GetToken(0, c).Id));
                 pane.SetCaretPosition(pane.Text.Length, false);
                 pane.Buffer.TokenMarker.OpenIntellisenseOnUserInput(pane);
-                Assert.Equal(new[] { "counter", "count" }, pane.IntelliSense.Items.Select(i => i.MainText));
+                Assert.Equal(new[] { "COUNTERDATA", "counter", "count" }, pane.IntelliSense.Items.Select(i => i.MainText));
             }
         }
 

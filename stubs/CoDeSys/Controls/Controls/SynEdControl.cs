@@ -1,4 +1,4 @@
-// Stand-in for CODESYS: SynEdControl, the WinForms text editor control (text buffer, token-marker colouring, IntelliSense list, undo, selection).
+// Stand-in for CODESYS: SynEdControl, the WinForms text editor control (text buffer, token-marker colouring, IntelliSense list, bracket matching, undo, selection).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -80,7 +80,7 @@ namespace _3S.CoDeSys.Controls.Controls
         public string GetText(int offset, int length) => _owner.Text.Substring(offset, length);
     }
 
-    /// <summary>The open IntelliSense list of a SynEdControl.</summary>
+    /// <summary>The IntelliSense of a SynEdControl: its list, open while the control's IntelliSensePosition is 0 or more.</summary>
     public class IntelliSenseList
     {
         internal readonly ListBox ListBox;
@@ -132,6 +132,7 @@ namespace _3S.CoDeSys.Controls.Controls
         private readonly Stack<string> _redo = new Stack<string>();
         private readonly Dictionary<int, List<Token>> _tokenCache = new Dictionary<int, List<Token>>();
         private readonly List<Tuple<int, int, object>> _marks = new List<Tuple<int, int, object>>();
+        private readonly object _bracketTag = new object();
         private readonly Dictionary<FontStyle, Font> _fonts = new Dictionary<FontStyle, Font>();
         private string _text = string.Empty;
         private bool _internal;
@@ -144,12 +145,14 @@ namespace _3S.CoDeSys.Controls.Controls
             _area.FormatReset = RecolorAll;
             _area.TextChanged += OnAreaTextChanged;
             _area.KeyPress += OnAreaKeyPress;
+            _area.SelectionChanged += (s, e) => { if (!_internal) MarkBracketPair(); };
             _popup = new ListBox { Visible = false, Width = 260, Height = 140, IntegralHeight = false };
             _popup.DoubleClick += (s, e) => CloseIntelliSense(true);
             Controls.Add(_popup);
             Controls.Add(_area);
             Buffer = new TextBuffer(this);
             Properties = new Properties(this);
+            IntelliSense = new IntelliSenseList(_popup);
             IntelliSensePosition = -1;
         }
 
@@ -160,7 +163,7 @@ namespace _3S.CoDeSys.Controls.Controls
         public Control TextArea => _area;
         public TextBuffer Buffer { get; }
         public Properties Properties { get; }
-        public IntelliSenseList IntelliSense { get; private set; }
+        public IntelliSenseList IntelliSense { get; }
         public int IntelliSensePosition { get; private set; }
 
         public bool AcceptsEnter { get; set; } = true;
@@ -349,15 +352,13 @@ namespace _3S.CoDeSys.Controls.Controls
             _popup.Location = new Point(Math.Max(0, Math.Min(caret.X, Width - _popup.Width)), caret.Y + _area.Font.Height + 2);
             _popup.Visible = true;
             _popup.BringToFront();
-            IntelliSense = new IntelliSenseList(_popup);
         }
 
         /// <summary>Closes the IntelliSense list; with bInsert the selected item replaces the word at IntelliSensePosition.</summary>
         public void CloseIntelliSense(bool bInsert)
         {
-            var item = IntelliSense?.SelectedItem;
+            var item = IntelliSense.SelectedItem;
             int start = IntelliSensePosition;
-            IntelliSense = null;
             IntelliSensePosition = -1;
             _popup.Visible = false;
             if (!bInsert || item == null || start < 0 || start > _text.Length)
@@ -383,9 +384,33 @@ namespace _3S.CoDeSys.Controls.Controls
             RecolorAll();
         }
 
+        /// <summary>Marks the bracket or block keyword at (or just before) the caret and the partner the token marker finds for it.</summary>
+        private void MarkBracketPair()
+        {
+            var pair = new List<Tuple<int, int, object>>();
+            int caret = Clamp(CaretPosition), line = Buffer.FindLineByOffset(caret), lineStart = Buffer.GetLineStartOffset(line);
+            foreach (int column in new[] { caret - lineStart, caret - lineStart - 1 })
+            {
+                var token = column < 0 || Buffer.TokenMarker == null ? null : GetToken(line, column);
+                if (token == null)
+                    continue;
+                Buffer.TokenMarker.FindMatchingBracket(this, line, column, true, out int offset, out int length);
+                if (offset < 0)
+                    continue;
+                pair.Add(Tuple.Create(lineStart + token.Offset, token.Length, _bracketTag));
+                pair.Add(Tuple.Create(offset, length, _bracketTag));
+                break;
+            }
+            if (pair.SequenceEqual(_marks.Where(m => m.Item3 == _bracketTag)))
+                return;
+            _marks.RemoveAll(m => m.Item3 == _bracketTag);
+            _marks.AddRange(pair);
+            RecolorAll();
+        }
+
         private bool OnCommandKey(Keys keyData)
         {
-            if (IntelliSense != null)
+            if (IntelliSensePosition >= 0)
             {
                 int count = _popup.Items.Count, index = _popup.SelectedIndex;
                 switch (keyData)
@@ -450,6 +475,7 @@ namespace _3S.CoDeSys.Controls.Controls
             _pendingInput = null;
             if (input.HasValue)
                 Buffer.TokenMarker?.AfterUserInput(this, input.Value);
+            MarkBracketPair();
         }
 
         private void ReplaceSelection(string text) => Replace(_area.SelectionStart, _area.SelectionLength, text, true);
@@ -517,6 +543,7 @@ namespace _3S.CoDeSys.Controls.Controls
                 _internal = false;
             }
             RecolorAll();
+            MarkBracketPair();
         }
 
         /// <summary>Colours every token by the syntax style of its id, and the marked ranges.</summary>
