@@ -94,15 +94,14 @@ namespace _3S.CoDeSys.Controls.Controls
 
         public IntelliSenseItem SelectedItem => ListBox.SelectedItem as IntelliSenseItem;
 
-        /// <summary>Selects the first item that starts with (or, when bExact, equals) the text, ignoring case.</summary>
+        /// <summary>Selects the item that equals the text, else (unless bExact) the first that starts with it, ignoring case; none when no item does.</summary>
         public void SetSelection(string text, bool bExact)
         {
             var items = Items;
-            int index = Array.FindIndex(items, i => bExact
-                ? string.Equals(i.MainText, text, StringComparison.OrdinalIgnoreCase)
-                : i.MainText.StartsWith(text ?? string.Empty, StringComparison.OrdinalIgnoreCase));
-            if (index >= 0)
-                ListBox.SelectedIndex = index;
+            int index = Array.FindIndex(items, i => string.Equals(i.MainText, text, StringComparison.OrdinalIgnoreCase));
+            if (index < 0 && !bExact)
+                index = Array.FindIndex(items, i => i.MainText.StartsWith(text ?? string.Empty, StringComparison.OrdinalIgnoreCase));
+            ListBox.SelectedIndex = index;
         }
     }
 
@@ -354,7 +353,7 @@ namespace _3S.CoDeSys.Controls.Controls
             _popup.BringToFront();
         }
 
-        /// <summary>Closes the IntelliSense list; with bInsert the selected item replaces the word at IntelliSensePosition.</summary>
+        /// <summary>Closes the IntelliSense list; with bInsert the selected item replaces the word at IntelliSensePosition, and what was typed after the word stays before the caret.</summary>
         public void CloseIntelliSense(bool bInsert)
         {
             var item = IntelliSense.SelectedItem;
@@ -367,8 +366,9 @@ namespace _3S.CoDeSys.Controls.Controls
             while (end < _text.Length && (char.IsLetterOrDigit(_text[end]) || _text[end] == '_'))
                 end++;
             var insert = string.IsNullOrEmpty(item.InsertText) ? item.MainText : item.InsertText;
+            int caret = Math.Max(CaretPosition, end);
             if (Replace(start, end - start, insert, true))
-                _area.Select(start + insert.Length, 0);
+                _area.Select(caret + insert.Length - (end - start), 0);
         }
 
         /// <summary>Marks a range with a background colour until UnmarkAll is called with the same tag.</summary>
@@ -584,6 +584,8 @@ namespace _3S.CoDeSys.Controls.Controls
                 {
                     _area.Select(mark.Item1, mark.Item2);
                     _area.SelectionBackColor = Color.LightSalmon;
+                    // Mono's RichTextBox draws no back colour: the marked text gets a colour of its own too.
+                    _area.SelectionColor = Color.OrangeRed;
                 }
             }
             catch (Exception)
