@@ -31,6 +31,7 @@ namespace Zallevia.Robotics.FTLSync.Model
         private readonly IFTLRemoteSyncService _remoteSyncService;
         private CancellationTokenSource _cancellationTokenSource;
         private bool _isBusy;
+        private bool _compareFailed;
         private string _statusText;
 
         public FTLSyncDialogViewModel(int projectHandle, Guid codesysObjectGuid, CompareMode compareMode,
@@ -108,10 +109,16 @@ namespace Zallevia.Robotics.FTLSync.Model
             }
         }
 
+        /// <summary>
+        /// Moves every row one step from its own action: a project row hands its new action to its
+        /// children, so each child gets its own action back before it is shifted.
+        /// </summary>
         private void ShiftAllSelectedActions(Action<FTLCompareItemBase> shift)
         {
+            var actions = CompareItems.ToDictionary(item => item, item => item.SelectedAction);
             foreach (var item in CompareItems)
             {
+                item.SelectedAction = actions[item];
                 shift(item);
             }
         }
@@ -131,10 +138,12 @@ namespace Zallevia.Robotics.FTLSync.Model
             try
             {
                 ClearCompareItems();
+                _compareFailed = false;
                 await LoadCompareItemsAsync(_cancellationTokenSource.Token);
             }
             catch (Exception ex)
             {
+                _compareFailed = true;
                 Messages.Add(new FTLSyncMessage(false, FTLSyncHelper.SyncMessageType.Error, null, Resources.Resources.FTLSync_Error_Message + " " + ex.Message));
             }
             finally
@@ -248,11 +257,12 @@ namespace Zallevia.Robotics.FTLSync.Model
         }
 
         /// <summary>
-        /// Validates, then applies the selected action of every row and compares again.
+        /// Validates, then applies the selected action of every row and compares again; nothing is
+        /// done while the last compare failed, so its message stays.
         /// </summary>
         public async Task<SyncResult> SyncAsync()
         {
-            if (IsBusy)
+            if (IsBusy || _compareFailed)
                 return new SyncResult(false, CloseOnSuccess);
 
             IsBusy = true;
