@@ -74,10 +74,10 @@ namespace Zallevia.Robotics.Helper
 
         internal static async Task<IDirInfo> GetFileInfoAsync(IDirectoryFunctionService directoryFunctionService, string targetFileName)
         {
-            // Path methods split on both separators, so "a/b/c.txt" lists "a\b" and looks for
-            // "c.txt"; the device sees the backslash form of the directory path.
-            var path = Path.GetDirectoryName(targetFileName);
-            targetFileName = Path.GetFileName(targetFileName);
+            // The device path is split at its last '/', so "a/b/c.txt" lists "a/b" and looks for "c.txt".
+            var separator = targetFileName.LastIndexOf(DirectorySeparator);
+            var path = targetFileName.Substring(0, separator);
+            targetFileName = targetFileName.Substring(separator + 1);
             var dirInfos = await GetDirectoryInfosAsync(directoryFunctionService, path).ConfigureAwait(false);
             return dirInfos?.FirstOrDefault(x => x.Flag == FileFlag && x.Name == targetFileName);
         }

@@ -61,7 +61,7 @@ namespace Zallevia.Robotics.FTLSync.Repositories
 
         protected override async Task<FTLFile> ReadRobotVariablesAsync(string robotName, IRobotVariablesObject robotVariablesObject, bool includeContent, CancellationToken ct)
         {
-            if (!await FileExistsAsync(_directoryService, FTLSyncHelper.CreateLocalRobotVariablesPath(robotName)))
+            if (await GetFileInfoAsync(_directoryService, FTLSyncHelper.CreateLocalRobotVariablesPath(robotName)) == null)
                 return null;
 
             return await CreateRobotVariablesFileAsync(robotName, Guid.Empty, includeContent, ct);
