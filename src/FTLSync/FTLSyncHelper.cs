@@ -143,7 +143,8 @@ namespace Zallevia.Robotics.FTLSync
 
             // A project item's variables and programs are reset too, so reloading a project also
             // reloads all its content.
-            projectItem.ProjectVariablesCompareItem.CompareMode = CompareMode.Full;
+            if (projectItem.ProjectVariablesCompareItem != null)
+                projectItem.ProjectVariablesCompareItem.CompareMode = CompareMode.Full;
             foreach (FTLProgramCompareItem programItem in projectItem.ProgramCompareItems)
             {
                 programItem.CompareMode = CompareMode.Full;

@@ -27,10 +27,9 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
             if (prog1.Name.ToLowerInvariant() != prog2.Name.ToLowerInvariant())
                 return false;
 
-            // An empty code file on prog1 counts as equal to a missing one on prog2; only this
-            // direction is accepted, so the check is not symmetric.
-            var emptyCodefileOrNull = (prog1.CodeFile?.Size == 0 && prog2.CodeFile == null);
-            var emptyVariablesFileOrNull = (prog1.VariablesFile?.Size == 0 && prog2.VariablesFile == null);
+            // An empty file on either side counts as equal to a missing one on the other.
+            var emptyCodefileOrNull = (prog1.CodeFile?.Size == 0 && prog2.CodeFile == null) || (prog2.CodeFile?.Size == 0 && prog1.CodeFile == null);
+            var emptyVariablesFileOrNull = (prog1.VariablesFile?.Size == 0 && prog2.VariablesFile == null) || (prog2.VariablesFile?.Size == 0 && prog1.VariablesFile == null);
             // Both files must match, each either byte for byte or through the empty-versus-missing
             // rule.
             if ((emptyCodefileOrNull

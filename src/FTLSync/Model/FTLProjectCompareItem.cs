@@ -26,7 +26,10 @@ namespace Zallevia.Robotics.FTLSync.Model
             LocalName = GetName(localProject);
             RemoteName = GetName(remoteProject);
 
-            ProjectVariablesCompareItem = new FTLProjectVariablesCompareItem(localProject?.FTLProjectVariables, remoteProject?.FTLProjectVariables, compareMode);
+            if (localProject?.FTLProjectVariables != null || remoteProject?.FTLProjectVariables != null)
+            {
+                ProjectVariablesCompareItem = new FTLProjectVariablesCompareItem(localProject?.FTLProjectVariables, remoteProject?.FTLProjectVariables, compareMode);
+            }
             var remotePrograms = remoteProject?.FTLPrograms.ToList() ?? new List<FTLFileSystem.FTLProgram>();
             foreach (var localProgram in localProject?.FTLPrograms ?? Enumerable.Empty<FTLFileSystem.FTLProgram>())
             {
@@ -51,9 +54,9 @@ namespace Zallevia.Robotics.FTLSync.Model
         public IReadOnlyList<FTLProgramCompareItem> ProgramCompareItems => _programCompareItems;
 
         /// <summary>
-        /// The variables item first, then the programs.
+        /// The variables item first (only where a side has variables), then the programs.
         /// </summary>
-        public IEnumerable<FTLCompareItemBase> ChildCompareItems => new FTLCompareItemBase[] { ProjectVariablesCompareItem }.Concat(_programCompareItems);
+        public IEnumerable<FTLCompareItemBase> ChildCompareItems => new FTLCompareItemBase[] { ProjectVariablesCompareItem }.Where(item => item != null).Concat(_programCompareItems);
 
         /// <summary>
         /// "&lt;robot&gt;.&lt;project&gt;" from a path like $PlcLogic$/&lt;robot&gt;/ftl/&lt;project&gt;.tt.
@@ -84,14 +87,11 @@ namespace Zallevia.Robotics.FTLSync.Model
         }
 
         /// <summary>
-        /// A project that exists on one side only is created or deleted with all it holds, so its
-        /// items follow its action.
+        /// A project is copied, created or deleted with all it holds, so its differing items follow
+        /// its action.
         /// </summary>
         protected override void OnSelectedActionChanged()
         {
-            if (ComparisonState != ComparisonState.LocalOnly && ComparisonState != ComparisonState.TargetOnly)
-                return;
-
             foreach (var childItem in ChildCompareItems.Where(item => item.ComparisonState != ComparisonState.Equal))
             {
                 childItem.SelectedAction = SelectedAction;
