@@ -19,7 +19,7 @@ namespace Zallevia.Robotics.Tests
         private const string ProgramFactory = FTLProgram.FTLProgramObjectFactory.ClassGuid;
         private readonly HostSession _session = HostSession.Start();
         private readonly DialogAnswerer _dialogs = new DialogAnswerer();
-        private readonly string _device = Path.Combine(Path.GetTempPath(), "i8-device-" + Guid.NewGuid().ToString("N"));
+        private readonly string _device = Path.Combine(Path.GetTempPath(), "controller-" + Guid.NewGuid().ToString("N"));
         private readonly string _ftl;
         private readonly Guid _robot, _project, _weld;
 
@@ -129,6 +129,34 @@ namespace Zallevia.Robotics.Tests
             Assert.False(File.Exists(Path.Combine(_ftl, "Weld.tt", "Home.tip")));
             Assert.Equal("n := 4;", File.ReadAllText(Path.Combine(_ftl, "FTLProject.tt", "Sub.tip")));
             Assert.All(Compare().CompareItems, i => Assert.Equal(ComparisonState.Equal, i.ComparisonState));
+        }
+
+        [Fact]
+        public void ShiftingAllLeftOnAFirstSyncMovesEachRowOneStepAndDeletesNothing()
+        {
+            var viewModel = Compare();
+            viewModel.ShiftAllSelectedActionsLeftCommand.Execute(null);
+            Assert.All(viewModel.CompareItems, i => Assert.Equal(SyncAction.None, i.SelectedAction));
+
+            Sync(viewModel);
+
+            Assert.All(new[] { "FTLProject/Main", "FTLProject/Sub", "Weld/Seam", "Weld/Home" }, path => Assert.NotEqual(Guid.Empty, _session.Find(path)));
+        }
+
+        [Fact]
+        public void RobotVariablesSyncWhileLoggedOutLeavesTheControllersFile()
+        {
+            Directory.CreateDirectory(_ftl);
+            File.WriteAllText(Path.Combine(_ftl, "_globalvars.tid"), "remote : INT;");
+            var robotVariables = _session.Find("Robot1/GlobalVariables");
+            _session.Select(robotVariables);
+            _session.Logout();
+            var viewModel = Compare(robotVariables, CompareMode.SelectedObject);
+            Assert.Empty(viewModel.CompareItems);
+
+            Assert.False(Task.Run(() => viewModel.SyncAsync()).Result.IsSuccessFul);
+
+            Assert.Equal("remote : INT;", File.ReadAllText(Path.Combine(_ftl, "_globalvars.tid")));
         }
 
         [Fact]
