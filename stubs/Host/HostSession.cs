@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using _3S.CoDeSys.ApplicationObject;
+using _3S.CoDeSys.AxisGroupEditor;
 using _3S.CoDeSys.Core;
 using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.Components;
@@ -288,10 +289,30 @@ namespace CoDeSysHost
             }
         }
 
+        /// <summary>The host's own standard commands of the Edit menu: Cut, Copy, Paste.</summary>
+        public ICommand[] StandardCommands => _standardCommands ?? (_standardCommands = new ICommand[] { new CutCommand(this), new CopyCommand(this), new PasteCommand(this) });
+        private ICommand[] _standardCommands;
+
+        /// <summary>What Cut or Copy keeps for Paste.</summary>
+        internal Clip Clipboard { get; set; }
+
+        /// <summary>The registered ICustomizedStandardCommand whose OriginalCommandGuid is the command's TypeGuid (one instance each), or null.</summary>
+        public ICustomizedStandardCommand CustomizationOf(ICommand command)
+        {
+            if (_customizations == null)
+                _customizations = ComponentManager.Singleton.GetTypesImplementing(typeof(ICustomizedStandardCommand))
+                    .Select(t => ComponentManager.Singleton.CreateInstance<ICustomizedStandardCommand>(TypeGuidAttribute.Get(t).Value)).ToList();
+            return _customizations.FirstOrDefault(c => c.OriginalCommandGuid == TypeGuidAttribute.Get(command.GetType()));
+        }
+        private List<ICustomizedStandardCommand> _customizations;
+
+        /// <summary>Whether the command is enabled: its customization's GetEnabled where one is registered, else its own Enabled.</summary>
+        public bool IsEnabled(ICommand command) => CustomizationOf(command)?.GetEnabled(command) ?? command.Enabled;
+
         /// <summary>A command by its name or its TypeGuid.</summary>
         public ICommand FindCommand(string nameOrGuid)
         {
-            return Commands.FirstOrDefault(c => Is(c, nameOrGuid) || string.Equals(c.Name, nameOrGuid, StringComparison.OrdinalIgnoreCase))
+            return Commands.Concat(StandardCommands).FirstOrDefault(c => Is(c, nameOrGuid) || string.Equals(c.Name, nameOrGuid, StringComparison.OrdinalIgnoreCase))
                    ?? throw new ArgumentException($"No command '{nameOrGuid}'.");
         }
 
@@ -306,9 +327,17 @@ namespace CoDeSysHost
             throw new ArgumentException($"'{command.Name}' has no subcommand '{subcommand}'.");
         }
 
-        /// <summary>Runs a command as CODESYS does: ExecuteBatch(CreateBatchArguments(index)) for a list command, else ExecuteBatch(CreateBatchArguments()).</summary>
+        /// <summary>
+        /// Runs a command as CODESYS does: ExecuteBatch(CreateBatchArguments(index)) for a list command, else ExecuteBatch(CreateBatchArguments());
+        /// a standard command that a registered customization names as its original runs through the customization.
+        /// </summary>
         public void Execute(ICommand command, int subcommandIndex = 0)
         {
+            if (command is IStandardCommand original && CustomizationOf(command) is ICustomizedStandardCommand customized)
+            {
+                customized.ExecuteBatch(customized.CreateBatchArguments(false, original), original);
+                return;
+            }
             switch (command)
             {
                 case IListCommand list:
@@ -372,7 +401,7 @@ namespace CoDeSysHost
 
         // ---- helpers ----
 
-        /// <summary>Sets a control found by Name below the root: a check box or radio button to a checked state, a list to an item, else its text.</summary>
+        /// <summary>Sets a control found by Name below the root: a check box or radio button to a checked state, a list to an item, a button is clicked, else its text.</summary>
         public static void SetControl(Control root, string controlName, string value)
         {
             var control = root.Controls.Find(controlName, true).FirstOrDefault() ?? (root.Name == controlName ? root : null)
@@ -395,10 +424,43 @@ namespace CoDeSysHost
                     else if (list is ComboBox c && c.DropDownStyle != ComboBoxStyle.DropDownList) c.Text = value;
                     else throw new ArgumentException($"'{controlName}' has no item '{value}'.");
                     break;
+                case Button button:
+                    Click(button, value);
+                    break;
                 default:
                     control.Text = value;
                     break;
             }
+        }
+
+        /// <summary>
+        /// Clicks the button as the user does (Mono's PerformClick does nothing on a page that is not shown). The value
+        /// names, separated by commas, the kinematic blocks that the selectors opened by the click take in order; a
+        /// selector past the names is cancelled.
+        /// </summary>
+        private static void Click(Button button, string value)
+        {
+            var names = new Queue<string>(value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+            var missing = new List<string>();
+            var choose = ControlCreation.Choose;
+            ControlCreation.Choose = (offered, isTool) =>
+            {
+                if (names.Count == 0) return null;
+                var name = names.Dequeue();
+                var chosen = offered.FirstOrDefault(k => string.Equals(k.ToString(), name, StringComparison.OrdinalIgnoreCase)
+                                                        || k.ToString().EndsWith("." + name, StringComparison.OrdinalIgnoreCase));
+                if (chosen == null) missing.Add(name);
+                return chosen;
+            };
+            try
+            {
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+            }
+            finally
+            {
+                ControlCreation.Choose = choose;
+            }
+            if (missing.Count > 0) throw new ArgumentException($"No selector opened by '{button.Name}' offered {string.Join(", ", missing)}.");
         }
 
         private static bool ParseBool(string value)

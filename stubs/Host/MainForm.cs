@@ -34,9 +34,16 @@ namespace CoDeSysHost
                 Item("&Build", Build), Item("&Login", _session.Login), Item("Log&out", _session.Logout), new ToolStripSeparator(),
                 Item("E&xit", Close)
             });
+            var edit = new ToolStripMenuItem("&Edit");
+            foreach (var command in _session.StandardCommands)
+                edit.DropDownItems.Add(new ToolStripMenuItem(command.Name, null, (s, e) => Run(() => _session.Execute(command))) { Tag = command });
+            edit.DropDownOpening += (s, e) =>
+            {
+                foreach (ToolStripItem item in edit.DropDownItems) item.Enabled = _session.IsEnabled((ICommand)item.Tag);
+            };
             _commands.DropDownOpening += (s, e) => FillCommands();
             var menu = new MenuStrip();
-            menu.Items.AddRange(new ToolStripItem[] { project, _commands });
+            menu.Items.AddRange(new ToolStripItem[] { project, edit, _commands });
             FillCommands();
 
             var context = new ContextMenuStrip();
@@ -236,15 +243,17 @@ namespace CoDeSysHost
                 dialog.AcceptButton = ok;
                 dialog.CancelButton = cancel;
                 Control page = null;
+                // A page once shown stays in the dialog until it closes (the wizards hook its closing): the others are hidden.
                 list.SelectedIndexChanged += (s, e) =>
                 {
-                    host.Controls.Clear();
+                    foreach (Control c in host.Controls) c.Visible = false;
                     var f = (IObjectFactory)list.SelectedItem;
                     page = _session.WizardPageOf(f, parent);
                     if (page != null)
                     {
                         page.Dock = DockStyle.Fill;
-                        host.Controls.Add(page);
+                        if (!host.Controls.Contains(page)) host.Controls.Add(page);
+                        page.Visible = true;
                     }
                     name.Visible = nameLabel.Visible = f.ObjectNameControl == null;
                     name.Text = f.ObjectBaseName;

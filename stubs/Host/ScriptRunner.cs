@@ -16,13 +16,17 @@ namespace CoDeSysHost
     /// select PATH                          the node for add/open/remove/rename (PATH: Device/Application/X, or a name)
     /// add FACTORY NAME [Control=Value ...] adds an object below the selected node through the factory named FACTORY
     /// open [PATH]                          opens the editor of the object (it becomes the current editor)
-    /// set CONTROL VALUE                    sets a control of the current editor by Name (text, or true/false for a check box)
+    /// set CONTROL VALUE                    sets a control of the current editor by Name (text, or true/false for a check box;
+    ///                                      \n in VALUE is a line break; a button is clicked, see below)
     /// close                                closes the current editor (Save)
-    /// command NAME [SUBCOMMAND]            runs a command (a list command's subcommand by text or index)
+    /// command NAME [SUBCOMMAND]            runs a command (a list command's subcommand by text or index; Cut, Copy, Paste
+    ///                                      work on the selected node); a disabled command is not run but reported
     /// build | login | logout | dump
     /// remove [PATH] | rename [PATH] NEWNAME
     /// wait [MS]                            lets the window and background work run (default 500 ms)
     /// </code>
+    /// A button's value (in set or add) names, separated by commas, the kinematic blocks that the selectors opened by its
+    /// click take in order: add Robot R2 SelectKinematicButton=Kin_Gantry3,Kin_Wrist3
     /// </summary>
     public sealed class ScriptRunner
     {
@@ -81,13 +85,18 @@ namespace CoDeSysHost
                     break;
                 case "set":
                     var editor = _session.CurrentEditor ?? throw new InvalidOperationException("No editor is open.");
-                    HostSession.SetControl(editor.View.Control, Need(Arg(1), "control name"), Arg(2) ?? "");
+                    HostSession.SetControl(editor.View.Control, Need(Arg(1), "control name"), (Arg(2) ?? "").Replace("\\n", Environment.NewLine));
                     break;
                 case "close":
                     _session.Close(_session.CurrentEditor ?? throw new InvalidOperationException("No editor is open."));
                     break;
                 case "command":
                     var command = _session.FindCommand(Need(Arg(1), "command name"));
+                    if (!_session.IsEnabled(command))
+                    {
+                        _out.WriteLine($"'{command.Name}' is disabled.");
+                        break;
+                    }
                     _session.Execute(command, HostSession.SubcommandIndex(command, Arg(2)));
                     break;
                 case "build":

@@ -1,6 +1,7 @@
 // Stand-in for CODESYS: the axis group editor's controls (kinematics selector, configurator, axis mapping, online control, task page).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using _3S.CoDeSys.AxisGroupObject;
@@ -12,8 +13,8 @@ namespace _3S.CoDeSys.AxisGroupEditor
     public class ControlCreation : IControlCreation
     {
         /// <summary>
-        /// Stands for the selector dialog: gets the offered blocks and whether a tool kinematic is chosen, returns the choice
-        /// or null for Cancel. Unset, the first offered block is chosen.
+        /// Answers in place of the selector dialog: gets the offered blocks and whether a tool kinematic is chosen, returns the
+        /// choice or null for Cancel. Unset, the selector dialog is shown.
         /// </summary>
         public static Func<IList<IKinematicFB>, bool, IKinematicFB> Choose { get; set; }
 
@@ -26,7 +27,7 @@ namespace _3S.CoDeSys.AxisGroupEditor
         {
             if (editor == null) throw new ArgumentNullException(nameof(editor));
             var offered = KinematicsCatalogue.All.Where(k => k.IsToolKinematics == bToolKinematics).Cast<IKinematicFB>().ToList();
-            var choice = Choose != null ? Choose(offered, bToolKinematics) : offered.FirstOrDefault();
+            var choice = Choose != null ? Choose(offered, bToolKinematics) : Select(offered, bToolKinematics);
             if (!(choice is KinematicFB fb)) return;
 
             var axisGroup = editor.GetAxisGroupObject(true);
@@ -39,6 +40,30 @@ namespace _3S.CoDeSys.AxisGroupEditor
             else axisGroup.MainKinematics = config;
         }
 
+        /// <summary>The selector dialog: the offered blocks in a list; OK takes the selected one, Cancel none.</summary>
+        private static IKinematicFB Select(IList<IKinematicFB> offered, bool bToolKinematics)
+        {
+            using (var dialog = new Form
+            {
+                Text = bToolKinematics ? "Select tool kinematic" : "Select kinematic", Size = new Size(360, 300),
+                StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false
+            })
+            {
+                var list = new ListBox { Dock = DockStyle.Fill };
+                list.Items.AddRange(offered.Cast<object>().ToArray());
+                if (list.Items.Count > 0) list.SelectedIndex = 0;
+                list.DoubleClick += (s, e) => dialog.DialogResult = DialogResult.OK;
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
+                var buttons = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+                buttons.Controls.AddRange(new Control[] { ok, cancel });
+                dialog.Controls.AddRange(new Control[] { list, buttons });
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                return dialog.ShowDialog() == DialogResult.OK ? (IKinematicFB)list.SelectedItem : null;
+            }
+        }
+
         public IKinematicsConfigurator CreateKinematicConfigurator(ICustomEditorObject editor, bool bToolKinematics)
         {
             var config = bToolKinematics ? editor.GetToolKinematics(false) : editor.GetMainKinematics(false);
@@ -46,10 +71,9 @@ namespace _3S.CoDeSys.AxisGroupEditor
             return new KinematicsConfigurator(editor, bToolKinematics);
         }
 
+        /// <summary>Without the kinematic, the mapping's constructor fails with a NullReferenceException.</summary>
         public I3SControl CreateAxisMapping(ICustomEditorObject editor, bool bToolKinematics)
         {
-            var config = bToolKinematics ? editor.GetToolKinematics(false) : editor.GetMainKinematics(false);
-            if (config == null) throw new InvalidOperationException("No kinematics configured");
             return new AxisMappingControl(editor, bToolKinematics);
         }
 
@@ -131,8 +155,11 @@ namespace _3S.CoDeSys.AxisGroupEditor
             _loading = false;
         }
 
+        /// <summary>Writes the values, and checks the object out for it, only when one differs from the stored value.</summary>
         public void Save(bool bCommit)
         {
+            var stored = Config(false);
+            if (stored == null || !Boxes.Any(b => stored.ParameterValues.Any(p => p.Name == (string)b.Tag && p.Value != b.Text))) return;
             var config = Config(true);
             if (config == null) return;
             foreach (var box in Boxes)

@@ -192,8 +192,9 @@ namespace _3S.CoDeSys.LanguageModel
         }
 
         /// <summary>
-        /// Builds a project: raises BeforeCompile, asks every object of the project that provides a language model and
-        /// has not put it meanwhile to put it, makes the application's compile context and returns the kept models as text.
+        /// Builds a project: raises BeforeCompile, drops the kept models of removed objects, asks every object of the project
+        /// that provides a language model and has not put it meanwhile to put it, makes the application's compile context and
+        /// returns the kept models as text.
         /// </summary>
         public string Build(int projectHandle, Guid applicationGuid)
         {
@@ -209,6 +210,7 @@ namespace _3S.CoDeSys.LanguageModel
                 var objectManager = ComponentManager.Singleton.InstanceFactory.TryGetSystemInstance<IObjectManager>();
                 var guids = new Guid[0];
                 Run(problems, "listing the objects of project " + projectHandle, () => guids = objectManager?.GetAllObjects(projectHandle) ?? guids);
+                _entries.RemoveAll(e => e.ProjectHandle == projectHandle && e.OwnerGuid != Guid.Empty && objectManager?.ExistsObject(projectHandle, e.OwnerGuid) == false);
                 foreach (var guid in guids)
                 {
                     var meta = objectManager.GetObjectToRead(projectHandle, guid);
