@@ -89,12 +89,26 @@ namespace CoDeSysHost
     {
         public PasteCommand(HostSession session) : base(session, "Paste") { }
         public override bool Enabled => Kept != null && Session.SelectedGuid != Guid.Empty;
-        public override void ExecuteBatch(string[] arguments) => Paste(Kept, Session.SelectedGuid);
+        /// <summary>A refused sub-object takes back what this paste added.</summary>
+        public override void ExecuteBatch(string[] arguments)
+        {
+            var top = Guid.Empty;
+            try
+            {
+                Paste(Kept, Session.SelectedGuid, ref top);
+            }
+            catch (Exception)
+            {
+                if (top != Guid.Empty) Session.Remove(top);
+                throw;
+            }
+        }
 
-        private void Paste(Clip clip, Guid parentGuid)
+        private void Paste(Clip clip, Guid parentGuid, ref Guid top)
         {
             var guid = Session.ObjectManager.AddObject(Session.ProjectHandle, parentGuid, Guid.NewGuid(), Copy(clip.Object), clip.Name);
-            foreach (var child in clip.Children) Paste(child, guid);
+            if (top == Guid.Empty) top = guid;
+            foreach (var child in clip.Children) Paste(child, guid, ref top);
         }
     }
 }
