@@ -1,6 +1,12 @@
 using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using CoDeSysHost;
 using Xunit;
+using Zallevia.Robotics.FTLProgram;
+using Zallevia.Robotics.FTLProject;
+using Zallevia.Robotics.Robot.RobotObjectHandle;
 
 namespace Zallevia.Robotics.Tests
 {
@@ -27,6 +33,59 @@ namespace Zallevia.Robotics.Tests
                 session.Logout();
                 session.Remove(robot);
                 Assert.False(session.Exists(robot));
+            }
+        }
+
+        [Fact]
+        public void CutCopyPasteAreDisabledOnARobotThroughTheCustomizedCommandsAndPasteAddsTheCopiedProgram()
+        {
+            using (var session = HostSession.Start())
+            using (new DialogAnswerer())
+            {
+                var container = session.Add(session.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                var handle = session.Add(container, RobotObjectHandleFactory.ClassGuid, "Robot1");
+                var program = session.Add(session.Find("Robot1/FTLProjects/FTLProject"), FTLProgramObjectFactory.ClassGuid, "Main");
+                var project2 = session.Add(session.Find("Robot1/FTLProjects"), FTLProjectObjectFactory.ClassGuid, "Project2");
+                var commands = new[] { "Cut", "Copy", "Paste" }.Select(session.FindCommand).ToArray();
+                session.Select(program);
+                session.Execute(commands[1]);
+
+                foreach (var robot in new[] { handle, session.Find("Application/Robot1") })
+                {
+                    session.Select(robot);
+                    Assert.All(commands, c => Assert.False(session.IsEnabled(c)));
+                }
+                session.Select(project2);
+                Assert.All(commands, c => Assert.True(session.IsEnabled(c)));
+                session.Execute(commands[2]);
+                Assert.IsAssignableFrom<IFTLProgramObject>(session.ObjectOf(session.Find("Project2/Main")));
+            }
+        }
+
+        /// <summary>The Add Object dialog of the window, driven by a timer inside its modal loop: Robot, then SingleAxis, then Add.</summary>
+        [Fact]
+        public void AddObjectDialogAddsTheLastChosenFactoryAfterSwitchingPages()
+        {
+            using (var session = HostSession.Start())
+            using (var form = new MainForm(session))
+            using (var timer = new Timer { Interval = 100 })
+            {
+                session.Select(session.Add(session.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics"));
+                int ticks = 0;
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
+                    if (dialog == null) return;
+                    var list = dialog.Controls.OfType<ListBox>().Single();
+                    if (++ticks > 20) dialog.Dispose(); // the dialog refused to close
+                    else if (list.Text.StartsWith("Conveyor")) list.SelectedIndex = list.FindString("Robot");
+                    else if (list.Text.StartsWith("Robot")) list.SelectedIndex = list.FindString("SingleAxis");
+                    else ((Button)dialog.AcceptButton).PerformClick();
+                };
+                timer.Start();
+                typeof(MainForm).GetMethod("AddObject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+
+                Assert.True(session.Exists(session.Find("Zallevia Robotics/SingleAxis")));
             }
         }
     }
