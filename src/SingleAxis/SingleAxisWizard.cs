@@ -61,7 +61,7 @@ namespace Zallevia.Robotics.SingleAxis
         private void Value_Validating(object sender, CancelEventArgs e)
         {
             var box = (TextBox)sender;
-            bool isNumber = double.TryParse(box.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out double value);
+            bool isNumber = double.TryParse(box.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
             bool isTime = box == DelayBreakReleaseTextBox || box == TimeoutPowerOnTextBox || box == HomingTimeoutTextBox;
             if (isTime && !Regex.IsMatch(box.Text, ValidationRuleIsCodesysTime.CODESYS_TIME_REGEX))
             {
