@@ -64,7 +64,7 @@ namespace Zallevia.Robotics.FTLValidation
             {
                 _errorLogger = new ErrorLogger();
                 _mapTokenTypes = MapTokenTypes.getInstance();
-                // The API sources are loaded once here, and loaded again for each deeper pass.
+                // The API sources are loaded once here, and loaded again at the start of each run.
                 _apiSources = ApiHelper.GetApiSources(showErrorMessages);
             }
 
@@ -228,6 +228,9 @@ namespace Zallevia.Robotics.FTLValidation
                     validationDepth = FTLValidationDepth.Program;
                 }
             }
+            // The API sources, which hold the FTLTypes and FTLGvl texts, are read again at the
+            // start of each run, so every pass checks the current texts.
+            _apiSources = ApiHelper.GetApiSources(showErrorMessages);
             await ValidateApiFilesAsync(interpretedValidationResults);
             await ValidateFTLGvlAsync(projectHandle, activeApplictionGuid, interpretedValidationResults);
 
@@ -259,9 +262,6 @@ namespace Zallevia.Robotics.FTLValidation
                 return interpretedValidationResults;
             }
 
-            // The API sources are read again here, so the later passes use the current files and
-            // not the ones loaded in the constructor.
-            _apiSources = ApiHelper.GetApiSources(showErrorMessages);
             IMetaObjectStub activeApplicationMos = APEnvironment.ObjectMgr?.GetMetaObjectStub(projectHandle, activeApplictionGuid);
             IRobotObjectHandle[] robotObjects = FTLHelper.GetSubordinateObjectsOfType<IRobotObjectHandle>(projectHandle, activeApplicationMos).ToArray();
 
@@ -420,6 +420,8 @@ namespace Zallevia.Robotics.FTLValidation
             else
             {
                 IObject ftlTypesObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ftlTypesMetaObject.ObjectGuid).Object;
+                // Messages still pending from an earlier run are dropped, as for the other objects.
+                (ftlTypesObject as IFTLValidationObject)?.FTLValidationMessages?.Clear();
                 InterpretValidationResult(validatonResultFtlTypes, interpretedValidationResults, _errorLogger.ErrorQueue.ToArray(),
                     FTLTypesObject.DefaultName, null, null, null, null, ftlTypesObject);
                 if (ftlTypesObject.MetaObject != null)

@@ -201,5 +201,25 @@ namespace Zallevia.Robotics.Tests
                 Assert.DoesNotContain(messages, m => m.StartsWith("FTLGvl@"));
             }
         }
+
+        [Fact]
+        public void ATypesErrorMendedInTheTypesOrTheGvlIsGoneFromTheNextRunAndBuild()
+        {
+            using (var f = new Fixture())
+            {
+                f.S.Add(f.S.Find("Zallevia Robotics"), "FTLTypes", "FTLTypes");
+                f.Set("FTLTypes", "FUNCTION Once : DINT\nEND_FUNCTION\nFUNCTION Once : DINT\nEND_FUNCTION");
+                Assert.Contains("'Once' is declared twice", f.Run(0));
+                f.Set("FTLTypes", "FUNCTION Once : DINT\nEND_FUNCTION");
+                Assert.DoesNotContain("declared twice", f.Run(0));
+
+                f.Set("FTLGvl", "VAR_GLOBAL\n  Once : REAL;\nEND_VAR");
+                Assert.Contains("'Once' is declared twice", f.Run(0));
+                f.Set("FTLGvl", "VAR_GLOBAL\n  g : REAL;\nEND_VAR");
+                Assert.DoesNotContain("declared twice", f.Run(0));
+                Assert.Empty(f.Messages);
+                Assert.DoesNotContain("_WARNING_GVL", f.LastBuild);
+            }
+        }
     }
 }
