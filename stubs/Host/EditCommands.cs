@@ -1,5 +1,6 @@
 // Stand-in for CODESYS (the host program): the standard Cut, Copy and Paste commands, on the object selected in the project tree.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -13,7 +14,7 @@ namespace CoDeSysHost
     /// <summary>
     /// The plainest cut, copy and paste of the selected object with its sub-objects: Copy keeps a copy, Cut keeps it and
     /// removes the object, Paste adds a copy below the selected node through the object manager (its adding checks run).
-    /// A copy is a member-wise one: the copy shares the members that are objects with the original.
+    /// A copy is a new instance whose stored members are taken over as their duplication says.
     /// </summary>
     public abstract class EditCommand : IStandardCommand2
     {
@@ -51,8 +52,58 @@ namespace CoDeSysHost
             Name = Session.NameOf(objectGuid), Object = Copy(Session.ObjectOf(objectGuid)), Children = Session.Children(objectGuid).Select(Take).ToList()
         };
 
-        protected static IObject Copy(IObject obj) =>
-            (IObject)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(obj, null);
+        protected static IObject Copy(IObject obj) => (IObject)Duplicate(obj);
+
+        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        /// <summary>
+        /// A new instance of the value's type (its constructor runs) takes over each stored ([DefaultSerialization]) member
+        /// as its duplication says: Deep a copy of the value, New the new instance's own value, otherwise the same value.
+        /// </summary>
+        private static object Duplicate(object value)
+        {
+            var copy = Activator.CreateInstance(value.GetType(), true);
+            for (var type = value.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (var member in type.GetMembers(Members).Where(m => Attribute.IsDefined(m, typeof(DefaultSerializationAttribute))))
+                {
+                    var method = ((DefaultDuplicationAttribute)Attribute.GetCustomAttribute(member, typeof(DefaultDuplicationAttribute)))?.Method;
+                    if (method == DuplicationMethod.New) continue;
+                    var property = member as PropertyInfo;
+                    var field = member as FieldInfo ?? type.GetField("<" + member.Name + ">k__BackingField", Members);
+                    var stored = property != null ? property.GetValue(value) : field.GetValue(value);
+                    if (method == DuplicationMethod.Deep || method == DuplicationMethod.DeepCopyAllValues) stored = DeepCopy(stored);
+                    if (property?.CanWrite == true) property.SetValue(copy, stored);
+                    else field?.SetValue(copy, stored);
+                }
+            }
+            return copy;
+        }
+
+        /// <summary>A copy of a stored value: lists and dictionaries with copied items, objects with stored members duplicated, others member-wise.</summary>
+        private static object DeepCopy(object value)
+        {
+            switch (value)
+            {
+                case null:
+                case string _:
+                case ValueType _:
+                    return value;
+                case IDictionary dictionary:
+                    var dictionaryCopy = (IDictionary)Activator.CreateInstance(value.GetType());
+                    foreach (DictionaryEntry entry in dictionary) dictionaryCopy.Add(DeepCopy(entry.Key), DeepCopy(entry.Value));
+                    return dictionaryCopy;
+                case IList list when value.GetType().IsGenericType:
+                    var listCopy = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (var item in list) listCopy.Add(DeepCopy(item));
+                    return listCopy;
+            }
+            for (var type = value.GetType(); type != null; type = type.BaseType)
+            {
+                if (type.GetMembers(Members).Any(m => Attribute.IsDefined(m, typeof(DefaultSerializationAttribute)))) return Duplicate(value);
+            }
+            return typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(value, null);
+        }
     }
 
     /// <summary>What Cut or Copy keeps: a name, a copy of the object and the same of its sub-objects.</summary>

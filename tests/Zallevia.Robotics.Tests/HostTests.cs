@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using CoDeSysHost;
 using Xunit;
 using Zallevia.Robotics.FTLProgram;
 using Zallevia.Robotics.FTLProject;
+using Zallevia.Robotics.FTLValidation;
+using Zallevia.Robotics.Messages;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
 
 namespace Zallevia.Robotics.Tests
@@ -45,6 +48,7 @@ namespace Zallevia.Robotics.Tests
                 var container = session.Add(session.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
                 var handle = session.Add(container, RobotObjectHandleFactory.ClassGuid, "Robot1");
                 var program = session.Add(session.Find("Robot1/FTLProjects/FTLProject"), FTLProgramObjectFactory.ClassGuid, "Main");
+                SetStatements(session, program, "a := zzCopied");
                 var project2 = session.Add(session.Find("Robot1/FTLProjects"), FTLProjectObjectFactory.ClassGuid, "Project2");
                 var commands = new[] { "Cut", "Copy", "Paste" }.Select(session.FindCommand).ToArray();
                 session.Select(program);
@@ -58,8 +62,26 @@ namespace Zallevia.Robotics.Tests
                 session.Select(project2);
                 Assert.All(commands, c => Assert.True(session.IsEnabled(c)));
                 session.Execute(commands[2]);
-                Assert.IsAssignableFrom<IFTLProgramObject>(session.ObjectOf(session.Find("Project2/Main")));
+                var copy = session.Find("Project2/Main");
+                Assert.IsAssignableFrom<IFTLProgramObject>(session.ObjectOf(copy));
+
+                // The copy keeps its own text, messages and language model beside the original's.
+                SetStatements(session, program, "a := qqOrig");
+                var validation = new FTLValidator(false).ValidateAsync(default(Guid), false, System.Threading.CancellationToken.None);
+                while (!validation.Wait(10)) Application.DoEvents();
+                Assert.Equal(2, Regex.Matches(session.Build(), "// Language model of 'Main'").Count);
+                var messages = session.MessageStorage.GetMessages(FTLValidationMessageCategory.Instance);
+                Assert.Contains(messages, m => m.ObjectGuid == program && m.Text.Contains("'qqOrig'"));
+                Assert.Contains(messages, m => m.ObjectGuid == copy && m.Text.Contains("'zzCopied'"));
+                Assert.DoesNotContain(messages, m => m.ObjectGuid == copy && m.Text.Contains("'qqOrig'"));
             }
+        }
+
+        private static void SetStatements(HostSession session, Guid program, string statements)
+        {
+            var meta = session.ObjectManager.GetObjectToModify(session.ProjectHandle, program);
+            ((FTLProgramObject)meta.Object).Statements = statements;
+            session.ObjectManager.SetObject(meta, true, null);
         }
 
         /// <summary>The Add Object dialog of the window, driven by a timer inside its modal loop: Robot, then SingleAxis, then Add.</summary>

@@ -22,6 +22,8 @@ namespace _3S.CoDeSys.VarDeclObject
     public sealed class TextVarDeclObject : ITextVarDeclObject
     {
         public IObject OwnerObject { get; set; }
+        [DefaultSerialization("TextDocument")]
+        [DefaultDuplication(DuplicationMethod.Deep)]
         public ITextDocument TextDocument { get; } = new StringTextDocument();
         public string GetDeclarationSnippet() => TextDocument.Text ?? string.Empty;
     }
