@@ -63,21 +63,27 @@ namespace CoDeSysHost
         private static object Duplicate(object value)
         {
             var copy = Activator.CreateInstance(value.GetType(), true);
-            for (var type = value.GetType(); type != null; type = type.BaseType)
+            foreach (var member in StoredMembers(value.GetType()))
             {
-                foreach (var member in type.GetMembers(Members).Where(m => Attribute.IsDefined(m, typeof(DefaultSerializationAttribute))))
-                {
-                    var method = ((DefaultDuplicationAttribute)Attribute.GetCustomAttribute(member, typeof(DefaultDuplicationAttribute)))?.Method;
-                    if (method == DuplicationMethod.New) continue;
-                    var property = member as PropertyInfo;
-                    var field = member as FieldInfo ?? type.GetField("<" + member.Name + ">k__BackingField", Members);
-                    var stored = property != null ? property.GetValue(value) : field.GetValue(value);
-                    if (method == DuplicationMethod.Deep || method == DuplicationMethod.DeepCopyAllValues) stored = DeepCopy(stored);
-                    if (property?.CanWrite == true) property.SetValue(copy, stored);
-                    else field?.SetValue(copy, stored);
-                }
+                var method = ((DefaultDuplicationAttribute)Attribute.GetCustomAttribute(member, typeof(DefaultDuplicationAttribute)))?.Method;
+                if (method == DuplicationMethod.New) continue;
+                var property = member as PropertyInfo;
+                var field = member as FieldInfo ?? member.DeclaringType.GetField("<" + member.Name + ">k__BackingField", Members);
+                var stored = property != null ? property.GetValue(value) : field.GetValue(value);
+                if (method == DuplicationMethod.Deep || method == DuplicationMethod.DeepCopyAllValues) stored = DeepCopy(stored);
+                if (property?.CanWrite == true) property.SetValue(copy, stored);
+                else field?.SetValue(copy, stored);
             }
             return copy;
+        }
+
+        /// <summary>The [DefaultSerialization] members of the type and its base types.</summary>
+        private static IEnumerable<MemberInfo> StoredMembers(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                foreach (var member in type.GetMembers(Members).Where(m => Attribute.IsDefined(m, typeof(DefaultSerializationAttribute)))) yield return member;
+            }
         }
 
         /// <summary>A copy of a stored value: lists and dictionaries with copied items, objects with stored members duplicated, others member-wise.</summary>
@@ -98,10 +104,7 @@ namespace CoDeSysHost
                     foreach (var item in list) listCopy.Add(DeepCopy(item));
                     return listCopy;
             }
-            for (var type = value.GetType(); type != null; type = type.BaseType)
-            {
-                if (type.GetMembers(Members).Any(m => Attribute.IsDefined(m, typeof(DefaultSerializationAttribute)))) return Duplicate(value);
-            }
+            if (StoredMembers(value.GetType()).Any()) return Duplicate(value);
             return typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(value, null);
         }
     }
