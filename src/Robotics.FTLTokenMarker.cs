@@ -492,13 +492,13 @@ namespace Zallevia.Robotics
 								break;
 							}
 
-							if (node2.IsBlock && node.IsBlock && (node2.ForwardNodes == null || node2.ForwardNodes.Length == 0))
+							if (node2.IsBlock && (node2.ForwardNodes == null || node2.ForwardNodes.Length == 0))
 							{
 								num2++;
 							}
 							else
 							{
-								if (node2.IsBlock && node.IsBlock && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
+								if (node2.IsBlock && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
 								{
 									num2--;
 								}
@@ -1497,8 +1497,7 @@ namespace Zallevia.Robotics
 		/// <summary>
 		/// Builds the fixed completion list once, per instance, from keywords, types and commands.
 		/// It also fills the static KNOWN_TYPES, FTL_COMMANDS and FTL_ENUMS sets that MarkTokens
-		/// uses for colouring. Items.Add throws on a name that appears in two groups, and that
-		/// exception is caught by the constructor.
+		/// uses for colouring. A name that appears in two groups keeps the item of the first group.
 		/// </summary>
 		private Dictionary<string, IntelliSenseItem> InitStaticIntelliSenseItems()
 		{
@@ -1520,7 +1519,7 @@ namespace Zallevia.Robotics
 				KNOWN_TYPES.Remove(item);
 			}
 
-			foreach (string type in KNOWN_TYPES)
+			foreach (string type in KNOWN_TYPES.Where(n => !items.ContainsKey(n)))
 			{
 				items.Add(type, new IntelliSenseItem(null, type, Common.KNOWN_TYPE_TEXT, type, ""));
 			}
@@ -1536,7 +1535,7 @@ namespace Zallevia.Robotics
 				FTL_COMMANDS.Remove(keyword);
 			}
 
-			foreach (string func in FTL_COMMANDS)
+			foreach (string func in FTL_COMMANDS.Where(n => !items.ContainsKey(n)))
 			{
 				items.Add(func, new IntelliSenseItem(Common.FTL_COMMAND_ICON, func, Common.FTL_COMMAND_TEXT, func, ""));
 			}
@@ -1546,7 +1545,7 @@ namespace Zallevia.Robotics
 				FTL_ENUMS.AddRange((enums as FtlEnum)?.enumvalues?.Select(e => e.name));
 			}
 
-			foreach (string e in FTL_ENUMS)
+			foreach (string e in FTL_ENUMS.Where(n => !items.ContainsKey(n)))
 			{
 				items.Add(e, new IntelliSenseItem(Common.FTL_ENUM_ICON, e, Common.FTL_ENUM_TEXT, e, ""));
 			}

@@ -156,6 +156,7 @@ namespace Zallevia.Robotics.Tests
         [InlineData("x := (a[(1)] + b)", 0, 5, 0, 16)]
         [InlineData("x := (a[(1)] + b)", 0, 11, 0, 7)]
         [InlineData("WaitTime(5)", 0, 8, 0, 10)]
+        [InlineData("IF a THEN\n  IF a THEN\n  END_IF\nELSE\nEND_IF", 3, 0, 0, 0)]
         public void BracketsAndBlocksPairUp(string text, int line, int column, int pairLine, int pairColumn)
         {
             using (var s = HostSession.Start())
@@ -176,7 +177,7 @@ namespace Zallevia.Robotics.Tests
                 var robotContainer = s.Children(s.ApplicationGuid).Single(c => s.NameOf(c) == "Zallevia Robotics");
                 var types = s.Add(robotContainer, FTLTypesFactory.Guid, FTLTypesObject.DefaultName);
                 var typesEditor = s.Open(types);
-                Pane(typesEditor, "FTLTypesEditor").Text = "CLASS COUNTERDATA\nEND_CLASS";
+                Pane(typesEditor, "FTLTypesEditor").Text = "CLASS COUNTERDATA\nEND_CLASS\nTYPE MODE : (OFFSET) END_TYPE";
                 s.Close(typesEditor);
                 var pane = Pane(s.Open(program), "CodeEditor");
                 pane.Text = "CheckBit SetBit ResetBit cou";
