@@ -492,7 +492,7 @@ namespace Zallevia.Robotics.FTLValidation
 
             // The check against the wrapper runs only when the GVL object exists and its text is
             // not empty.
-            if (ftlGvlObject != null && !string.IsNullOrEmpty(ftlGvlObject.Interface.TextDocument.Text))
+            if (ftlGvlObject != null && !string.IsNullOrEmpty(ftlGvlObject.Interface?.TextDocument.Text))
             {
                 await ValidateUsingCSharpWrapperAsync(apiSources, new List<IRobotVariablesObject>(), new FTLProjectVariablesObject(),
                     new List<program>()
@@ -588,12 +588,12 @@ namespace Zallevia.Robotics.FTLValidation
                         string name = "";
                         string robotsName = "";
                         type = typeof(RobotVariablesObject);
-                        if (robotVariablesObject.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid))
+                        if (robotVariablesObject?.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid))
                         {
                             name = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid).Name + ".";
                         }
 
-                        if (robotVariablesObject.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid))
+                        if (robotVariablesObject?.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid))
                         {
                             robotsName = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid).Name;
                         }

@@ -39,8 +39,9 @@ namespace Zallevia.Robotics.FTLValidation
             set
             {
                 _interface = value;
-                // A null value here throws, so Interface must always be assigned a real object.
-                _interface.OwnerObject = this;
+                // Stored data from before 1.2 assigns the storage default null.
+                if (_interface != null)
+                    _interface.OwnerObject = this;
             }
         }
         #endregion Declaration
@@ -180,8 +181,8 @@ namespace Zallevia.Robotics.FTLValidation
             foreach (var message in FTLValidationMessages)
             {
                 builder.AppendLine("{messageguid '" + message.ObjectGuid.ToString() + "'}");
-                // Message text is inserted between single quotes as is.
-                builder.AppendLine("{warning '" + message.Text + "'}");
+                // Message text is inserted between single quotes, with '$' and a quote escaped by '$'.
+                builder.AppendLine("{warning '" + message.Text.Replace("$", "$$").Replace("'", "$'") + "'}");
             }
             builder.AppendLine("END_VAR");
             return builder.ToString();

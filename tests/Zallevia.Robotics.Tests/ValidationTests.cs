@@ -109,6 +109,7 @@ namespace Zallevia.Robotics.Tests
                 AssertMessage(messages, "Main@-2:", "unknown type 'FOO'");
                 AssertMessage(messages, "Main@3:", "unknown identifier 'b'");
                 AssertMessage(messages, "Main@2:", "IF is not closed by END_IF");
+                Assert.Contains("unknown type $'FOO$'", f.LastBuild);
                 Assert.Contains("GVL Main_WARNING_GVL", f.LastBuild);
                 Assert.DoesNotContain("_WARNING_GVL", f.S.Build().Replace("FTLGvl_WARNING_GVL", ""));
             }
@@ -199,6 +200,7 @@ namespace Zallevia.Robotics.Tests
                 var messages = f.Messages;
                 AssertMessage(messages, "Main@1:", "unknown identifier 'zz'");
                 Assert.DoesNotContain(messages, m => m.StartsWith("FTLGvl@"));
+                Assert.Contains("$'Twice$' is declared twice", f.LastBuild);
             }
         }
 
