@@ -147,20 +147,21 @@ namespace Zallevia.Robotics.Conveyor
 
         /// <summary>
         /// Clears error icons before the base dispose so none stay visible while the app shuts
-        /// down.
+        /// down; the finalizer (disposing false) leaves the UI components alone.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            //Resolving error messages which could be created by the wizards at app exit
-            ErrorProvider.Clear();
-
             if (disposing && (components != null))
             {
+                //Resolving error messages which could be created by the wizards at app exit
+                ErrorProvider.Clear();
                 components.Dispose();
             }
 
             base.Dispose(disposing);
         }
+
+        private Form _closingForm;
 
         /// <summary>
         /// ParentForm is unknown until the control is placed, so the Closing hook is attached here
@@ -170,11 +171,16 @@ namespace Zallevia.Robotics.Conveyor
         {
             base.OnParentChanged(e);
 
-            // Each new parent adds another subscription; the handler unsubscribes itself so a
-            // closing form does not keep it.
-            if (ParentForm != null)
+            // Only the current form holds a subscription: the former form's one is removed here,
+            // and the handler unsubscribes itself so a closing form does not keep it.
+            if (_closingForm != null)
             {
-                ParentForm.Closing += ParentForm_Closing;
+                _closingForm.Closing -= ParentForm_Closing;
+            }
+            _closingForm = ParentForm;
+            if (_closingForm != null)
+            {
+                _closingForm.Closing += ParentForm_Closing;
             }
         }
 
@@ -184,7 +190,7 @@ namespace Zallevia.Robotics.Conveyor
             ErrorProvider.Clear();
 
             // Unsubscribing stops the closed form from holding a reference to this control.
-            ParentForm.Closing -= ParentForm_Closing;
+            ((Form)sender).Closing -= ParentForm_Closing;
         }
 
         #endregion
