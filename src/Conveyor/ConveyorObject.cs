@@ -233,7 +233,7 @@ namespace Zallevia.Robotics.Conveyor
             var lmBuilder8 = lmBuilder as ILanguageModelBuilder8;
             if (lmBuilder8 == null)
             {
-                throw new ArgumentNullException(nameof(lmBuilder8));
+                throw new ArgumentException(string.Format(Resources.Resources.Error_ObjectTypeNotSupported_Message, nameof(ConveyorObject)), nameof(lmBuilder));
             }
 
             if (MetaObject == null)
@@ -321,7 +321,10 @@ namespace Zallevia.Robotics.Conveyor
                 }
             }
             catch (InvalidProjectHandleException) { }
-            catch (Exception) { }
+            catch (Exception exception)
+            {
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " " + MetaObject.Name + " " + Zallevia.Robotics.Robot.LangModelNamingConstants.Gvl + ": " + exception.Message);
+            }
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace Zallevia.Robotics.MotionObject
                                                               Resources
                                                                  .Error_FailedToCreateRobotObject_Message
                                                               + "\n"
-                                                              + e?.InnerException?.Message
+                                                              + (e.InnerException ?? e).Message
             );
                 return;
             }

@@ -35,6 +35,8 @@ namespace Zallevia.Robotics.Tests
                 Assert.Contains("// GVL Belt1_Conveyor_GVL", text);
                 Assert.Contains("Belt1 : FR_Conveyor := (\n\tResolution := 2.5, \n\tDuplicationTolerance := 3, \n\tDistanceKeepInWorkObjects := 450\n);".Replace("\n", Environment.NewLine), text);
                 Assert.True(((IConveyorObject)session.ObjectOf(belt)).EnableCheckbox);
+                var e = Assert.Throws<ArgumentException>(() => ((ConveyorObject)session.ObjectOf(belt)).GetStructuredLanguageModel(new PlainBuilder()));
+                Assert.Equal("lmBuilder", e.ParamName);
             }
         }
 
@@ -70,8 +72,10 @@ namespace Zallevia.Robotics.Tests
         {
             using (var session = HostSession.Start())
             {
-                var belt = session.Add(Container(session), "Conveyor", "Belt1");
+                var robots = Container(session);
+                var belt = session.Add(robots, "Conveyor", "Belt1");
                 var vm = new ConveyorViewModel(Editor<ConveyorEditor>(session, belt));
+                new ConveyorViewModel(Editor<ConveyorEditor>(session, session.Add(robots, "Conveyor", "Belt2")));
                 Assert.True(vm.IsDistanceKeepChecked);
                 vm.ConveyorResolution = 4;
                 vm.IsDistanceKeepChecked = false;
@@ -89,6 +93,36 @@ namespace Zallevia.Robotics.Tests
                 session.Login();
                 Assert.True(vm.IsModificationEnabled);
             }
+        }
+
+        [Fact]
+        public void ConveyorWizardClearsItsErrorsOnlyWhenItsCurrentFormCloses()
+        {
+            var wizard = new ConveyorWizard();
+            var errors = (System.Windows.Forms.ErrorProvider)typeof(ConveyorWizard).GetField("ErrorProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard);
+            using (var first = new System.Windows.Forms.Form())
+            using (var second = new System.Windows.Forms.Form())
+            using (var third = new System.Windows.Forms.Form())
+            {
+                // Taken out with its panel before the form closes, then moved on from a form to another.
+                var panel = new System.Windows.Forms.Panel();
+                first.Controls.Add(panel);
+                panel.Controls.Add(wizard);
+                first.Show();
+                first.Controls.Remove(panel);
+                first.Close();
+                second.Controls.Add(wizard);
+                second.Show();
+                third.Controls.Add(wizard);
+                errors.SetError(wizard, "x");
+                second.Close();
+                Assert.Equal("x", errors.GetError(wizard));
+            }
+        }
+
+        private sealed class PlainBuilder : _3S.CoDeSys.Core.LanguageModel.ILanguageModelBuilder
+        {
+            public _3S.CoDeSys.Core.LanguageModel.ILMGlobVarlist CreateGlobVarlist(string name, Guid guid) => null;
         }
 
         [Fact]
