@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CoDeSysHost;
 using Xunit;
 using Zallevia.Robotics.FTLFileSystem;
+using Zallevia.Robotics.FTLFileSystem.Comparer;
 using Zallevia.Robotics.FTLSync;
 using Zallevia.Robotics.FTLSync.Model;
 using Zallevia.Robotics.Helper;
@@ -203,6 +204,28 @@ namespace Zallevia.Robotics.Tests
         public void FileTypeFollowsTheFileAndItsFolder(string path, FTLFileType type)
         {
             Assert.Equal(type, new FTLFile(path).Type);
+        }
+
+        [Fact]
+        public void ComparersHashPathsDifferingOnlyInCaseAlike()
+        {
+            var file = new FTLFile("$PlcLogic$/R1/ftl/P.tt/Main.tip") { Content = new MemoryStream(new byte[] { 1 }) };
+            Assert.Single(new[] { file, new FTLFile("$PlcLogic$/R1/ftl/p.tt/main.tip") }.Distinct(new FTLFileFastEqualityComparer()));
+            var projects = new[] { new FTLFileSystem.FTLProject("$PlcLogic$/R1/ftl/P.tt", "R1"), new FTLFileSystem.FTLProject("$PlcLogic$/R1/ftl/p.tt", "R1") };
+            Assert.Single(projects.Distinct(new FTLProjectFastEqualityComparer()));
+            Assert.Single(projects.Distinct(new FTLProjectFullEqualityComparer()));
+        }
+
+        [Fact]
+        public void AProjectIsContentInitializedWhileAProgramFileIs()
+        {
+            var project = new FTLFileSystem.FTLProject("$PlcLogic$/R1/ftl/P.tt", "R1");
+            var program = new FTLFileSystem.FTLProgram { CodeFile = new FTLFile("$PlcLogic$/R1/ftl/P.tt/Main.tip") };
+            project.AddProgram(program);
+            program.CodeFile.IsContentDataInitialized = true;
+            Assert.True(project.IsContentDataInitialized);
+            project.RemoveProgram(program);
+            Assert.False(project.IsContentDataInitialized);
         }
     }
 }

@@ -28,10 +28,9 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
 
         public int GetHashCode(FTLFile fileBase)
         {
-            var hashPath = fileBase.Path == null ? 0 : fileBase.Path.GetHashCode();
-            // Convert.ToInt32 throws OverflowException for sizes above int.MaxValue.
-            var hashSize = Convert.ToInt32(fileBase.Size).GetHashCode();
-            return hashPath ^ hashSize;
+            // Only the path counts in Equals, so only the lowercase path is hashed.
+            var hashPath = fileBase.Path == null ? 0 : fileBase.Path.ToLowerInvariant().GetHashCode();
+            return hashPath;
         }
     }
 }

@@ -53,9 +53,9 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
 
         public int GetHashCode(FTLProject dir)
         {
-            // Hashes the path with case, while Equals ignores case, so paths differing only in
-            // case may land in different buckets.
-            return dir.Path?.GetHashCode() ?? 0;
+            // Hashes the lowercase path, so it is consistent with the case-insensitive path check
+            // in Equals.
+            return dir.Path?.ToLowerInvariant().GetHashCode() ?? 0;
         }
     }
 }

@@ -53,9 +53,9 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
 
         public int GetHashCode(FTLProject dir)
         {
-            // Case-sensitive hash against a case-insensitive Equals; paths differing only in case
-            // may hash differently.
-            return dir.Path?.GetHashCode() ?? 0;
+            // Hashes the lowercase path, so it is consistent with the case-insensitive path check
+            // in Equals.
+            return dir.Path?.ToLowerInvariant().GetHashCode() ?? 0;
         }
     }
 }
