@@ -136,6 +136,7 @@ namespace Zallevia.Robotics.FTLFileSystem
 
         private void CodeFileOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            IsContentDataInitialized = GetIsContentDataInitialized();
             // Any property change of the code file, not only content, is forwarded as
             // CodeFileChanged.
             CodeFileChanged?.Invoke();
@@ -143,6 +144,7 @@ namespace Zallevia.Robotics.FTLFileSystem
 
         private void VariablesFileOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            IsContentDataInitialized = GetIsContentDataInitialized();
             VariablesFileChanged?.Invoke();
         }
 

@@ -115,11 +115,10 @@ namespace Zallevia.Robotics.FTLFileSystem
                 {
                     elem.PropertyChanged += ProgramOnPropertyChanged;
                 }
-
-                // Re-evaluated only when items arrive; a pure removal leaves the flag as it was,
-                // even if the removed program was the only initialized one.
-                IsContentDataInitialized = GetIsContentDataInitialized();
             }
+
+            // Re-evaluated on every change, so removing the only initialized program clears it.
+            IsContentDataInitialized = GetIsContentDataInitialized();
         }
 
         /// <summary>
