@@ -15,6 +15,7 @@ namespace Zallevia.Robotics.FTLProject
     {
         public const string ClassGuid = "{796DAFDE-A5CF-49C9-BB85-7E95D5FC1644}";
         private readonly FTLWizardPage _wizardPage = new FTLWizardPage();
+        private bool _onlineModificationBegun;
 
         public Guid Namespace => Common.GUID_POU_NAMESPACE;
         public string Name => FTLProjectObject.DefaultName;
@@ -43,6 +44,7 @@ namespace Zallevia.Robotics.FTLProject
             // Opens an online-modification window that ObjectCreated closes, so each batch create
             // must be followed by ObjectCreated to keep Begin and End paired.
             APEnvironment.OnlineUIMgr?.BeginAllowOnlineModification();
+            _onlineModificationBegun = true;
             return new FTLProjectObject();
         }
 
@@ -53,7 +55,12 @@ namespace Zallevia.Robotics.FTLProject
         public void ObjectCreated(int projectHandle, Guid guidObject)
         {
             CreateProjectVariablesObject(projectHandle, guidObject);
-            APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
+            // Only a batch create began online modification, so only that one is ended here.
+            if (_onlineModificationBegun)
+            {
+                _onlineModificationBegun = false;
+                APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
+            }
         }
 
         private void CreateProjectVariablesObject(int projectHandle, Guid parentObjectGuid)

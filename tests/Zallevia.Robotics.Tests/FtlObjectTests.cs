@@ -225,6 +225,10 @@ namespace Zallevia.Robotics.Tests
                 s.Close(editor);
                 Assert.True(seen.Count >= 3 && seen.All(d => d == 1), string.Join(",", seen));
                 Assert.Equal(0, online.AllowOnlineModificationDepth);
+
+                online.BeginAllowOnlineModification();
+                s.Add(s.ObjectManager.GetMetaObjectStub(s.ProjectHandle, project).ParentObjectGuid, ProjectFactory, "Weld");
+                Assert.Equal(1, online.AllowOnlineModificationDepth);
             }
         }
     }
