@@ -1,8 +1,10 @@
 namespace Zallevia.Robotics.Robot.RobotObject
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.Linq;
+    using System.Security.Cryptography;
     using System.Text;
     using System.Windows.Forms;
     using _3S.CoDeSys;
@@ -272,8 +274,11 @@ namespace Zallevia.Robotics.Robot.RobotObject
             if (mainTaskGuid == Guid.Empty || !APEnvironment.ObjectMgr.ExistsObject(projectHandle, mainTaskGuid))
                 return Guid.Empty;
 
-            SetMainTaskDefaultValues(APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, mainTaskGuid).Object as
-                ITaskObject3);
+            projectHandle.ModifyObject<ITaskObject3>(mainTaskGuid, mainTaskToModify =>
+            {
+                SetMainTaskDefaultValues(mainTaskToModify);
+                return mainTaskToModify.MetaObject;
+            });
 
             return mainTaskGuid;
         }
@@ -350,6 +355,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             {
                 //200ms task for the Visualization
                 visuTaskResult = CreateAndAddVisuTask(projectHandle, parentApplicationGuid);
+                avoidPersistingTheVisuStuff = visuTaskResult.NewlyCreated;
 
                 // An existing VISU_TASK means the visu structure was built before, so nothing else
                 // is created and the project keeps a single visu manager.
@@ -430,6 +436,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             {
                 if (avoidPersistingTheVisuStuff)
                 {
+                    CoDeSysHelper.RemoveObjectsSecurely(projectHandle, new List<Guid> { visuManagerObjectGuid, visuOnlyVisualHmi3DObjectGuid, emulationVisualHmi3DObjectGuid });
                     projectHandle.RemoveObjectSecurely(visuTaskResult.CreatedTaskGuid);
 
                 }
@@ -661,7 +668,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             var adminGroup = visuUserManagement.GetGroups().Create(Common.VISU_DEFAULT_GROUP_ADMIN_NAME, true, 1, TimeUnit.Minute, true, "");
             visuUserManagement.GetGroups().AddGroupToObject(adminGroup, -1, visuUserManagement);
 
-            var adminUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_ADMIN_NAME, Common.VISU_DEFAULT_USER_ADMIN_FULLNAME, Common.VISU_DEFAULT_USER_ADMIN_PWD, adminGroup.Name, "", predefined: false, active: true);
+            var adminUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_ADMIN_NAME, Common.VISU_DEFAULT_USER_ADMIN_FULLNAME, CreateRandomPassword(), adminGroup.Name, "", predefined: false, active: true);
             visuUserManagement.GetUser().AddUserToObject(adminUser, -1, visuUserManagement);
             adminGroup.AddMember(adminUser);
 
@@ -669,7 +676,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             var serviceGroup = visuUserManagement.GetGroups().Create(Common.VISU_DEFAULT_GROUP_SERVICE_NAME, false, 1, TimeUnit.Minute, false, "");
             visuUserManagement.GetGroups().AddGroupToObject(serviceGroup, -1, visuUserManagement);
 
-            var serviceUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_SERVICE_NAME, Common.VISU_DEFAULT_USER_SERVICE_FULLNAME, Common.VISU_DEFAULT_USER_SERVICE_PWD, serviceGroup.Name, "", predefined: false, active: true);
+            var serviceUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_SERVICE_NAME, Common.VISU_DEFAULT_USER_SERVICE_FULLNAME, CreateRandomPassword(), serviceGroup.Name, "", predefined: false, active: true);
             visuUserManagement.GetUser().AddUserToObject(serviceUser, -1, visuUserManagement);
             serviceGroup.AddMember(serviceUser);
 
@@ -677,7 +684,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             var operatorGroup = visuUserManagement.GetGroups().Create(Common.VISU_DEFAULT_GROUP_OPERATOR_NAME, false, 1, TimeUnit.Minute, false, "");
             visuUserManagement.GetGroups().AddGroupToObject(operatorGroup, -1, visuUserManagement);
 
-            var operatorUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_OPERATOR_NAME, Common.VISU_DEFAULT_USER_OPERATOR_FULLNAME, Common.VISU_DEFAULT_USER_OPERATOR_PWD, operatorGroup.Name, "", predefined: false, active: true);
+            var operatorUser = visuUserManagement.GetUser().Create(Common.VISU_DEFAULT_USER_OPERATOR_NAME, Common.VISU_DEFAULT_USER_OPERATOR_FULLNAME, CreateRandomPassword(), operatorGroup.Name, "", predefined: false, active: true);
             visuUserManagement.GetUser().AddUserToObject(operatorUser, -1, visuUserManagement);
             operatorGroup.AddMember(operatorUser);
 
@@ -692,6 +699,20 @@ namespace Zallevia.Robotics.Robot.RobotObject
             serviceGroup.GroupNameIndex = visuUserManagement.GetGroups().AddGroupNameToGlobalTextList(visuManagerObjectGuid, serviceGroup.Name);
             operatorGroup.GroupNameIndex = visuUserManagement.GetGroups().AddGroupNameToGlobalTextList(visuManagerObjectGuid, operatorGroup.Name);
             noneGroup.GroupNameIndex = visuUserManagement.GetGroups().AddGroupNameToGlobalTextList(visuManagerObjectGuid, noneGroup.Name);
+        }
+
+        /// <summary>
+        /// A random password for a default visu user, so that no account can be logged into until
+        /// its password is set in the visu user management.
+        /// </summary>
+        private static string CreateRandomPassword()
+        {
+            var bytes = new byte[18];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            return Convert.ToBase64String(bytes);
         }
 
         /// <summary>
