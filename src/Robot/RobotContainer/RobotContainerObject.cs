@@ -171,8 +171,8 @@ namespace Zallevia.Robotics.Robot.RobotContainer
         /// </summary>
         public void AddChild(Guid subObjectGuid, int nIndex)
         {
-            // Uses the primary project, not this container's project handle.
-            var projectHandle = APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0;
+            // The children live in this container's project, which need not be the primary one.
+            var projectHandle = MetaObject?.ProjectHandle ?? 0;
 
             // The variable object could not be added with negative index because it is possible to have multiple objects with this index.
             // The ordering of variable objects must be done differently. 

@@ -481,9 +481,8 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
         /// </summary>
         public void AddChild(Guid subObjectGuid, int nIndex)
         {
-            // Uses the primary project, not this object's own project handle. 0 when no project is
-            // open.
-            var projectHandle = APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0;
+            // The children live in this handle's project, which need not be the primary one.
+            var projectHandle = MetaObject?.ProjectHandle ?? 0;
 
             // The variable object could not be added with negative index because it is possible to have multiple objects with this index.
             // The ordering of variable objects must be done differently. 
