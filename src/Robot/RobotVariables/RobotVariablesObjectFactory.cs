@@ -20,6 +20,7 @@ namespace Zallevia.Robotics.Robot.RobotVariables
         public Icon LargeIcon => Resources.Resources.ftl_variables;
 
         private readonly FTLWizardPage _wizardPage = new FTLWizardPage();
+        private bool _onlineModificationBegun;
 
         public Control WizardPage => _wizardPage;
         public Control ObjectNameControl => _wizardPage.NameControl;
@@ -42,13 +43,18 @@ namespace Zallevia.Robotics.Robot.RobotVariables
         public IObject Create(string[] stBatchArguments)
         {
             APEnvironment.OnlineUIMgr?.BeginAllowOnlineModification();
+            _onlineModificationBegun = true;
 
             return new RobotVariablesObject();
         }
 
         public void ObjectCreated(int projectHandle, Guid guidObject)
         {
-            // Ends the online modification window begun in the batch Create overload.
+            // Ends the online modification window begun in the batch Create overload, and only
+            // that one.
+            if (!_onlineModificationBegun)
+                return;
+            _onlineModificationBegun = false;
             APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
         }
     }
