@@ -152,11 +152,12 @@ namespace Zallevia.Robotics.Robot
                     string end = first.UpperBorder.ToString();
 
                     // Bounds that are not integer literals, such as constants, fail to parse and
-                    // give an error, but validArray stays true, so the names are still checked
-                    // (as the plain base type).
+                    // give an error, and the names are rejected like those of a wrong dimension
+                    // count.
                     isArray = int.TryParse(start, out lowerBound) && int.TryParse(end, out upperBound);
                     if (!isArray)
                     {
+                        validArray = false;
                         string errorMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + Resources.Resources.Error_FTL_InvalidIdentifier + ": " + string.Format(Resources.Resources.Error_FTL_InvalidArrayBorders, decl.DeclaredType, start, end);
                         decl.AddError(errorMesg);
                     }
