@@ -180,7 +180,9 @@ namespace Zallevia.Robotics.Robot.FtlGvl
 
     public string Description => string.Format(Zallevia.Robotics.Resources.Resources.FTLGVLEditor_Description, APEnvironment.ObjectMgr.GetFullName(_projectHandle, _objectToEditGuid));
 
-    public Icon SmallIcon => new Icon(Zallevia.Robotics.Resources.Resources.ftl_gvl, new Size(16, 16));
+    private static readonly Icon FtlGvlIcon = new Icon(Zallevia.Robotics.Resources.Resources.ftl_gvl, new Size(16, 16));
+
+    public Icon SmallIcon => FtlGvlIcon;
 
     public Icon LargeIcon => SmallIcon;
 
