@@ -9,8 +9,11 @@ using _3S.CoDeSys.AxisGroupEditor;
 using _3S.CoDeSys.AxisGroupObject;
 using _3S.CoDeSys.Core.Commands;
 using _3S.CoDeSys.Core.LanguageModel;
+using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.LibManObject;
+using _3S.CoDeSys.OnlineUI;
 using _3S.CoDeSys.TaskConfig;
+using _3S.CoDeSys.VisualObject;
 using CoDeSysHost;
 using Xunit;
 using Zallevia.Robotics.MotionObject;
@@ -152,6 +155,7 @@ namespace Zallevia.Robotics.Tests
                 domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CODESYS.exe"), new[] { "--script" });
                 domain.DoCallBack(AddRobotOnMulticoreTarget);
                 Assert.Equal("IEC-Tasks, Vision, Planning", domain.GetData("groups"));
+                Assert.Equal("Admin, Service, Operator", domain.GetData("users")); // none has a built-in password
             }
             finally
             {
@@ -176,6 +180,8 @@ namespace Zallevia.Robotics.Tests
 
                 AddRobot(s, s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics"), "Robot1");
                 AppDomain.CurrentDomain.SetData("groups", string.Join(", ", ((ITaskConfigObject7)s.ObjectOf(s.TaskConfigGuid)).TaskGroups.Select(g => g.Groupname)));
+                var users = ((VisualManagerObject)s.ObjectOf(s.Find("Visualization Manager"))).UserManagement.Users.Cast<VisuUser>().ToList();
+                AppDomain.CurrentDomain.SetData("users", string.Join(", ", users.Where(u => u.Password.Length >= 16 && !users.Any(o => o != u && o.Password == u.Password)).Select(u => u.Name)));
             }
         }
 
@@ -248,7 +254,7 @@ namespace Zallevia.Robotics.Tests
             {
                 s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
                 var meta = s.ObjectManager.GetObjectToModify(s.ProjectHandle, s.Find("FTLGvl"));
-                ((FTLGlobalVarList)meta.Object).Interface.TextDocument.Text = "VAR_GLOBAL\n  g : REAL;\nEND_VAR\nVAR_GLOBAL\n  n : ARRAY[0..4] OF DINT;\n  h : INT;\nEND_VAR";
+                ((FTLGlobalVarList)meta.Object).Interface.TextDocument.Text = "VAR_GLOBAL\n  g : REAL;\nEND_VAR\nVAR_GLOBAL\n  n : ARRAY[0..4] OF DINT;\n  h : INT;\n  m : ARRAY[0..N] OF DINT;\nEND_VAR";
                 s.ObjectManager.SetObject(meta, true, null);
                 var text = s.Build();
 
@@ -256,6 +262,8 @@ namespace Zallevia.Robotics.Tests
                 Assert.Contains("VariablesCount : UDINT := 2;", text);
                 Assert.Contains("vin : __SYSTEM.VAR_INFO := __VARINFO(FTLGvl.n);", text);
                 Assert.DoesNotContain("FTLGvl.h", text);
+                Assert.DoesNotContain("FTLGvl.m", text); // a bound that is no number is rejected, not kept as a DINT
+                Assert.Equal(new[] { "g", "n" }, ((FTLGlobalVarList)s.ObjectOf(s.Find("FTLGvl"))).ValidFTLVariables.globalVars.Select(v => v.name));
                 Assert.Contains("// GVL FTLGvl_WARNING_GVL", text);
                 Assert.Contains(s.DumpMessages().Split('\n'), m => m.Contains("Warning") && m.Contains("h : INT"));
             }
@@ -318,6 +326,70 @@ namespace Zallevia.Robotics.Tests
                     command.ExecuteBatch(command.CreateBatchArguments(false, original), original);
                     Assert.Equal(new[] { "selection" }, original.Ran);
                 }
+            }
+        }
+
+        [Fact]
+        public void AVisuThatFailedToBuildIsBuiltByTheNextRobot()
+        {
+            var domain = AppDomain.CreateDomain("CODESYS", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CODESYS.exe"), new[] { "--script" });
+                domain.DoCallBack(AddRobotsBesideAUsersVisualization);
+                Assert.Equal("MyVisualization, Visualization Manager, RTVVisualization, Visualization, VISU_TASK", domain.GetData("visu"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void AddRobotsBesideAUsersVisualization()
+        {
+            using (var s = HostSession.Start())
+            using (new DialogAnswerer())
+            {
+                var mine = s.ObjectManager.AddObject(s.ProjectHandle, s.ApplicationGuid, Guid.NewGuid(), new Visualization(), "Visualization");
+                var container = s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                AddRobot(s, container, "Robot1"); // the robot's screen "Visualization" clashes with the user's
+                s.Rename(mine, "MyVisualization");
+                AddRobot(s, container, "Robot2");
+                AppDomain.CurrentDomain.SetData("visu", string.Join(", ", s.Children(s.ApplicationGuid).Concat(s.Children(s.TaskConfigGuid)).Select(s.NameOf).Where(n => n.ToUpper().Contains("VISU"))));
+            }
+        }
+
+        [Fact]
+        public void ChildrenOfAContainerAndHandleOutsideThePrimaryProjectAreOrdered()
+        {
+            using (var s = HostSession.Start())
+            using (Answering())
+            {
+                var container = s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                var handle = (IOrderedSubObjects)s.ObjectOf(AddRobot(s, container, "Robot1"));
+                s.Engine.ProjectManager.CreateProject(Path.Combine(Path.GetTempPath(), "Other.project"), true);
+                var belt = s.Add(container, "Conveyor", "Belt1");
+                handle.ClearChildren();
+                handle.AddChild(s.Find("Robot1/GlobalVariables"), 0);
+
+                Assert.Equal(-3, ((IOrderedSubObjects)s.ObjectOf(container)).GetChildIndex(belt));
+                Assert.Equal(-3, handle.GetChildIndex(s.Find("Robot1/GlobalVariables")));
+            }
+        }
+
+        [Fact]
+        public void CreatingRobotVariablesEndsOnlyTheOnlineModificationItBegan()
+        {
+            using (var s = HostSession.Start())
+            {
+                var online = (OnlineUIServices)s.Instances.GetSystemInstance<IOnlineUIServices>();
+                var factory = new RobotVariablesObjectFactory();
+                online.BeginAllowOnlineModification();
+                factory.Create();
+                factory.ObjectCreated(s.ProjectHandle, Guid.Empty);
+                factory.Create(new string[0]);
+                factory.ObjectCreated(s.ProjectHandle, Guid.Empty);
+                Assert.Equal(1, online.AllowOnlineModificationDepth);
             }
         }
     }
