@@ -241,6 +241,69 @@ namespace Zallevia.Robotics.Tests
         }
 
         [Fact]
+        public void TabErrorsOfAConveyorAndOfAMissingMainKinematicStayAndAMissingRobotIsBorne()
+        {
+            using (var s = HostSession.Start())
+            using (Answering())
+            {
+                var container = s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                var handle = AddRobot(s, container, "Robot1");
+                var editor = new RobotEditor();
+                editor.SetObject(s.ProjectHandle, handle);
+                var limits = new LimitsTabItemViewModel(editor) { HasMainKinematic = false };
+                limits.HasMainKinematic = false; // the next reload, still without main kinematic
+                Assert.True(limits.ErrorMessages.ContainsKey(nameof(limits.HasMainKinematic)));
+
+                var belt = new Conveyor.ConveyorEditor();
+                try { belt.SetObject(s.ProjectHandle, s.Add(container, "Conveyor", "Belt1")); } catch (Exception) { } // no WPF view under Mono
+                new Conveyor.ConveyorViewModel(belt).ErrorMessages["ConveyorResolution"] = "Invalid";
+                Assert.Contains("{error 'Belt1: Invalid' show_precompile show_compile}", s.Build());
+
+                s.Remove(handle);
+                new BaseTabItemViewModel().SetObject(null);
+                new BaseTabItemViewModel(editor).SetObject(null);
+                new LimitsTabItemViewModel(editor).SetObject(null);
+            }
+        }
+
+        [Fact]
+        public void ReplacedConfiguratorsDisposedPagesAndARemovedMainKinematicAreLetGo()
+        {
+            using (var s = HostSession.Start())
+            using (Answering())
+            {
+                var container = s.Add(s.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                var editor = new RobotEditor();
+                editor.SetObject(s.ProjectHandle, AddRobot(s, container, "Robot1", "Kin_EXCT", "Kin_CAxis_Tool"));
+                var main = new Robot.ConfigurationTabs.KinematicTab.KinematicTabItemViewModel(editor);
+                var tool = new Robot.ConfigurationTabs.WristTab.WristTabItemViewModel(editor);
+                var axes = new AdvancedTabItemViewModel(editor);
+                main.Reload();
+                axes.Reload();
+                var oldMain = (KinematicsConfigurator)main.MainKinematicsConfigurator;
+                var oldTool = (KinematicsConfigurator)tool.ToolKinematicsConfigurator;
+                main.Reload();
+                tool.ReloadToolKinematicsConfigurator();
+                var changes = 0;
+                main.MainKinematicsChanged += (o, e) => changes++;
+                tool.ToolKinematicValueChanged += (o, e) => changes++;
+                oldMain.SetValue("dOffsetX", "5");
+                oldTool.SetValue("dToolLength", "5");
+                Assert.Equal(0, changes);
+
+                editor.GetAxisGroupObject(false).MainKinematics = null;
+                tool.ReloadToolKinematicsConfigurator();
+                axes.Reload();
+                Assert.False(tool.IsToolKinematicConfigurable || axes.IsToolKinematicSelectionEnabled);
+
+                var closed = new RobotEditor();
+                foreach (var page in new TabPage[] { new AdvancedConfigTabPage("Axes", closed), new LimitsConfigTabPage("Limits", closed) })
+                    page.Dispose(); // as the editor disposes its pages
+                Assert.Null(typeof(RobotEditor).GetField(nameof(RobotEditor.EditorIsInitialized), BindingFlags.NonPublic | BindingFlags.Instance).GetValue(closed));
+            }
+        }
+
+        [Fact]
         public void FtlGvlPutsAllGlobalBlocksTheirVarInfoAndAWarningForARejectedDeclaration()
         {
             using (var s = HostSession.Start())

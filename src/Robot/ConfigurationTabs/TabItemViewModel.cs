@@ -71,7 +71,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
             }
         }
 
-        public TabItemViewModel() { }
+        public TabItemViewModel() { ErrorMessages = new Dictionary<string, string>(); }
 
         protected TabItemViewModel(RobotEditor editor)
         {
@@ -168,18 +168,19 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs
         /// <returns>LM as string</returns>
         private string GetDeclarationSnippetForErrorGvl()
         {
-            // No errors, or no readable robot object, yields an empty declaration.
+            // No errors, or no readable object, yields an empty declaration.
             if (ErrorMessages == null || ErrorMessages.Count <= 0)
                 return "";
 
-            var objectName = Editor?.Editor?.GetObjectToRead()?.Name;
+            var editor = (IEditor)Editor ?? (IEditor)ConveyorEditor ?? SingleAxisEditor;
+            var objectName = editor?.GetObjectToRead()?.Name;
             if (objectName == null)
                 return "";
 
             var sb = new StringBuilder();
             sb.AppendLine("{attribute '" + CompileAttributes.ATTRIBUTE_LINK_ALWAYS + "'}");
             sb.AppendLine("VAR_GLOBAL");
-            sb.AppendLine("{messageguid '" + Editor.ObjectGuid + "'}{p 0}");
+            sb.AppendLine("{messageguid '" + editor.ObjectGuid + "'}{p 0}");
             foreach (var item in ErrorMessages)
             {
                 sb.AppendLine("{error '" + objectName + ": " + item.Value + "' show_precompile show_compile}");

@@ -79,7 +79,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             base.OnHandleDestroyed(e);
         }
 
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (AxisTabItemViewModel != null)
             {
@@ -91,7 +91,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 // ReSharper disable once DelegateSubtraction
                 _robotEditor.EditorIsInitialized -= OnEditorIsInitialized;
             }
-            base.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -61,9 +61,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                     return;
                 }
                 _axisMappingMainKinematic = value;
-                // A newly assigned mapping clears any earlier "not configured" error for it;
-                // TryCreateAxisMapping may add it back.
-                ErrorMessages.Remove(nameof(AxisMappingMainKinematic));
+                // A newly created mapping clears any earlier "not configured" error for it; a null
+                // one keeps the error that TryCreateAxisMapping may just have added.
+                if (value != null)
+                {
+                    ErrorMessages.Remove(nameof(AxisMappingMainKinematic));
+                }
                 OnPropertyChanged();
             }
         }
@@ -78,7 +81,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                     return;
                 }
                 _axisMappingToolKinematic = value;
-                ErrorMessages.Remove(nameof(AxisMappingToolKinematic));
+                if (value != null)
+                {
+                    ErrorMessages.Remove(nameof(AxisMappingToolKinematic));
+                }
                 OnPropertyChanged();
             }
         }
@@ -215,9 +221,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             {
                 IsToolKinematicConfigurable = KinematicsHelper.IsPositionKinematic(this.Editor, axisGroupObject.MainKinematics);
             }
+            else
+            {
+                // Without main kinematics no tool kinematics may be chosen.
+                IsToolKinematicConfigurable = false;
+            }
 
-            // If the main kinematics is missing, the previous IsToolKinematicConfigurable value is
-            // kept rather than reset.
             IsToolKinematicSelectionEnabled = IsToolKinematicConfigurable;
         }
 

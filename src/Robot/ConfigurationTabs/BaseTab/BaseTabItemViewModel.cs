@@ -26,7 +26,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
                 var robotObject = Editor?.GetRobotObjectToRead();
                 // The project object is modified only when the value differs, but the error entry
                 // is cleared and the change is raised either way.
-                if (robotObject?.BaseSettings.RotateY != value)
+                if (robotObject != null && robotObject.BaseSettings.RotateY != value)
                 {
                     // The write goes through ModifyObject on the object looked up by project
                     // handle and GUID, not through the instance that was read.
@@ -50,7 +50,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             set
             {
                 var robotObject = Editor?.GetRobotObjectToRead();
-                if (robotObject?.BaseSettings.RotateZ != value)
+                if (robotObject != null && robotObject.BaseSettings.RotateZ != value)
                 {
                     CoDeSysHelper.ModifyObject(robotObject.MetaObject.ProjectHandle, robotObject.MetaObject.ObjectGuid, (IRobotObject robotObjectToModify) =>
                     {
@@ -72,7 +72,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             set
             {
                 var robotObject = Editor?.GetRobotObjectToRead();
-                if (robotObject?.BaseSettings.RotateZStroke != value)
+                if (robotObject != null && robotObject.BaseSettings.RotateZStroke != value)
                 {
                     CoDeSysHelper.ModifyObject(robotObject.MetaObject.ProjectHandle, robotObject.MetaObject.ObjectGuid, (IRobotObject robotObjectToModify) =>
                     {
@@ -94,7 +94,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             set
             {
                 var robotObject = Editor?.GetRobotObjectToRead();
-                if (robotObject?.BaseSettings.TranslateX != value)
+                if (robotObject != null && robotObject.BaseSettings.TranslateX != value)
                 {
                     CoDeSysHelper.ModifyObject(robotObject.MetaObject.ProjectHandle, robotObject.MetaObject.ObjectGuid, (IRobotObject robotObjectToModify) =>
                     {
@@ -116,7 +116,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             set
             {
                 var robotObject = Editor?.GetRobotObjectToRead();
-                if (robotObject?.BaseSettings.TranslateY != value)
+                if (robotObject != null && robotObject.BaseSettings.TranslateY != value)
                 {
                     CoDeSysHelper.ModifyObject(robotObject.MetaObject.ProjectHandle, robotObject.MetaObject.ObjectGuid, (IRobotObject robotObjectToModify) =>
                     {
@@ -138,7 +138,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             set
             {
                 var robotObject = Editor?.GetRobotObjectToRead();
-                if (robotObject?.BaseSettings.TranslateZ != value)
+                if (robotObject != null && robotObject.BaseSettings.TranslateZ != value)
                 {
                     CoDeSysHelper.ModifyObject(robotObject.MetaObject.ProjectHandle, robotObject.MetaObject.ObjectGuid, (IRobotObject robotObjectToModify) =>
                     {

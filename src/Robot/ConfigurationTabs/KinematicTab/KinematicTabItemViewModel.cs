@@ -55,6 +55,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
             set
             {
                 if (_mainKinematicsConfigurator == value) return;
+                if (_mainKinematicsConfigurator != null)
+                    _mainKinematicsConfigurator.ConfigChanged -= KinematicsConfiguratorConfigChanged;
                 _mainKinematicsConfigurator = value;
                 if (_mainKinematicsConfigurator != null)
                 {
@@ -152,7 +154,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
             {
                 return _controlCreation?.CreateKinematicConfigurator(Editor, false);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + ex.InnerException);
+            }
             return null;
         }
 

@@ -80,13 +80,13 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             base.OnHandleDestroyed(e);
         }
 
-        public new void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (_robotEditor != null)
             {
                 _robotEditor.EditorIsInitialized -= OnEditorIsInitialized;
             }
-            base.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

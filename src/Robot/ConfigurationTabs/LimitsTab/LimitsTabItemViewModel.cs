@@ -39,7 +39,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.LimitSpeed != value)
+                if (axisGroup != null && axisGroup.Limits?.LimitSpeed != value)
                 {
                     // The change is made through ModifyObject on the object found by project
                     // handle and GUID, not on the read-only instance above. The lambda returns the
@@ -66,7 +66,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxSpeed != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxSpeed != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -90,7 +90,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxSpeedPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxSpeedPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -114,7 +114,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxAcceleration != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxAcceleration != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -138,7 +138,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxAccelerationPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxAccelerationPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -162,7 +162,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxJerk != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxJerk != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -186,7 +186,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.MovementMaxJerkPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.MovementMaxJerkPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -210,7 +210,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxAcceleration != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxAcceleration != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -234,7 +234,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxAccelerationPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxAccelerationPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -259,7 +259,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxJerk != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxJerk != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -283,7 +283,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxJerkPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxJerkPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -307,7 +307,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxSpeed != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxSpeed != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -331,7 +331,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.RepositioningMaxSpeedPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.RepositioningMaxSpeedPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -355,7 +355,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxAcceleration != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxAcceleration != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -379,7 +379,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxAccelerationPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxAccelerationPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -403,7 +403,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxJerk != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxJerk != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -427,7 +427,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxJerkPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxJerkPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -451,7 +451,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxSpeed != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxSpeed != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -475,7 +475,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.JoggingMaxSpeedPTP != value)
+                if (axisGroup != null && axisGroup.Limits?.JoggingMaxSpeedPTP != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -503,7 +503,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 var axisGroup = this.Editor?.GetRobotObjectToRead();
-                if (axisGroup?.Limits?.EmergencyStopFactor != value)
+                if (axisGroup != null && axisGroup.Limits?.EmergencyStopFactor != value)
                 {
                     CoDeSysHelper.ModifyObject<IRobotObject>(axisGroup.MetaObject.ProjectHandle, axisGroup.MetaObject.ObjectGuid, robotObjectToModify =>
                     {
@@ -541,9 +541,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
             set
             {
                 this._hasMainKinematic = value;
-                if (!this._hasMainKinematic && !this.ErrorMessages.ContainsKey(nameof(this.HasMainKinematic)))
+                if (!this._hasMainKinematic)
                 {
-                    this.ErrorMessages.Add(nameof(this.HasMainKinematic), Resources.Error_MainKinematicNotConfigured);
+                    if (!this.ErrorMessages.ContainsKey(nameof(this.HasMainKinematic)))
+                    {
+                        this.ErrorMessages.Add(nameof(this.HasMainKinematic), Resources.Error_MainKinematicNotConfigured);
+                    }
                 }
                 else
                 {

@@ -27,6 +27,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
                 if (_toolKinematicsConfigurator == value)
                     return;
 
+                if (_toolKinematicsConfigurator != null)
+                {
+                    _toolKinematicsConfigurator.ConfigChanged -= ToolConfiguratorConfigChanged;
+                }
                 _toolKinematicsConfigurator = value;
                 if (_toolKinematicsConfigurator != null)
                 {
@@ -74,6 +78,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
                 // position kinematics and tool kinematics exist.
                 IsToolKinematicConfigurable = isPositionKinematic && axisGroupObject.ToolKinematics != null;
             }
+            else
+            {
+                IsToolKinematicConfigurable = false;
+            }
         }
 
         /// <summary>
@@ -86,9 +94,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
             {
                 return _controlCreation?.CreateKinematicConfigurator(Editor, true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // do nothing
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + ex.InnerException);
             }
 
             return null;
