@@ -61,16 +61,15 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
         }
 
         /// <summary>
-        /// Hides TabPage.Dispose rather than overriding it, so a call through a base type reference
-        /// skips this unsubscription.
+        /// Overrides TabPage.Dispose, so a call through a base type reference unsubscribes too.
         /// </summary>
-        public new void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (_robotEditor != null)
             {
                 _robotEditor.EditorIsInitialized -= OnEditorIsInitialized;
             }
-            base.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -109,14 +109,14 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
         /// <summary>
         /// Should be invoked to dispose
         /// </summary>
-        public new void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (KinematicTabItemViewModel != null)
             {
                 KinematicTabItemViewModel.MainKinematicsChanged -= MainKinematicsChanged;                
             }
 
-            base.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
             }
             catch (Exception ex)
             {
-                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + ex.InnerException);
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + (ex.InnerException ?? ex));
             }
             return null;
         }

@@ -72,16 +72,15 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
         }
 
         /// <summary>
-        /// Hides the base Dispose rather than overriding it, so this runs only when called through
-        /// this type or IDisposable.
+        /// Overrides the base Dispose, so this runs however the page is disposed.
         /// </summary>
-        public new void Dispose()
+        protected override void Dispose(bool disposing)
         {
             if (_robotEditor != null)
             {
                 _robotEditor.EditorIsInitialized -= OnEditorIsInitialized;
             }
-            base.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
             }
             catch (Exception ex)
             {
-                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + ex.InnerException);
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " IKinematicsConfigurator " + (ex.InnerException ?? ex));
             }
 
             return null;
