@@ -178,9 +178,10 @@ namespace Zallevia.Robotics.SingleAxis
                 return null;
             }
 
-            // When the object no longer exists, the last cached meta object is returned unchanged,
-            // which is null after a reload or a save.
-            if (APEnvironment.ObjectMgr.ExistsObject(_projectHandle, _singleAxisObjectGuid))
+            // A copy checked out for modification is kept, so Save still writes it back. When the
+            // object no longer exists, the last cached meta object is returned unchanged, which is
+            // null after a reload or a save.
+            if ((_metaObject == null || !_metaObject.IsToModify) && APEnvironment.ObjectMgr.ExistsObject(_projectHandle, _singleAxisObjectGuid))
             {
                 _metaObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, _singleAxisObjectGuid);
             }
@@ -238,8 +239,10 @@ namespace Zallevia.Robotics.SingleAxis
                     APEnvironment.Engine.MessageService.Error(string.Format(Resources.Resources.Error_ObjectTypeNotSupported_Message, "SingleAxisEditor"));
                     return null;
                 }
-                catch (Exception)
-                { }
+                catch (Exception ex)
+                {
+                    APEnvironment.Engine.MessageService.Error(string.Format(Resources.Resources.Error_CouldNotModifyObject_Message, nameof(SingleAxisObject), _singleAxisObjectGuid) + "\n\n" + ex.Message);
+                }
             }
 
             return null;
