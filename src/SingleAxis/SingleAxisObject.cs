@@ -211,8 +211,9 @@ namespace Zallevia.Robotics.SingleAxis
             {
                 // this object was deleted
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                APEnvironment.Engine?.MessageService.Error(this.MetaObject.Name + ": " + ex.Message);
             }
         }
 

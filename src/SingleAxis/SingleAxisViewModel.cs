@@ -408,6 +408,9 @@ namespace Zallevia.Robotics.SingleAxis
                 {
                     AxisReferenceItems.Add(AxisReference);
                 }
+                // Enabled before the selection is resolved, so a clear below empties the selection
+                // instead of choosing the placeholder, which is no longer in the list.
+                IsAxisReferenceEnabled = true;
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 // Contains accepts null, so a missing object or an unset reference falls through
                 // to the clear branch.
@@ -419,9 +422,6 @@ namespace Zallevia.Robotics.SingleAxis
                 {
                     ClearSelectedAxisObjectReference();
                 }
-                // This is set only after the selection has been resolved, so a clear just above
-                // still sees the earlier enabled state.
-                IsAxisReferenceEnabled = true;
             }
             else
             {
@@ -440,6 +440,10 @@ namespace Zallevia.Robotics.SingleAxis
         private void UpdateSingleAxisParameters()
         {
             var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
+            if (SingleAxisObject == null)
+            {
+                return;
+            }
             CoDeSysHelper.ModifyObject<SingleAxisObject>(
                 ((IObject)SingleAxisObject).MetaObject.ProjectHandle,
                 ((IObject)SingleAxisObject).MetaObject.ObjectGuid,

@@ -126,9 +126,11 @@ namespace Zallevia.Robotics.Tests
             {
                 session.Add(session.DeviceGuid, "SoftMotion axis", "SM_Drive_Virtual");
                 var axis = session.Add(Container(session), "SingleAxis", "Axis1", Values("HomingMethodTextBox=17"));
-                var vm = new SingleAxisViewModel(Editor<SingleAxisEditor>(session, axis));
+                var editor = Editor<SingleAxisEditor>(session, axis);
+                var vm = new SingleAxisViewModel(editor);
                 Assert.Equal(new[] { "SM_Drive_Virtual" }, vm.AxisReferenceItems);
                 Assert.Equal("Axis1", vm.SelectedAxisName);
+                Assert.Null(vm.SelectedAxisReference);
 
                 session.Add(session.DeviceGuid, "SoftMotion axis", "SM_Drive_Second");
                 Assert.Equal(new[] { "SM_Drive_Virtual", "SM_Drive_Second" }, vm.AxisReferenceItems);
@@ -145,6 +147,11 @@ namespace Zallevia.Robotics.Tests
                 vm.RefreshAxisReferenceItemsCommand.Execute(null);
                 Assert.Equal(new[] { "SM_Drive_Virtual" }, vm.AxisReferenceItems);
                 Assert.Null(((ISingleAxisObject)session.ObjectOf(axis)).SelectedAxisReference);
+
+                // The editor's cache is dropped on a reload; a refresh without its object changes nothing.
+                session.Remove(axis);
+                editor.Reload();
+                vm.RefreshAxisReferenceItemsCommand.Execute(null);
                 vm.Dispose();
             }
         }
@@ -167,6 +174,26 @@ namespace Zallevia.Robotics.Tests
                 var text = session.Build();
                 Assert.DoesNotContain("Belt9", text);
                 Assert.DoesNotContain("Axis9", text);
+            }
+        }
+
+        [Fact]
+        public void SingleAxisEditorSavesItsCheckedOutCopyAndReportsAFailedCheckOut()
+        {
+            using (var session = HostSession.Start())
+            {
+                var editor = Editor<SingleAxisEditor>(session, session.Add(Container(session), "SingleAxis", "Axis1"));
+                int saved = 0;
+                session.ObjectManager.ObjectModified += (s, e) => saved++;
+                editor.GetSingleAxisObjectToModifyByEditor();
+                editor.GetSingleAxisObjectToRead();
+                editor.Save(true);
+                Assert.Equal(1, saved);
+
+                EventHandler<_3S.CoDeSys.Core.Objects.ObjectCancelEventArgs> refuse = (s, e) => e.Cancel(new InvalidOperationException("locked"));
+                session.ObjectManager.ObjectModifying += refuse;
+                try { Assert.Null(editor.GetObjectToModify()); } finally { session.ObjectManager.ObjectModifying -= refuse; }
+                Assert.Contains("locked", session.DumpMessages());
             }
         }
     }
