@@ -34,12 +34,13 @@ namespace Zallevia.Robotics.SingleAxis
         }
 
         /// <summary>
-        /// Unsubscribing keeps the editor from holding on to this panel once its handle is
-        /// destroyed.
+        /// Unsubscribing keeps the editor from holding on to this panel, and the language model
+        /// manager from calling the view model, once its handle is destroyed.
         /// </summary>
         protected override void OnHandleDestroyed(EventArgs e)
         {
             _singleAxisEditor.EditorIsInitialized -= OnEditorIsInitialized;
+            SingleAxisViewModel?.Dispose();
             SingleAxisViewModel?.PrepareDispose();
             base.OnHandleDestroyed(e);
         }

@@ -196,5 +196,24 @@ namespace Zallevia.Robotics.Tests
                 Assert.Contains("locked", session.DumpMessages());
             }
         }
+
+        [Fact]
+        public void ClosedSingleAxisEditorLeavesARenamedAxisAlone()
+        {
+            using (var session = HostSession.Start())
+            {
+                var axis = session.Add(Container(session), "SingleAxis", "Axis1");
+                var editor = Editor<SingleAxisEditor>(session, axis);
+                var panel = editor.Controls.OfType<SingleAxisConfigPanel>().Single();
+                // The panel's view model, which the WPF view (absent under Mono) would have been built with.
+                typeof(SingleAxisConfigPanel).GetProperty("SingleAxisViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(panel, new SingleAxisViewModel(editor));
+                editor.CreateControl();
+                editor.Dispose();
+                session.Rename(axis, "Axis2");
+                session.Add(session.DeviceGuid, "SoftMotion axis", "SM_Drive_Virtual");
+                Assert.Equal("Axis2", ((ISingleAxisObject)session.ObjectOf(axis)).SingleAxisObjectName);
+            }
+        }
     }
 }
