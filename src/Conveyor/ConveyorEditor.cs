@@ -265,7 +265,7 @@ namespace Zallevia.Robotics.Conveyor
         /// <summary>
         /// A read-only cached copy is replaced, never returned, because callers need write access.
         /// Returns null when the object is missing, in use elsewhere, blocked by a running
-        /// comparison (after showing an error), or on any other failure.
+        /// comparison (after showing an error), or on any other failure (after showing it).
         /// </summary>
         public IMetaObject GetObjectToModify()
         {
@@ -298,8 +298,9 @@ namespace Zallevia.Robotics.Conveyor
             {
                 APEnvironment.Engine.MessageService.Error(string.Format(Resources.Resources.Error_ObjectTypeNotSupported_Message, nameof(ConveyorEditor)));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                APEnvironment.Engine.MessageService.Error(string.Format(Resources.Resources.Error_CouldNotModifyObject_Message, nameof(ConveyorObject), _conveyorObjectGuid) + "\n\n" + ex.Message);
             }
             return null;
         }

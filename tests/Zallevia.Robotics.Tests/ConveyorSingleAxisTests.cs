@@ -81,6 +81,10 @@ namespace Zallevia.Robotics.Tests
                 vm.IsDistanceKeepChecked = false;
                 Assert.Contains("\tResolution := 4, ", session.Build());
                 Assert.False(((IConveyorObject)session.ObjectOf(belt)).EnableCheckbox);
+                EventHandler<_3S.CoDeSys.Core.Objects.ObjectCancelEventArgs> refuse = (s, e) => e.Cancel(new InvalidOperationException("locked"));
+                session.ObjectManager.ObjectModifying += refuse;
+                try { Assert.Null(Editor<ConveyorEditor>(session, belt).GetObjectToModify()); } finally { session.ObjectManager.ObjectModifying -= refuse; }
+                Assert.Contains("locked", session.DumpMessages());
 
                 session.Login();
                 Assert.False(vm.IsModificationEnabled);
