@@ -125,7 +125,7 @@ namespace Zallevia.Robotics.FTLProject
         {
             try
             {
-                var projectHandle = APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0;
+                var projectHandle = MetaObject?.ProjectHandle ?? 0;
 
                 var keysArray = ChildObjects.Keys.ToArray();
                 foreach (var key in keysArray)
@@ -141,7 +141,7 @@ namespace Zallevia.Robotics.FTLProject
             {
             }
 
-            if (APEnvironment.ObjectMgr.GetObjectToRead(APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0, subObjectGuid).Object is IFTLProjectVariablesObject)
+            if (APEnvironment.ObjectMgr.GetObjectToRead(MetaObject?.ProjectHandle ?? 0, subObjectGuid).Object is IFTLProjectVariablesObject)
             {
                 ChildObjects[subObjectGuid] = -2;
             }

@@ -432,6 +432,7 @@ namespace Zallevia.Robotics.Tests
                 var handle = (IOrderedSubObjects)s.ObjectOf(AddRobot(s, container, "Robot1"));
                 s.Engine.ProjectManager.CreateProject(Path.Combine(Path.GetTempPath(), "Other.project"), true);
                 var belt = s.Add(container, "Conveyor", "Belt1");
+                AddRobot(s, container, "Robot2");
                 handle.ClearChildren();
                 handle.AddChild(s.Find("Robot1/GlobalVariables"), 0);
 
