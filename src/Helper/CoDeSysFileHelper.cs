@@ -121,7 +121,7 @@ namespace Zallevia.Robotics.Helper
                             {
                                 directoryFunctionService?.CreateDirectory(currentPath.ToString());
                             }
-                            catch (Exception) { }
+                            catch (Exception) { return false; }
                         }
                     }
 
@@ -186,9 +186,6 @@ namespace Zallevia.Robotics.Helper
                         var bytesTotal = file.Length;
 
                         asyncResult = fileDownload.BeginDownload(true, null, null);
-                        // FromAsync with an empty end method only awaits completion of the begin
-                        // call's result; errors are picked up later by EndDownload.
-                        await Task.Factory.FromAsync(asyncResult, (result) => { }).ConfigureAwait(false);
 
                         // The progress dialog must be created on the UI thread, so it is started
                         // through the dispatcher and awaited before polling begins.
@@ -371,8 +368,6 @@ namespace Zallevia.Robotics.Helper
                     }
 
                     asyncResult = fileUpload.BeginUpload(true, null, null);
-
-                    await Task.Factory.FromAsync(asyncResult, result => { }).ConfigureAwait(false);
 
                     await Task.Factory.FromAsync(CoDeSysHelper.DispatchAsync(() =>
                     {
