@@ -387,8 +387,8 @@ namespace Zallevia.Robotics.Helper
 
         public static IEnumerable<IRobotObjectHandle> GetRobotObjectHandles(int projectHandle)
         {
-            var allMetaObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(IRobotContainerObject));
             var activeApplicationGuid = GetActiveApplicationGuid(ref projectHandle);
+            var allMetaObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(IRobotContainerObject));
             // This is an iterator, so the exception is raised on the first MoveNext, not when the
             // method is called.
             if (activeApplicationGuid == Guid.Empty) throw new InvalidOperationException(Resources.Resources.Error_NoActiveApplicationFound_Message);
@@ -417,7 +417,7 @@ namespace Zallevia.Robotics.Helper
             // 5, 6) accepts 3.5.6 and 3.5.9 but rejects 3.6.0.
             if (checkProcess != null && checkProcess.Equals("CODESYS") && checkVersion?.Major == major && checkVersion.Minor == minor && checkVersion.Build >= build) return true;
 
-            if (checkProcess != null && checkProcess.Contains("PluginProcessCodesys") && checkVersion?.Major == 2 || checkVersion?.Minor == 1 && checkVersion.Revision >= 275)
+            if (checkProcess != null && checkProcess.Contains("PluginProcessCodesys") && (checkVersion?.Major == 2 || checkVersion?.Minor == 1 && checkVersion.Revision >= 275))
                 return true;
 
             if (checkProcess != null && checkProcess.Contains("PluginProcessCodesys") && checkVersion?.Major < 2 || checkProcess == null && checkVersion == null)
