@@ -136,14 +136,21 @@ namespace Zallevia.Robotics.Helper
             {
                 // None of the required libraries is referenced yet, so load the last available version of each.
 
-                var zallevia_Robotics = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME) && l.Company == COMPANY_NAME_PLAIN).Last();
+                // lib above ensures a Zallevia_Robotics_3; a missing panel or teach language library is warned about.
+                var zallevia_Robotics = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).Last();
                 libraryLoader.LoadLibrary(zallevia_Robotics.DisplayName, projectHandle, applicationGuid, false);
 
-                var zallevia_RTV = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME) && l.Company == COMPANY_NAME_PLAIN).Last();
-                libraryLoader.LoadLibrary(zallevia_RTV.DisplayName, projectHandle, applicationGuid, false);
+                var zallevia_RTV = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).LastOrDefault();
+                if (zallevia_RTV == null)
+                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToLoadLibrary_Message, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME));
+                else
+                    libraryLoader.LoadLibrary(zallevia_RTV.DisplayName, projectHandle, applicationGuid, false);
 
-                var zallevia_Teach_Language = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME) && l.Company == COMPANY_NAME_PLAIN).Last();
-                libraryLoader.LoadLibrary(zallevia_Teach_Language.DisplayName, projectHandle, applicationGuid, false);
+                var zallevia_Teach_Language = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).LastOrDefault();
+                if (zallevia_Teach_Language == null)
+                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToLoadLibrary_Message, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME));
+                else
+                    libraryLoader.LoadLibrary(zallevia_Teach_Language.DisplayName, projectHandle, applicationGuid, false);
             }
         }
 
