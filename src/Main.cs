@@ -270,7 +270,13 @@ namespace Zallevia.Robotics
                 IEnumerable<Robot.RobotObjectHandle.IRobotObjectHandle> rbos = CoDeSysHelper.GetRobotObjectHandles(projectHandle);
                 foreach (Robot.RobotObjectHandle.IRobotObjectHandle handle in rbos)
                 {
-                    APEnvironment.Engine.UpdateLanguageModel(projectHandle, handle.LinkedRobotObjectGuid);
+                    try
+                    {
+                        APEnvironment.Engine.UpdateLanguageModel(projectHandle, handle.LinkedRobotObjectGuid);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
             catch

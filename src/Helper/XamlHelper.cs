@@ -59,7 +59,8 @@ namespace Zallevia.Robotics.Helper
 
             if (child is FrameworkElement frameworkElement)
             {
-                var parent = frameworkElement.Parent;
+                // An element in a template has no logical parent, so its visual parent is taken.
+                var parent = frameworkElement.Parent ?? VisualTreeHelper.GetParent(frameworkElement);
                 if (parent is T t)
                 {
                     return t;
