@@ -1,13 +1,20 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using _3S.CoDeSys.Core.Online;
+using _3S.CoDeSys.Engine;
+using _3S.CoDeSys.LibManObject;
+using _3S.CoDeSys.Online;
 using CoDeSysHost;
 using Xunit;
 using Zallevia.Robotics.FTLProgram;
 using Zallevia.Robotics.FTLProject;
 using Zallevia.Robotics.FTLValidation;
+using Zallevia.Robotics.Helper;
 using Zallevia.Robotics.Messages;
 using Zallevia.Robotics.Robot.RobotObjectHandle;
 
@@ -108,6 +115,80 @@ namespace Zallevia.Robotics.Tests
                 typeof(MainForm).GetMethod("AddObject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
 
                 Assert.True(session.Exists(session.Find("Zallevia Robotics/SingleAxis")));
+            }
+        }
+
+        /// <summary>A download aborted in its progress dialog while it runs, and a directory level that the device refuses.</summary>
+        [Fact]
+        public void ADownloadAbortedWhileRunningAndADirectoryTheDeviceRefusesAreReportedFailed()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "controller-" + Guid.NewGuid().ToString("N"));
+            EventHandler<LengthyOperationEventArgs> abort = (s, e) => e.Progress.Aborting = true;
+            using (var session = HostSession.Start())
+            {
+                ((OnlineManagerService)session.Instances.GetSystemInstance<IOnlineManager>()).DeviceDirectory = folder;
+                session.Login();
+                var device = (IOnlineDevice3)session.OnlineDevice;
+                session.Engine.LengthyOperationStarted += abort;
+                try { Assert.False(FileHelper<bool>("WriteFileToDeviceAsync", device, new SlowStream(), "$PlcLogic$/a.txt", true, System.Threading.CancellationToken.None)); }
+                finally { session.Engine.LengthyOperationStarted -= abort; }
+
+                File.WriteAllText(Path.Combine(folder, "PlcLogic", "x"), "");
+                Assert.False(FileHelper<bool>("CreateDirectoryAsync", device.CreateDirFunctionService(), "$PlcLogic$/x/y"));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        private static T FileHelper<T>(string name, params object[] args) =>
+            ((Task<T>)typeof(CoDeSysFileHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args)).Result;
+
+        /// <summary>8 KB that a slow link delivers 256 bytes every 50 ms.</summary>
+        private sealed class SlowStream : MemoryStream
+        {
+            public SlowStream() : base(new byte[8192]) { }
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                System.Threading.Thread.Sleep(50);
+                return base.Read(buffer, offset, Math.Min(count, 256));
+            }
+        }
+
+        [Fact]
+        public void RobotHandlesAskedForAProjectWithoutActiveApplicationAreThoseOfThePrimaryProject()
+        {
+            using (var session = HostSession.Start())
+            using (new DialogAnswerer())
+            {
+                var container = session.Add(session.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                var handle = session.Add(container, RobotObjectHandleFactory.ClassGuid, "Robot1");
+                var other = session.Engine.ProjectManager.CreateProject(Path.Combine(Path.GetTempPath(), "Other.project"), false);
+                try { Assert.Equal(handle, CoDeSysHelper.GetRobotObjectHandles(other.Handle).Single().MetaObject.ObjectGuid); }
+                finally { session.Engine.ProjectManager.CloseProject(other); }
+            }
+        }
+
+        /// <summary>The newest Zallevia_Robotics_3 is listed first and only under another vendor spelling; no teach language library is installed.</summary>
+        [Fact]
+        public void AddingAContainerReferencesTheNewestInstalledLibrariesUnderAnyVendorSpellingAndSkipsAMissingOne()
+        {
+            var installed = ManagedLibraryManager.Installed.ToList();
+            ManagedLibraryManager.Installed.RemoveAll(l => l.Title == "Zallevia_Teach_Language_3");
+            ManagedLibraryManager.Installed.Insert(0, new ManagedLibrary("Zallevia_Robotics_3", "3.5.18.0", "Zallevia SE & Co. KG"));
+            try
+            {
+                using (var session = HostSession.Start())
+                using (new DialogAnswerer())
+                {
+                    session.Add(session.ApplicationGuid, "Zallevia Robotics", "Zallevia Robotics");
+                    var loader = (_3S.CoDeSys.LibManObject.LibraryLoader)session.Instances.GetSystemInstance<ILibraryLoader>();
+                    Assert.Equal(new[] { "Zallevia_Robotics_3, 3.5.18.0 (Zallevia SE & Co. KG)", "Zallevia_RTV_Panel_3, 3.5.16.0 (Zallevia)" },
+                        loader.GetReferences(session.ProjectHandle, session.ApplicationGuid).Select(r => r.DisplayName));
+                }
+            }
+            finally
+            {
+                ManagedLibraryManager.Installed.Clear();
+                ManagedLibraryManager.Installed.AddRange(installed);
             }
         }
     }
