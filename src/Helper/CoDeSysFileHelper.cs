@@ -367,6 +367,10 @@ namespace Zallevia.Robotics.Helper
                         return;
                     }
 
+                    // bytesTotal is the host file length, read before the upload writes to the file; when
+                    // it is zero the percentage below is NaN or infinity before the int cast.
+                    long bytesTotal = file.Length;
+
                     asyncResult = fileUpload.BeginUpload(true, null, null);
 
                     await Task.Factory.FromAsync(CoDeSysHelper.DispatchAsync(() =>
@@ -374,12 +378,8 @@ namespace Zallevia.Robotics.Helper
                         progressCallback = APEnvironment.Engine?.StartLengthyOperation();
                         // The length of the freshly created host file is used as the task total,
                         // so it is usually zero here rather than the size of the device file.
-                        progressCallback?.NextTask(string.Format(Zallevia.Robotics.Resources.Resources.FileUploadProgressText, targetFileName, hostFullFileName), (int)file.Length, "byte(s)");
+                        progressCallback?.NextTask(string.Format(Zallevia.Robotics.Resources.Resources.FileUploadProgressText, targetFileName, hostFullFileName), (int)bytesTotal, "byte(s)");
                     }), result => { }).ConfigureAwait(false);
-
-                    // bytesTotal comes from the host file length at this point; when it is zero
-                    // the percentage below is NaN or infinity before the int cast.
-                    long bytesTotal = file.Length;
 
                     while (!asyncResult.AsyncWaitHandle.WaitOne(10, false))
                     {
