@@ -121,7 +121,7 @@ namespace Zallevia.Robotics.Helper
                             {
                                 directoryFunctionService?.CreateDirectory(currentPath.ToString());
                             }
-                            catch (Exception) { }
+                            catch (Exception) { return false; }
                         }
                     }
 
@@ -186,9 +186,6 @@ namespace Zallevia.Robotics.Helper
                         var bytesTotal = file.Length;
 
                         asyncResult = fileDownload.BeginDownload(true, null, null);
-                        // FromAsync with an empty end method only awaits completion of the begin
-                        // call's result; errors are picked up later by EndDownload.
-                        await Task.Factory.FromAsync(asyncResult, (result) => { }).ConfigureAwait(false);
 
                         // The progress dialog must be created on the UI thread, so it is started
                         // through the dispatcher and awaited before polling begins.
@@ -370,21 +367,19 @@ namespace Zallevia.Robotics.Helper
                         return;
                     }
 
-                    asyncResult = fileUpload.BeginUpload(true, null, null);
+                    // bytesTotal is the host file length, read before the upload writes to the file; when
+                    // it is zero the percentage below is NaN or infinity before the int cast.
+                    long bytesTotal = file.Length;
 
-                    await Task.Factory.FromAsync(asyncResult, result => { }).ConfigureAwait(false);
+                    asyncResult = fileUpload.BeginUpload(true, null, null);
 
                     await Task.Factory.FromAsync(CoDeSysHelper.DispatchAsync(() =>
                     {
                         progressCallback = APEnvironment.Engine?.StartLengthyOperation();
                         // The length of the freshly created host file is used as the task total,
                         // so it is usually zero here rather than the size of the device file.
-                        progressCallback?.NextTask(string.Format(Zallevia.Robotics.Resources.Resources.FileUploadProgressText, targetFileName, hostFullFileName), (int)file.Length, "byte(s)");
+                        progressCallback?.NextTask(string.Format(Zallevia.Robotics.Resources.Resources.FileUploadProgressText, targetFileName, hostFullFileName), (int)bytesTotal, "byte(s)");
                     }), result => { }).ConfigureAwait(false);
-
-                    // bytesTotal comes from the host file length at this point; when it is zero
-                    // the percentage below is NaN or infinity before the int cast.
-                    long bytesTotal = file.Length;
 
                     while (!asyncResult.AsyncWaitHandle.WaitOne(10, false))
                     {
