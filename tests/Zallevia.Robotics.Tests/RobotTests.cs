@@ -303,7 +303,8 @@ namespace Zallevia.Robotics.Tests
                 Assert.False(tool.IsToolKinematicConfigurable || axes.IsToolKinematicSelectionEnabled);
 
                 var closed = new RobotEditor();
-                foreach (var page in new TabPage[] { new AdvancedConfigTabPage("Axes", closed), new LimitsConfigTabPage("Limits", closed), new BaseConfigTabPage("Base", closed), new Robot.ConfigurationTabs.WristTab.WristConfigTabPage("Tool", closed) })
+                foreach (var page in new TabPage[] { new AdvancedConfigTabPage("Axes", closed), new LimitsConfigTabPage("Limits", closed), new BaseConfigTabPage("Base", closed), new Robot.ConfigurationTabs.WristTab.WristConfigTabPage("Tool", closed),
+                    new Robot.ConfigurationTabs.KinematicTab.KinematicConfigTabPage("Kinematic", closed) })
                     page.Dispose(); // as the editor disposes its pages
                 Assert.Null(typeof(RobotEditor).GetField(nameof(RobotEditor.EditorIsInitialized), BindingFlags.NonPublic | BindingFlags.Instance).GetValue(closed));
             }

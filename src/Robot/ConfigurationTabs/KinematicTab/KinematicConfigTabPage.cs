@@ -115,6 +115,10 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
             {
                 KinematicTabItemViewModel.MainKinematicsChanged -= MainKinematicsChanged;                
             }
+            if (_robotEditor != null)
+            {
+                _robotEditor.EditorIsInitialized -= OnEditorIsInitialized;
+            }
 
             base.Dispose(disposing);
         }
