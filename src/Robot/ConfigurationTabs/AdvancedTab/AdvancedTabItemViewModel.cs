@@ -234,8 +234,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
         {
             try
             {
-                // A null control factory yields null without an exception and falls through to the
-                // error check below.
+                // A null control factory yields null without an exception, and no error is
+                // recorded for it.
                 return _controlCreation?.CreateAxisMapping(this.Editor, isToolKinematic);
             }
             catch (NullReferenceException)
