@@ -213,7 +213,7 @@ namespace Zallevia.Robotics.SingleAxis
             }
             catch (Exception ex)
             {
-                APEnvironment.Engine?.MessageService.Error(this.MetaObject.Name + ": " + ex.Message);
+                APEnvironment.Engine?.MessageService?.Warning(Resources.Error_CouldNotCreate_Message + " " + this.MetaObject.Name + " " + LangModelNamingConstants.Gvl + ": " + ex.Message);
             }
         }
 

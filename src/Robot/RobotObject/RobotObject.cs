@@ -340,9 +340,9 @@ namespace Zallevia.Robotics.Robot.RobotObject
 			}
 
 
-			// Every exception is swallowed so that a failure for this robot does not abort the
-			// build. InvalidProjectHandleException is caught separately for the case where the
-			// project handle is no longer valid.
+			// Every exception is caught so that a failure for this robot does not abort the
+			// build; it is reported as a warning. InvalidProjectHandleException is caught
+			// separately, and silently, for the case where the project handle is no longer valid.
 			try
 			{
 				// Update the language model for the robot object
@@ -365,8 +365,9 @@ namespace Zallevia.Robotics.Robot.RobotObject
 			{
 				// A file was opened
 			}
-			catch (Exception)
+			catch (Exception exception)
 			{
+				APEnvironment.Engine?.MessageService?.Warning(Resources.Resources.Error_CouldNotCreate_Message + " " + MetaObject.Name + ": " + exception.Message);
 			}
 		}
 
