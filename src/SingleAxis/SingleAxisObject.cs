@@ -111,7 +111,7 @@ namespace Zallevia.Robotics.SingleAxis
             // ILanguageModelBuilder8, so older builders are rejected.
             if (!(lmBuilder is ILanguageModelBuilder8 lmBuilder8))
             {
-                throw new ArgumentNullException(nameof(lmBuilder8));
+                throw new ArgumentException(string.Format(Resources.Error_ObjectTypeNotSupported_Message, nameof(SingleAxisObject)), nameof(lmBuilder));
             }
 
             // The meta object's name is needed to build the list name.

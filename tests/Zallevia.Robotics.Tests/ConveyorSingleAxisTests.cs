@@ -143,6 +143,7 @@ namespace Zallevia.Robotics.Tests
                 var text = session.Build();
                 Assert.Contains("// GVL Axis1_SingleAxis_GVL", text);
                 Assert.DoesNotContain("FM_ZALLEVIA_AXIS_REF", text);
+                Assert.Equal("lmBuilder", Assert.Throws<ArgumentException>(() => ((SingleAxisObject)o).GetStructuredLanguageModel(new PlainBuilder())).ParamName);
             }
         }
 

@@ -243,7 +243,7 @@ namespace Zallevia.Robotics.Robot.FtlGvl
       ILanguageModelBuilder8 lmBuilder8 = lmBuilder as ILanguageModelBuilder8;
 
       if (lmBuilder8 == null)
-        throw new ArgumentNullException(nameof(lmBuilder8));
+        throw new ArgumentException(string.Format(Resources.Resources.Error_ObjectTypeNotSupported_Message, nameof(FTLGlobalVarList)), nameof(lmBuilder));
 
       var appObj = CoDeSysHelper.GetFirstParentOfType<IApplicationObject>(MetaObject.ProjectHandle, MetaObject.ObjectGuid);
 

@@ -183,7 +183,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
 			var lmBuilder8 = lmbuilder as ILanguageModelBuilder8;
 			if (lmBuilder8 is null)
 			{
-				throw new ArgumentNullException(nameof(lmBuilder8));
+				throw new ArgumentException(string.Format(Resources.Resources.Error_ObjectTypeNotSupported_Message, nameof(RobotObject)), nameof(lmbuilder));
 			}
 
             if (MetaObject is null)
