@@ -135,22 +135,17 @@ namespace Zallevia.Robotics.Helper
             else
             {
                 // None of the required libraries is referenced yet, so load the last available version of each.
+                // lib above is the newest Zallevia_Robotics_3; a missing panel or teach language library is warned about.
+                libraryLoader.LoadLibrary(lib.DisplayName, projectHandle, applicationGuid, false);
 
-                // lib above ensures a Zallevia_Robotics_3; a missing panel or teach language library is warned about.
-                var zallevia_Robotics = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).Last();
-                libraryLoader.LoadLibrary(zallevia_Robotics.DisplayName, projectHandle, applicationGuid, false);
-
-                var zallevia_RTV = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).LastOrDefault();
-                if (zallevia_RTV == null)
-                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToLoadLibrary_Message, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME));
-                else
-                    libraryLoader.LoadLibrary(zallevia_RTV.DisplayName, projectHandle, applicationGuid, false);
-
-                var zallevia_Teach_Language = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).LastOrDefault();
-                if (zallevia_Teach_Language == null)
-                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToLoadLibrary_Message, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME));
-                else
-                    libraryLoader.LoadLibrary(zallevia_Teach_Language.DisplayName, projectHandle, applicationGuid, false);
+                foreach (var libName in new[] { ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME })
+                {
+                    var newest = allAvailiableLibraries.Where(l => l.DisplayName.StartsWith(libName) && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN)).OrderBy(l => l.Version).LastOrDefault();
+                    if (newest == null)
+                        APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToLoadLibrary_Message, libName));
+                    else
+                        libraryLoader.LoadLibrary(newest.DisplayName, projectHandle, applicationGuid, false);
+                }
             }
         }
 

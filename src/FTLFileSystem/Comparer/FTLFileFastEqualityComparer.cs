@@ -29,8 +29,7 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
         public int GetHashCode(FTLFile fileBase)
         {
             // Only the path counts in Equals, so only the lowercase path is hashed.
-            var hashPath = fileBase.Path == null ? 0 : fileBase.Path.ToLowerInvariant().GetHashCode();
-            return hashPath;
+            return fileBase.Path?.ToLowerInvariant().GetHashCode() ?? 0;
         }
     }
 }
