@@ -149,13 +149,20 @@ namespace Zallevia.Robotics.Tests
         [Fact]
         public void AddingARobotOnAMulticoreTargetKeepsTheUsersTaskGroup()
         {
+            var data = InCodesysDomain(AddRobotOnMulticoreTarget, "groups", "users");
+            Assert.Equal("IEC-Tasks, Vision, Planning", data[0]);
+            Assert.Equal("Admin, Service, Operator", data[1]); // none has a built-in password
+        }
+
+        /// <summary>Runs the callback in a domain entered through CODESYS.exe and returns the data it set under the names.</summary>
+        private static object[] InCodesysDomain(CrossAppDomainDelegate callback, params string[] names)
+        {
             var domain = AppDomain.CreateDomain("CODESYS", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CODESYS.exe"), new[] { "--script" });
-                domain.DoCallBack(AddRobotOnMulticoreTarget);
-                Assert.Equal("IEC-Tasks, Vision, Planning", domain.GetData("groups"));
-                Assert.Equal("Admin, Service, Operator", domain.GetData("users")); // none has a built-in password
+                domain.DoCallBack(callback);
+                return names.Select(domain.GetData).ToArray();
             }
             finally
             {
@@ -396,17 +403,7 @@ namespace Zallevia.Robotics.Tests
         [Fact]
         public void AVisuThatFailedToBuildIsBuiltByTheNextRobot()
         {
-            var domain = AppDomain.CreateDomain("CODESYS", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CODESYS.exe"), new[] { "--script" });
-                domain.DoCallBack(AddRobotsBesideAUsersVisualization);
-                Assert.Equal("MyVisualization, Visualization Manager, RTVVisualization, Visualization, VISU_TASK", domain.GetData("visu"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal("MyVisualization, Visualization Manager, RTVVisualization, Visualization, VISU_TASK", InCodesysDomain(AddRobotsBesideAUsersVisualization, "visu")[0]);
         }
 
         private static void AddRobotsBesideAUsersVisualization()
