@@ -17,19 +17,19 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
 			// NumberStyles.Number allows thousands separators, so "1,000" parses as 1000, but it
 			// rejects exponents such as "1e3".
 			NumberStyles style = NumberStyles.Number;
-			double result2;
-			bool flag = double.TryParse(s ?? "", style, CultureInfo.InvariantCulture, out result2);
+			double parsedValue;
+			bool isNumber = double.TryParse(s ?? "", style, CultureInfo.InvariantCulture, out parsedValue);
 			if (string.IsNullOrEmpty(s))
 			{
 				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_StringNullOrEmpty_Message + " " + Resources.Resources.CurrentValue + ": " + Resources.Resources.Empty + ".");
 			}
-			else if (!flag)
+			else if (!isNumber)
 			{
-				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.CurrentValue + ": " + value + " " + Resources.Resources.ParsedValue + ": " + result2);
+				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.CurrentValue + ": " + value + " " + Resources.Resources.ParsedValue + ": " + parsedValue);
 			}
-			else if (result2 < 0.0)
+			else if (parsedValue < MIN_LIMIT_VAL)
 			{
-				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationRule_SmallerThanMinOffsetVal_Message + 0.0.ToString() + ". " + Resources.Resources.CurrentValue + ": " + value + ".");
+				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationRule_SmallerThanMinOffsetVal_Message + MIN_LIMIT_VAL.ToString() + ". " + Resources.Resources.CurrentValue + ": " + value + ".");
 			}
 			return result;
 		}

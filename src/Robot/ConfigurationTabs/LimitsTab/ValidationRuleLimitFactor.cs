@@ -34,21 +34,21 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
 			ValidationResult result = ValidationResult.ValidResult;
 			string str = value as string;
 			string s = (value as string) ?? "";
-			double result2;
+			double parsedValue;
 			// Invariant culture means "1.5" parses but "1,5" fails, whatever the user's locale.
-			bool flag = double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result2);
+			bool isNumber = double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue);
 			// Emptiness is checked before the parse result, so null or "" reports empty rather
 			// than invalid characters.
 			if (string.IsNullOrEmpty(str))
 			{
 				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_StringNullOrEmpty_Message + " " + Resources.Resources.CurrentValue + ": " + Resources.Resources.Empty + ".");
 			}
-			else if (!flag)
+			else if (!isNumber)
 			{
 				// After a failed parse the parsed value shown is always 0.
-				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.CurrentValue + ": " + value + " " + Resources.Resources.ParsedValue + ": " + result2);
+				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.CurrentValue + ": " + value + " " + Resources.Resources.ParsedValue + ": " + parsedValue);
 			}
-			else if (result2 < MinLimitVal || result2 > MaxLimitVal)
+			else if (parsedValue < MinLimitVal || parsedValue > MaxLimitVal)
 			{
 				result = new ValidationResult(false, Resources.Resources.LimitsTabLabel + " : " + Resources.Resources.ValidationResult_ValueOutOfRange_Message + "[" + MinLimitVal + ", " + MaxLimitVal + "]. " + Resources.Resources.CurrentValue + ": " + value + ".");
 			}

@@ -21,7 +21,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
             var style = NumberStyles.Float;
             // Invariant culture with NumberStyles.Float allows no group separator, so "1,5" and
             // "1,000.5" are refused.
-            var parsedValue = double.TryParse(stringValue ?? "", style, CultureInfo.InvariantCulture, out double valueDecimal);
+            var isNumber = double.TryParse(stringValue ?? "", style, CultureInfo.InvariantCulture, out double parsedValue);
 
             // Value is cast directly to string here, so a value of another type throws instead of
             // being reported as invalid.
@@ -29,14 +29,14 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.WristTab
             {
                 result = new ValidationResult(false, $"{Resources.Resources.ToolOffsetLabel} : {Resources.Resources.ValidationResult_StringNullOrEmpty_Message} {Resources.Resources.CurrentValue}: {Resources.Resources.Empty}.");
             }
-            else if (!parsedValue)
+            else if (!isNumber)
             {
-                result = new ValidationResult(false, $"{Resources.Resources.ToolOffsetLabel} : {Resources.Resources.ValidationResult_InvalidCharacters_Message} {Resources.Resources.CurrentValue}: {(value)} {Resources.Resources.ParsedValue}: {valueDecimal}");
+                result = new ValidationResult(false, $"{Resources.Resources.ToolOffsetLabel} : {Resources.Resources.ValidationResult_InvalidCharacters_Message} {Resources.Resources.CurrentValue}: {(value)} {Resources.Resources.ParsedValue}: {parsedValue}");
             }
             else
             {
                 // Zero is allowed; only values below it are rejected.
-                if (valueDecimal < MIN_OFFSET_VAL)
+                if (parsedValue < MIN_OFFSET_VAL)
                     result = new ValidationResult(false, $"{Resources.Resources.ToolOffsetLabel} : {Resources.Resources.ValidationRule_SmallerThanMinOffsetVal_Message}{MIN_OFFSET_VAL}. {Resources.Resources.CurrentValue}: {value}.");
             }
             return result;
