@@ -204,13 +204,13 @@ namespace Zallevia.Robotics.Robot.RobotObject
 
 			// The GVL name repeats the object name around the Gvl constant, for example "R1" + Gvl
 			// + "_R1". Its identity is RobotGvlGuid, so removal can find it by that guid.
-			var robotObjectName = $"{MetaObject.Name}{LangModelNamingConstants.Gvl}_{MetaObject.Name}";
+			var robotGvlName = $"{MetaObject.Name}{LangModelNamingConstants.Gvl}_{MetaObject.Name}";
 
             // name of gvl from which the distance values (used by motion commands in PATH-mode) are taken
             var varListGvlName = (FtlGvlObject?.MetaObject?.Name ?? FTLGlobalVarList.DefaultName) + LangModelNamingConstants.VarInfoGvlSuffix;
             var interfaceSnippet = lmBuilder8.ParseInterfaceSnippet(GetDeclarationSnippetForRobotGvl(varListGvlName), false);
 
-			var globVarList = lmbuilder.CreateGlobVarlist(robotObjectName, RobotGvlGuid);
+			var globVarList = lmbuilder.CreateGlobVarlist(robotGvlName, RobotGvlGuid);
 			globVarList.Interface = interfaceSnippet;
 			lm?.AddGlobalVariableList(globVarList);
 
