@@ -403,10 +403,10 @@ namespace Zallevia.Robotics.Robot.RobotObject
                     IObject robotObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, _robotObjectGuid)?.Object;
                     // Robot objects without a linked handle give Guid.Empty, and then nothing more
                     // is done.
-                    Guid objectGuid = (robotObject as INeedRobotObjectHandle)?.LinkedRobotObjectHandleGuid ?? Guid.Empty;
-                    if (objectGuid != Guid.Empty)
+                    Guid handleGuid = (robotObject as INeedRobotObjectHandle)?.LinkedRobotObjectHandleGuid ?? Guid.Empty;
+                    if (handleGuid != Guid.Empty)
                     {
-                        CoDeSysHelper.ModifyObject<IRobotObjectHandle>(ProjectHandle, objectGuid,
+                        CoDeSysHelper.ModifyObject<IRobotObjectHandle>(ProjectHandle, handleGuid,
                             handleObject =>
                                 {
                                     handleObject.SetLinkedRobotObject(ObjectGuid, robotObject as IRobotObject);
