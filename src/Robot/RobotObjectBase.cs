@@ -92,13 +92,13 @@ namespace Zallevia.Robotics.Robot
             {
                 // Accepted only while no project container child exists yet, which keeps it to at
                 // most one.
-                accept = ((IObjectManagerUtilities)APEnvironment.ObjectMgrUtilities).GetChildObjectCount(
+                accept = APEnvironment.ObjectMgrUtilities.GetChildObjectCount(
                     MetaObject.Object, typeof(IFTLProjectContainerObject)) == 0;
             }
             else if (typeof(IRobotVariablesObject).IsAssignableFrom(childObjectType))
             {
                 // Same one-instance rule for the robot variables object.
-                accept = ((IObjectManagerUtilities)APEnvironment.ObjectMgrUtilities).GetChildObjectCount(
+                accept = APEnvironment.ObjectMgrUtilities.GetChildObjectCount(
                     MetaObject.Object, typeof(IRobotVariablesObject)) == 0;
             }
 
