@@ -43,7 +43,7 @@ namespace Zallevia.Robotics.Robot.RobotContainer
         /// </summary>
         public void ObjectCreated(int projectHandle, Guid guidObject)
         {
-            var globalVarListObjectFactory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("46ED1888-08EF-46A8-9512-61C299550DF9"));
+            var globalVarListObjectFactory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid(FTLGlobalVarListFactory.Guid));
             IFTLGlobalVarList globalVarList = (IFTLGlobalVarList)globalVarListObjectFactory.Create();
 
             Guid childGlobalVarListObjectGuid = APEnvironment.ObjectMgr.AddObject(projectHandle, guidObject, Guid.NewGuid(), globalVarList, FTLGlobalVarList.DefaultName);

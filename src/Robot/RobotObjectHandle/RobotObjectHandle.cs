@@ -133,7 +133,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
                 _wizard = new MotionWizard();
             };
 
-            var robotFactory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{41DCE9A6-742B-4C07-BAA3-91EA2E9F94F7}"));
+            var robotFactory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid(RobotObject.RobotObjectFactory.ClassGuid));
             var robot = (IRobotObject) robotFactory.Create();
 
             // The robot is placed under the nearest application above the handle, not under the
@@ -293,7 +293,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
 
             var factory =
                 APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(
-                    new Guid("{44A299CB-E504-424B-9EA7-B0FF38C53FA9}"));
+                    new Guid(FTLProjectsContainer.FTLProjectsContainerObjectFactory.ClassGuid));
             var containerObject = (IFTLProjectContainerObject) factory.Create();
 
             try
@@ -325,7 +325,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
 
             var factory =
                 APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(
-                    new Guid("{344CEFD5-B030-4AAF-9D67-B02EF1685305}"));
+                    new Guid(RobotVariables.RobotVariablesObjectFactory.ClassGuid));
             var varObject = (IRobotVariablesObject) factory.Create();
 
             try
@@ -449,7 +449,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
             if (typeof(IRobotObjectHandle).IsAssignableFrom(objectType))
             {
                 // Hides one specific editor view for handle objects.
-                editorViewFactoryGuids.Remove(new Guid("CCF6F86D-2FB8-4A45-8ECC-84655B1E4311"));
+                editorViewFactoryGuids.Remove(new Guid(RobotObject.RobotEditorFactory.ClassGuid));
             }
         }
 
