@@ -301,12 +301,12 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 _repositionMode = value;
                 // The display string is converted to a movement type and back to text before being
                 // compared with the stored limit.
-                string possibleOldRepositionMode = _repositionMode.ToMovementType().ToString();
-                bool repositionUndefined = possibleOldRepositionMode != Common.RepositionModeType.None.ToString();
+                string newRepositionMode = _repositionMode.ToMovementType().ToString();
+                bool repositionDefined = newRepositionMode != Common.RepositionModeType.None.ToString();
                 IRobotObject currentRobObj = this.Editor?.GetRobotObjectToRead();
-                if (repositionUndefined && currentRobObj != null)
+                if (repositionDefined && currentRobObj != null)
                 {
-                    if (currentRobObj.Limits?.RepositionMode != possibleOldRepositionMode)
+                    if (currentRobObj.Limits?.RepositionMode != newRepositionMode)
                     {
                         IRobotObject modifyRobObj = this.Editor?.GetRobotObjectToModifyByEditor();
                         // Without a modifiable robot object the edit is rejected and the field
@@ -319,7 +319,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                         }
                         else
                         {
-                            modifyRobObj.Limits.RepositionMode = possibleOldRepositionMode;
+                            modifyRobObj.Limits.RepositionMode = newRepositionMode;
                         }
                     }
                 }
