@@ -130,7 +130,7 @@ namespace Zallevia.Robotics.Robot
 
                 int lowerBound = -1, upperBound = -1;
 
-                bool validArray = true, isArray = false;
+                bool validDeclaration = true, isArray = false;
 
                 if (decl.DeclaredType is IArrayType)
                 {
@@ -138,7 +138,7 @@ namespace Zallevia.Robotics.Robot
 
                     if (theArray.Dimensions.Length != 1)
                     {
-                        validArray = false;
+                        validDeclaration = false;
                         string errorMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + string.Format(Resources.Resources.Error_FTL_InvalidArrayDimensions, theArray.Dimensions.Length);
                         decl.AddError(errorMesg);
                     }
@@ -157,7 +157,7 @@ namespace Zallevia.Robotics.Robot
                     isArray = int.TryParse(start, out lowerBound) && int.TryParse(end, out upperBound);
                     if (!isArray)
                     {
-                        validArray = false;
+                        validDeclaration = false;
                         string errorMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + Resources.Resources.Error_FTL_InvalidIdentifier + ": " + string.Format(Resources.Resources.Error_FTL_InvalidArrayBorders, decl.DeclaredType, start, end);
                         decl.AddError(errorMesg);
                     }
@@ -165,20 +165,20 @@ namespace Zallevia.Robotics.Robot
                 }
 
                 //Resolution is better than sliced string names:, sometimes you didn't have a proper string in your syntax (WString)
-                var mesg = (((ICompiledType)decl.DeclaredType).BaseType).ToString();
+                var baseTypeName = (((ICompiledType)decl.DeclaredType).BaseType).ToString();
 
                 //Variable type must be one of the following:
-                if (!Common.FTL_VALID_DATATYPES.Contains(mesg, StringComparer.InvariantCultureIgnoreCase))
+                if (!Common.FTL_VALID_DATATYPES.Contains(baseTypeName, StringComparer.InvariantCultureIgnoreCase))
                 {
                     // An unsupported base type stops name checks and the tree entries for the
                     // whole declaration, arrays or not.
-                    validArray = false;
+                    validDeclaration = false;
                     string errorMessage = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + string.Format(Resources.Resources.Error_FTL_InvalidDatatype, decl.DeclaredType, String.Join(", ", Common.FTL_VALID_DATATYPES));
                     decl.AddError(errorMessage);
                 }
 
 
-                if (validArray)
+                if (validDeclaration)
                 {
                     foreach (var name in decl.VariableNames)
                     {
@@ -193,32 +193,32 @@ namespace Zallevia.Robotics.Robot
                             {
                                 ValidVariableNames.Add(name.ToString());
 
-                                FtlType mtype;
+                                FtlType ftlType;
                                 // Both bounds parsed, so the entry becomes an array of the base
                                 // type, for example [0..9] gives lowerBound 0 and upperBound 9.
                                 if (isArray)
                                 {
-                                    mtype = new FtlArray()
+                                    ftlType = new FtlArray()
                                     {
                                         lowerBound = lowerBound,
                                         upperBound = upperBound,
                                         type =
-                                            new FtlBaseType() { name = mesg }
+                                            new FtlBaseType() { name = baseTypeName }
                                     };
                                 }
                                 else
                                 {
-                                    mtype = new FtlBaseType() { name = mesg };
+                                    ftlType = new FtlBaseType() { name = baseTypeName };
 
                                 }
-                                FtlGlobalVar one = new FtlGlobalVar() { name = name.ToString(), type = mtype };
+                                FtlGlobalVar globalVar = new FtlGlobalVar() { name = name.ToString(), type = ftlType };
 
 
-                                ValidFTLVariables.globalVars.Add(one);
+                                ValidFTLVariables.globalVars.Add(globalVar);
 
                                 // The warning needs an exact case-sensitive match, while the type
                                 // check above ignores case.
-                                if (mesg == "STRING(255)")
+                                if (baseTypeName == "STRING(255)")
                                 {
                                     string warnMesg = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + string.Format(Resources.Resources.Warning_FTL_DoNotUseString255, name);
                                     decl.AddWarning(warnMesg);
