@@ -50,9 +50,8 @@ namespace Zallevia.Robotics.Robot
             {
                 current.AcceptVisitor(this);
 
-                if (current is IVariableDeclarationListStatement)
+                if (current is IVariableDeclarationListStatement varDeclListStatement)
                 {
-                    var varDeclListStatement = current as IVariableDeclarationListStatement;
                     // Runs after the statement's own visitor call, for each declaration list in
                     // the sequence.
                     AnalyzeDeclarationStatement(varDeclListStatement);
@@ -132,10 +131,8 @@ namespace Zallevia.Robotics.Robot
 
                 bool validDeclaration = true, isArray = false;
 
-                if (decl.DeclaredType is IArrayType)
+                if (decl.DeclaredType is IArrayType theArray)
                 {
-                    IArrayType theArray = (IArrayType)decl.DeclaredType;
-
                     if (theArray.Dimensions.Length != 1)
                     {
                         validDeclaration = false;
