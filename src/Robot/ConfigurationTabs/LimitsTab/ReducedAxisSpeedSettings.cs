@@ -25,6 +25,6 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.LimitsTab
         [DefaultSerialization("Value")]
         [StorageVersion("1.2.0.0"), StorageDefaultValue(null)]
         [DefaultDuplication(DuplicationMethod.Deep)]
-        public double Value { get; set; } = 50.0;
+        public double Value { get; set; } = Common.REDUCED_AXISSPEED_DEFAULT;
     }
 }
