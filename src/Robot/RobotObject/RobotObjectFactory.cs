@@ -239,8 +239,8 @@ namespace Zallevia.Robotics.Robot.RobotObject
                 planningTaskGroup.Groupname = SM_PLANNING_TASK_GROUP;
                 planningTaskGroup.Core = 0;
 
-                var ieTaskGroup = taskConfigObjectToModify.GetTaskGroup("IEC-Tasks");
-                ieTaskGroup.Core = 1;
+                var iecTaskGroup = taskConfigObjectToModify.GetTaskGroup("IEC-Tasks");
+                iecTaskGroup.Core = 1;
 
                 // The planning task is looked up by name, so it must already exist;
                 // CreateAndAddSoftmotionPlanningTask runs before this in ObjectCreated.
