@@ -330,9 +330,9 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
 
             try
             {
-                var guidContainer = APEnvironment.ObjectMgr.AddObject(projectHandle, parentObjectGuid, Guid.NewGuid(),
+                var guidVariables = APEnvironment.ObjectMgr.AddObject(projectHandle, parentObjectGuid, Guid.NewGuid(),
                     varObject, RobotVariables.RobotVariablesObject.DefaultName, -3);
-                factory.ObjectCreated(projectHandle, guidContainer);
+                factory.ObjectCreated(projectHandle, guidVariables);
             }
             catch (ObjectNameNotUniqueException2)
             {
