@@ -31,19 +31,19 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.KinematicTab
         private static void OnlineControlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             var view = dependencyObject as OnlineControlMappingWpf;
-            var elementHost = view?.OnlineControlWindowsFormsHost;
-            if (elementHost == null) return;
+            var windowsFormsHost = view?.OnlineControlWindowsFormsHost;
+            if (windowsFormsHost == null) return;
             if (dependencyPropertyChangedEventArgs.NewValue == null)
             {
-                elementHost.Child = null;
+                windowsFormsHost.Child = null;
                 return;
             }
             ((System.Windows.Forms.UserControl)dependencyPropertyChangedEventArgs.NewValue).Dock = DockStyle.Fill;
-            elementHost.Child = (System.Windows.Forms.UserControl)dependencyPropertyChangedEventArgs.NewValue;
+            windowsFormsHost.Child = (System.Windows.Forms.UserControl)dependencyPropertyChangedEventArgs.NewValue;
             // The hosted Windows Forms control consumes wheel messages itself, so they are relayed
             // here to keep the surrounding page scrollable.
-            elementHost.Child.MouseWheel += view.ChildOnMouseWheel;
-            view._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(elementHost);
+            windowsFormsHost.Child.MouseWheel += view.ChildOnMouseWheel;
+            view._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(windowsFormsHost);
         }
 
         private void ChildOnMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
