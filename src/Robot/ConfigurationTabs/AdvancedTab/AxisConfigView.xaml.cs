@@ -4,7 +4,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
     using System.Windows.Controls;
 
     /// <summary>
-    /// Interaction logic for AdvancedConfigView.xaml
+    /// Interaction logic for AxisConfigView.xaml
     /// </summary>
     public partial class AxisConfigView : UserControl
     {
