@@ -719,28 +719,28 @@ namespace Zallevia.Robotics.Robot.RobotObject
         /// Creates a Frame and assignes the visu to it
         /// </summary>
         private static void CreateFrameAndAddToVisu(int projectHandle, Guid objectGuid, string stVisuName,
-            IVisualObject vo, int width, int height)
+            IVisualObject visualObject, int width, int height)
         {
             // Wraps the given visualization in a frame with isotropic scaling sized width by
             // height at the origin.
-            var visuApi = (IFrameCreator2) CoDeSysHelper.VisualElemFactory.CreateInstance("VisuFbFrame");
+            var frameCreator = (IFrameCreator2) CoDeSysHelper.VisualElemFactory.CreateInstance("VisuFbFrame");
 
-            visuApi.ScaleType = VisuEnumIsotropicType.visuIsotropie;
+            frameCreator.ScaleType = VisuEnumIsotropicType.visuIsotropie;
 
             // Append visu to visu manager and give it an identification
-            visuApi.SetContainedVisualizations(new string[] {stVisuName}, projectHandle, objectGuid);
-            var vue = visuApi.CreateVisualElement("MyFrame");
-            vue.Identification = Guid.NewGuid();
-            vue.SetRect(0, 0, width, height);
+            frameCreator.SetContainedVisualizations(new string[] {stVisuName}, projectHandle, objectGuid);
+            var frameElement = frameCreator.CreateVisualElement("MyFrame");
+            frameElement.Identification = Guid.NewGuid();
+            frameElement.SetRect(0, 0, width, height);
 
             // The frame element takes the unique id of the target visual object when both support
             // the newer interfaces.
-            if (vue is IVisualElem6 vue6 && vo is IVisualObject3 visu3)
+            if (frameElement is IVisualElem6 frameElement6 && visualObject is IVisualObject3 visualObject3)
             {
-                vue6.Id = visu3.UniqueId;
+                frameElement6.Id = visualObject3.UniqueId;
             }
 
-            vo.VisualElemList.Add(vue);
+            visualObject.VisualElemList.Add(frameElement);
         }
 
         /// <summary>
@@ -772,8 +772,8 @@ namespace Zallevia.Robotics.Robot.RobotObject
             
             ((ITextVarDeclObject) robotPrg.Interface).TextDocument.Text = varBuilder.ToString();
 
-            var st = ComponentManager.Singleton?.TryCreateInstance<IImplementationObject>(ST_IMPLEMENTATION_OBJECT_GUID);
-            if (st == null)
+            var stImplementation = ComponentManager.Singleton?.TryCreateInstance<IImplementationObject>(ST_IMPLEMENTATION_OBJECT_GUID);
+            if (stImplementation == null)
             {
                 return null;
             }
@@ -796,7 +796,7 @@ namespace Zallevia.Robotics.Robot.RobotObject
             varBuilder.AppendFormat("\tRobot := {0}\r\n", name);
             varBuilder.AppendLine(");");
 
-            robotPrg.Implementation = st;
+            robotPrg.Implementation = stImplementation;
             ((ISTImplementationObject) robotPrg.Implementation).TextDocument.Text = varBuilder.ToString();
 
             return robotPrg;
