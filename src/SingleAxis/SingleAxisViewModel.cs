@@ -173,7 +173,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.ProgramStopFactor;
                     if (Math.Abs(singleAxisObject.ProgramStopFactor - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _programStopFactor = value;
@@ -238,7 +237,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingOffset;
                     if (Math.Abs(singleAxisObject.HomingOffset - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingOffset = value;
@@ -265,7 +263,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingVelocitySwitch;
                     if (Math.Abs(singleAxisObject.HomingVelocitySwitch - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingVelocitySwitch = value;
@@ -292,7 +289,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingVelocityZero;
                     if (Math.Abs(singleAxisObject.HomingVelocityZero - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingVelocityZero = value;
@@ -319,7 +315,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingAcceleration;
                     if (Math.Abs(singleAxisObject.HomingAcceleration - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingAcceleration = value;
