@@ -369,21 +369,21 @@ namespace Zallevia.Robotics.SingleAxis
         /// </summary>
         private void GetSingleAxisParameters()
         {
-            var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
-            if (SingleAxisObject != null)
+            var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
+            if (singleAxisObject != null)
             {
-                _selectedAxisName = SingleAxisObject?.SingleAxisObjectName ?? SingleAxis.SingleAxisObject.DefaultName;
+                _selectedAxisName = singleAxisObject?.SingleAxisObjectName ?? SingleAxisObject.DefaultName;
 
-                _delayBreakRelease = SingleAxisObject?.DelayBreakRelease ?? "T#500MS";
-                _timeoutPowerOn = SingleAxisObject?.TimeoutPowerOn ?? "T#10S";
-                _programStopFactor = SingleAxisObject?.ProgramStopFactor ?? 70;
+                _delayBreakRelease = singleAxisObject?.DelayBreakRelease ?? "T#500MS";
+                _timeoutPowerOn = singleAxisObject?.TimeoutPowerOn ?? "T#10S";
+                _programStopFactor = singleAxisObject?.ProgramStopFactor ?? 70;
 
-                _homingTimeout = SingleAxisObject?.HomingTimeout ?? "T#20S";
-                _homingMethod = SingleAxisObject?.HomingMethod ?? 0;
-                _homingOffset = SingleAxisObject?.HomingOffset ?? 0;
-                _homingVelocitySwitch = SingleAxisObject?.HomingVelocitySwitch ?? 0;
-                _homingVelocityZero = SingleAxisObject?.HomingVelocityZero ?? 0;
-                _homingAcceleration = SingleAxisObject?.HomingAcceleration ?? 0;
+                _homingTimeout = singleAxisObject?.HomingTimeout ?? "T#20S";
+                _homingMethod = singleAxisObject?.HomingMethod ?? 0;
+                _homingOffset = singleAxisObject?.HomingOffset ?? 0;
+                _homingVelocitySwitch = singleAxisObject?.HomingVelocitySwitch ?? 0;
+                _homingVelocityZero = singleAxisObject?.HomingVelocityZero ?? 0;
+                _homingAcceleration = singleAxisObject?.HomingAcceleration ?? 0;
             }
             GetAxisReferenceItems();
         }
@@ -399,9 +399,9 @@ namespace Zallevia.Robotics.SingleAxis
             AxisReferenceItems.Clear();
             if (allAxisReferences != null && allAxisReferences.Any())
             {
-                foreach (var AxisReference in allAxisReferences)
+                foreach (var axisReference in allAxisReferences)
                 {
-                    AxisReferenceItems.Add(AxisReference);
+                    AxisReferenceItems.Add(axisReference);
                 }
                 // Enabled before the selection is resolved, so a clear below empties the selection
                 // instead of choosing the placeholder, which is no longer in the list.
@@ -434,14 +434,14 @@ namespace Zallevia.Robotics.SingleAxis
         /// </summary>
         private void UpdateSingleAxisParameters()
         {
-            var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
-            if (SingleAxisObject == null)
+            var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
+            if (singleAxisObject == null)
             {
                 return;
             }
             CoDeSysHelper.ModifyObject<SingleAxisObject>(
-                ((IObject)SingleAxisObject).MetaObject.ProjectHandle,
-                ((IObject)SingleAxisObject).MetaObject.ObjectGuid,
+                singleAxisObject.MetaObject.ProjectHandle,
+                singleAxisObject.MetaObject.ObjectGuid,
                 (singleAxisObjectToModify =>
                 {
                     singleAxisObjectToModify.SingleAxisObjectName = SelectedAxisName;
