@@ -63,12 +63,12 @@ namespace Zallevia.Robotics.SingleAxis
 
         public void ObjectCreated(int projectHandle, Guid singleAxisObjectGuid)
         {
-            var activeApplication = CoDeSysHelper.GetFirstParentOfType<IApplicationObject>(projectHandle, singleAxisObjectGuid);
-            if (activeApplication == null)
+            var parentApplication = CoDeSysHelper.GetFirstParentOfType<IApplicationObject>(projectHandle, singleAxisObjectGuid);
+            if (parentApplication == null)
             {
                 throw new Exception(Resources.Resources.Error_NoActiveApplicationFound_Message);
             }
-            var parentApplicationGuid = activeApplication.ObjectGuid;
+            var parentApplicationGuid = parentApplication.ObjectGuid;
             var activeApplicationGuid = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
 
             if (activeApplicationGuid == Guid.Empty)
@@ -108,7 +108,7 @@ namespace Zallevia.Robotics.SingleAxis
                     SingleAxisObjectToModify.HomingVelocitySwitch = SingleAxisWizard.HomingVelocitySwitch;
                     SingleAxisObjectToModify.HomingVelocityZero = SingleAxisWizard.HomingVelocityZero;
                     SingleAxisObjectToModify.HomingAcceleration = SingleAxisWizard.HomingAcceleration;
-                    return (SingleAxisObjectToModify as IObject).MetaObject;
+                    return SingleAxisObjectToModify.MetaObject;
                 })
             );
             // A fresh wizard page is created for the next object, so the values just saved are not
