@@ -198,14 +198,14 @@ namespace Zallevia.Robotics.SingleAxis
         {
             // When no modifiable copy can be had, the cache is dropped so that later reads do not
             // return a stale instance.
-            IMetaObject singleAxisObject = GetObjectToModify();
-            if (singleAxisObject == null)
+            IMetaObject metaObject = GetObjectToModify();
+            if (metaObject == null)
             {
                 Reload();
                 return null;
             }
 
-            return singleAxisObject.Object as ISingleAxisObject;
+            return metaObject.Object as ISingleAxisObject;
         }
 
         public IMetaObject GetObjectToModify()
