@@ -131,7 +131,7 @@ namespace Zallevia.Robotics.MotionObject
             // factory returns another type.
             var robotObject = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(
                                                                             new Guid(
-                                                                                "{41DCE9A6-742B-4C07-BAA3-91EA2E9F94F7}"
+                                                                                RobotObjectFactory.ClassGuid
                                                                             )
                                                                            )
                                  .Create() as IRobotObject;
