@@ -263,8 +263,7 @@ namespace Zallevia.Robotics.MotionObject
             MainKinematic = ((ICustomEditorObject)_robotEditor).GetMainKinematics(false);
             // A closed or cancelled selector leaves MainKinematic null, and the label is shown
             // empty.
-            var name = MainKinematic != null ? MainKinematic.FBName : Resources.Empty;
-            SelectedKinematicNameLabel.Text = name;
+            SelectedKinematicNameLabel.Text = MainKinematic != null ? MainKinematic.FBName : Resources.Empty;
 
             //if the kinematic wizard was closed by the user we will temporary robotobject again.
             //After user clicks on ok in Create Motion Object dialogue we will create a official robot object.
