@@ -241,9 +241,7 @@ namespace Zallevia.Robotics.Conveyor
 
         public IConveyorObject GetConveyorObjectToRead()
         {
-            IMetaObject metaObj = this.GetObjectToRead();
-
-            return metaObj?.Object as IConveyorObject;
+            return GetObjectToRead()?.Object as IConveyorObject;
         }
 
         /// <summary>
@@ -365,8 +363,7 @@ namespace Zallevia.Robotics.Conveyor
             {
                 if (Editor.ObjectGuid != Guid.Empty)
                 {
-                    IMessageService msgServ = APEnvironment.Engine?.MessageService;
-                    msgServ?.Warning(string.Format(Resources.Resources.Error_FailedToSelectOnlineState_Message, Editor.ObjectGuid));
+                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToSelectOnlineState_Message, Editor.ObjectGuid));
                 }
                 return false;
             }
@@ -390,8 +387,7 @@ namespace Zallevia.Robotics.Conveyor
                 }
                 _onlineState = value;
 
-                IFrame frame = APEnvironment.Engine?.Frame;
-                frame?.UpdateCaption(this);
+                APEnvironment.Engine?.Frame?.UpdateCaption(this);
             }
         }
 
