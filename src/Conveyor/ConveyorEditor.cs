@@ -15,8 +15,6 @@ using System.Windows.Forms;
 
 namespace Zallevia.Robotics.Conveyor
 {
-    using static ConveyorEditorFactory;
-
     /// <summary>
     /// Editor view for a conveyor object; the view is identified by project handle, object guid and
     /// online state, and caches the meta object between reads and saves.
