@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;using DataFormats = System.Windows.DataFormats;
+using System.Windows.Forms;
 
 using System.ComponentModel;
 using Zallevia.Robotics.Helper;
