@@ -160,10 +160,10 @@ namespace Zallevia.Robotics.Conveyor
         {
             // Runs through the property setters, which write back only values that differ from the
             // stored ones.
-            GetConveyorParametersFromWizard();
+            GetConveyorParameters();
         }
 
-        private void GetConveyorParametersFromWizard()
+        private void GetConveyorParameters()
         {
             // Does nothing unless the editor's object is a conveyor, leaving all properties on
             // their getter fallbacks.
