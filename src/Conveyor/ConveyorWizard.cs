@@ -379,11 +379,9 @@ namespace Zallevia.Robotics.Conveyor
         /// </summary>
         private double? CheckValue(System.Windows.Forms.TextBox textBox, CancelEventArgs e)
         {
-            NumberStyles style = NumberStyles.Float;
-
             // Null text fails TryParse and falls to the error path, where textBox.Text is read
             // again.
-            if (double.TryParse(textBox?.Text, style, CultureInfo.InvariantCulture, out double result))
+            if (double.TryParse(textBox?.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
             {
                 // Matching is by control Name, so renaming a text box in the designer silently
                 // stops this write-back.
