@@ -29,12 +29,12 @@ namespace Zallevia.Robotics.SingleAxis
 			DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
 		{
 			// Runs only on a SingleAxisWpf whose host already exists.
-			if (!(dependencyObject is SingleAxisWpf settings) || (settings.SingleAxisWindowsFormsHost is null))
+			if (!(dependencyObject is SingleAxisWpf singleAxisWpf) || (singleAxisWpf.SingleAxisWindowsFormsHost is null))
 				return;
 
 			if (dependencyPropertyChangedEventArgs.NewValue == null)
 			{
-				settings.SingleAxisWindowsFormsHost.Child = null;
+				singleAxisWpf.SingleAxisWindowsFormsHost.Child = null;
 			}
 			else
 			{
@@ -42,16 +42,16 @@ namespace Zallevia.Robotics.SingleAxis
 				{
 					// The new value is cast to a Windows Forms UserControl, so any other
 					// ISingleAxisObject throws InvalidCastException here.
-					settings.SingleAxisWindowsFormsHost.Child = new Panel
+					singleAxisWpf.SingleAxisWindowsFormsHost.Child = new Panel
 					{
 						Dock = System.Windows.Forms.DockStyle.Fill,
 						Controls = {(System.Windows.Forms.UserControl) dependencyPropertyChangedEventArgs.NewValue}
 					};
 
-					settings.SingleAxisWindowsFormsHost.Child.MouseWheel += settings.ChildOnMouseWheel;
+					singleAxisWpf.SingleAxisWindowsFormsHost.Child.MouseWheel += singleAxisWpf.ChildOnMouseWheel;
 
 					// May find no ScrollViewer, leaving the field null so wheel events do nothing.
-					settings._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(settings.SingleAxisWindowsFormsHost);
+					singleAxisWpf._scrollViewer = XamlHelper.FindParentOfType<ScrollViewer>(singleAxisWpf.SingleAxisWindowsFormsHost);
 				}
 				catch(System.ComponentModel.Win32Exception)
 				{
