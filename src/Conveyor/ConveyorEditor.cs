@@ -15,8 +15,6 @@ using System.Windows.Forms;
 
 namespace Zallevia.Robotics.Conveyor
 {
-    using static ConveyorEditorFactory;
-
     /// <summary>
     /// Editor view for a conveyor object; the view is identified by project handle, object guid and
     /// online state, and caches the meta object between reads and saves.
@@ -241,9 +239,7 @@ namespace Zallevia.Robotics.Conveyor
 
         public IConveyorObject GetConveyorObjectToRead()
         {
-            IMetaObject metaObj = this.GetObjectToRead();
-
-            return metaObj?.Object as IConveyorObject;
+            return GetObjectToRead()?.Object as IConveyorObject;
         }
 
         /// <summary>
@@ -365,8 +361,7 @@ namespace Zallevia.Robotics.Conveyor
             {
                 if (Editor.ObjectGuid != Guid.Empty)
                 {
-                    IMessageService msgServ = APEnvironment.Engine?.MessageService;
-                    msgServ?.Warning(string.Format(Resources.Resources.Error_FailedToSelectOnlineState_Message, Editor.ObjectGuid));
+                    APEnvironment.Engine?.MessageService?.Warning(string.Format(Resources.Resources.Error_FailedToSelectOnlineState_Message, Editor.ObjectGuid));
                 }
                 return false;
             }
@@ -390,8 +385,7 @@ namespace Zallevia.Robotics.Conveyor
                 }
                 _onlineState = value;
 
-                IFrame frame = APEnvironment.Engine?.Frame;
-                frame?.UpdateCaption(this);
+                APEnvironment.Engine?.Frame?.UpdateCaption(this);
             }
         }
 

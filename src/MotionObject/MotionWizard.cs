@@ -131,7 +131,7 @@ namespace Zallevia.Robotics.MotionObject
             // factory returns another type.
             var robotObject = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(
                                                                             new Guid(
-                                                                                "{41DCE9A6-742B-4C07-BAA3-91EA2E9F94F7}"
+                                                                                RobotObjectFactory.ClassGuid
                                                                             )
                                                                            )
                                  .Create() as IRobotObject;
@@ -263,8 +263,7 @@ namespace Zallevia.Robotics.MotionObject
             MainKinematic = ((ICustomEditorObject)_robotEditor).GetMainKinematics(false);
             // A closed or cancelled selector leaves MainKinematic null, and the label is shown
             // empty.
-            var name = MainKinematic != null ? MainKinematic.FBName : Resources.Empty;
-            SelectedKinematicNameLabel.Text = name;
+            SelectedKinematicNameLabel.Text = MainKinematic != null ? MainKinematic.FBName : Resources.Empty;
 
             //if the kinematic wizard was closed by the user we will temporary robotobject again.
             //After user clicks on ok in Create Motion Object dialogue we will create a official robot object.

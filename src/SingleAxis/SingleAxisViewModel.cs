@@ -173,7 +173,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.ProgramStopFactor;
                     if (Math.Abs(singleAxisObject.ProgramStopFactor - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _programStopFactor = value;
@@ -238,7 +237,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingOffset;
                     if (Math.Abs(singleAxisObject.HomingOffset - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingOffset = value;
@@ -265,7 +263,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingVelocitySwitch;
                     if (Math.Abs(singleAxisObject.HomingVelocitySwitch - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingVelocitySwitch = value;
@@ -292,7 +289,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingVelocityZero;
                     if (Math.Abs(singleAxisObject.HomingVelocityZero - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingVelocityZero = value;
@@ -319,7 +315,6 @@ namespace Zallevia.Robotics.SingleAxis
                 var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
                 if (singleAxisObject != null)
                 {
-                    var ExistingValue = singleAxisObject.HomingAcceleration;
                     if (Math.Abs(singleAxisObject.HomingAcceleration - value) > Common.DOUBLE_TOLERANCE)
                     {
                         _homingAcceleration = value;
@@ -374,21 +369,21 @@ namespace Zallevia.Robotics.SingleAxis
         /// </summary>
         private void GetSingleAxisParameters()
         {
-            var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
-            if (SingleAxisObject != null)
+            var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
+            if (singleAxisObject != null)
             {
-                _selectedAxisName = SingleAxisObject?.SingleAxisObjectName ?? SingleAxis.SingleAxisObject.DefaultName;
+                _selectedAxisName = singleAxisObject?.SingleAxisObjectName ?? SingleAxisObject.DefaultName;
 
-                _delayBreakRelease = SingleAxisObject?.DelayBreakRelease ?? "T#500MS";
-                _timeoutPowerOn = SingleAxisObject?.TimeoutPowerOn ?? "T#10S";
-                _programStopFactor = SingleAxisObject?.ProgramStopFactor ?? 70;
+                _delayBreakRelease = singleAxisObject?.DelayBreakRelease ?? "T#500MS";
+                _timeoutPowerOn = singleAxisObject?.TimeoutPowerOn ?? "T#10S";
+                _programStopFactor = singleAxisObject?.ProgramStopFactor ?? 70;
 
-                _homingTimeout = SingleAxisObject?.HomingTimeout ?? "T#20S";
-                _homingMethod = SingleAxisObject?.HomingMethod ?? 0;
-                _homingOffset = SingleAxisObject?.HomingOffset ?? 0;
-                _homingVelocitySwitch = SingleAxisObject?.HomingVelocitySwitch ?? 0;
-                _homingVelocityZero = SingleAxisObject?.HomingVelocityZero ?? 0;
-                _homingAcceleration = SingleAxisObject?.HomingAcceleration ?? 0;
+                _homingTimeout = singleAxisObject?.HomingTimeout ?? "T#20S";
+                _homingMethod = singleAxisObject?.HomingMethod ?? 0;
+                _homingOffset = singleAxisObject?.HomingOffset ?? 0;
+                _homingVelocitySwitch = singleAxisObject?.HomingVelocitySwitch ?? 0;
+                _homingVelocityZero = singleAxisObject?.HomingVelocityZero ?? 0;
+                _homingAcceleration = singleAxisObject?.HomingAcceleration ?? 0;
             }
             GetAxisReferenceItems();
         }
@@ -404,9 +399,9 @@ namespace Zallevia.Robotics.SingleAxis
             AxisReferenceItems.Clear();
             if (allAxisReferences != null && allAxisReferences.Any())
             {
-                foreach (var AxisReference in allAxisReferences)
+                foreach (var axisReference in allAxisReferences)
                 {
-                    AxisReferenceItems.Add(AxisReference);
+                    AxisReferenceItems.Add(axisReference);
                 }
                 // Enabled before the selection is resolved, so a clear below empties the selection
                 // instead of choosing the placeholder, which is no longer in the list.
@@ -439,14 +434,14 @@ namespace Zallevia.Robotics.SingleAxis
         /// </summary>
         private void UpdateSingleAxisParameters()
         {
-            var SingleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
-            if (SingleAxisObject == null)
+            var singleAxisObject = SingleAxisEditor?.GetSingleAxisObjectToRead();
+            if (singleAxisObject == null)
             {
                 return;
             }
             CoDeSysHelper.ModifyObject<SingleAxisObject>(
-                ((IObject)SingleAxisObject).MetaObject.ProjectHandle,
-                ((IObject)SingleAxisObject).MetaObject.ObjectGuid,
+                singleAxisObject.MetaObject.ProjectHandle,
+                singleAxisObject.MetaObject.ObjectGuid,
                 (singleAxisObjectToModify =>
                 {
                     singleAxisObjectToModify.SingleAxisObjectName = SelectedAxisName;
