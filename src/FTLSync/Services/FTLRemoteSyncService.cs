@@ -96,7 +96,7 @@ namespace Zallevia.Robotics.FTLSync.Services
                 return false;
             }
 
-            var deleteSuccessful = true;
+            var success = true;
             // A new directory service is created for each write instead of the cached one, so
             // writes work even if SetDevice built none.
             var directoryService = _onlineDevice.CreateDirFunctionService();
@@ -117,20 +117,18 @@ namespace Zallevia.Robotics.FTLSync.Services
 
             if (!directoryExists)
             {
-                // Despite its name this flag collects the outcome of every create and write step,
-                // not of deletes.
-                deleteSuccessful &= await CreateDirectoryAsync(directoryService, project.Path).ConfigureAwait(false);
+                success &= await CreateDirectoryAsync(directoryService, project.Path).ConfigureAwait(false);
             }
 
             // Without children only the project directory is made sure to exist.
             if (!includeChildren)
             {
-                return deleteSuccessful;
+                return success;
             }
 
             if (project.FTLProjectVariables != null)
             {
-                deleteSuccessful &= await WriteFTLFileAsync(projectHandle, project.FTLProjectVariables, ct).ConfigureAwait(false);
+                success &= await WriteFTLFileAsync(projectHandle, project.FTLProjectVariables, ct).ConfigureAwait(false);
             }
 
             if (ct.IsCancellationRequested)
@@ -144,7 +142,7 @@ namespace Zallevia.Robotics.FTLSync.Services
                 // stops the loop.
                 foreach (FTLFileSystem.FTLProgram program in project.FTLPrograms)
                 {
-                    deleteSuccessful &= await WriteFTLProgramAsync(projectHandle, program, ct).ConfigureAwait(false);
+                    success &= await WriteFTLProgramAsync(projectHandle, program, ct).ConfigureAwait(false);
                     if (ct.IsCancellationRequested)
                     {
                         return false;
@@ -152,7 +150,7 @@ namespace Zallevia.Robotics.FTLSync.Services
                 }
             }
 
-            return deleteSuccessful;
+            return success;
         }
 
         public async Task<bool> WriteFTLFileAsync(int projectHandle, FTLFile variablesFile, CancellationToken ct = default(CancellationToken))
