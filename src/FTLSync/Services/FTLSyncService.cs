@@ -77,8 +77,8 @@ namespace Zallevia.Robotics.FTLSync.Services
                 {
                     // The project's object name comes from the file name without extension, so
                     // "Weld.tt" gives "Weld".
-                    Guid existingBranchObjectGuid = Helper.CoDeSysHelper.CreateProjectObject(projectHandle, System.IO.Path.GetFileNameWithoutExtension(project.Path), project.AssociatedRobotName);
-                    if (existingBranchObjectGuid == Guid.Empty)
+                    Guid createdProjectObjectGuid = Helper.CoDeSysHelper.CreateProjectObject(projectHandle, System.IO.Path.GetFileNameWithoutExtension(project.Path), project.AssociatedRobotName);
+                    if (createdProjectObjectGuid == Guid.Empty)
                     {
                         return false;
                     }
