@@ -113,7 +113,7 @@ namespace Zallevia.Robotics.FTLSync
         {
             // The path is PLC_LOGIC_PLACEHOLDER/robot/ftl/<name>.tt, so a project named Weld under
             // robot R1 gives ".../R1/ftl/Weld.tt".
-            return FTLFileBase.CreatePath(FTLFileBase.PLC_LOGIC_PLACEHOLDER, robotName, "ftl", projectObject.MetaObject.Name + ".tt");
+            return FTLFileBase.CreatePath(FTLFileBase.PLC_LOGIC_PLACEHOLDER, robotName, FTLFileBase.FTL_FOLDERNAME, projectObject.MetaObject.Name + FTLFileBase.PROJECT_DIRECTORY_EXTENSION);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Zallevia.Robotics.FTLSync
         {
             // Every robot shares the fixed file name _globalvars.tid beside its projects in the
             // robot's ftl folder.
-            return FTLFileBase.CreatePath(FTLFileBase.PLC_LOGIC_PLACEHOLDER, robotName, "ftl", "_globalvars.tid");
+            return FTLFileBase.CreatePath(FTLFileBase.PLC_LOGIC_PLACEHOLDER, robotName, FTLFileBase.FTL_FOLDERNAME, FTLFileBase.ROBOT_VARIABLES_FILENAME);
         }
 
         /// <summary>

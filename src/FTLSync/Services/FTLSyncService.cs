@@ -89,7 +89,7 @@ namespace Zallevia.Robotics.FTLSync.Services
                 if (project.FTLProjectVariables == null)
                 {
                     // This will cause the creation of a "FTLProjectVariables" Codesys object for the FTLProject.
-                    await WriteFTLFileAsync(projectHandle, new FTLFile(project.Path + "/_globalvars.tid")
+                    await WriteFTLFileAsync(projectHandle, new FTLFile(project.Path + FTLFileBase.PathSeparator + FTLFileBase.PROJECT_VARIABLES_FILENAME)
                     {
                         Content = Stream.Null,
                         ParentDirectory = project
@@ -149,7 +149,7 @@ namespace Zallevia.Robotics.FTLSync.Services
                 var projectObject = FTLSyncHelper.GetProjectObject(projectHandle, localVariablesPath);
                 // With no matching project, a path containing PLC_LOGIC_PLACEHOLDER that ends in
                 // "ftl" is taken as a robot's global variables folder.
-                if (projectObject == null && !string.IsNullOrEmpty(localVariablesPath) && localVariablesPath.Contains(FTLFileBase.PLC_LOGIC_PLACEHOLDER) && localVariablesPath.EndsWith("ftl"))
+                if (projectObject == null && !string.IsNullOrEmpty(localVariablesPath) && localVariablesPath.Contains(FTLFileBase.PLC_LOGIC_PLACEHOLDER) && localVariablesPath.EndsWith(FTLFileBase.FTL_FOLDERNAME))
                 {
                     // The robot name is the folder above "ftl", so ".../R1/ftl" gives "R1".
                     string robotName = System.IO.Directory.GetParent(localVariablesPath)?.Name;
@@ -320,7 +320,7 @@ namespace Zallevia.Robotics.FTLSync.Services
             }
             else
             {
-                var factory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{E7C6D6B1-DA14-4981-A8B9-B802750A5F56}"));
+                var factory = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid(FTLProgramObjectFactory.ClassGuid));
                 // If the factory is missing or yields another type, nothing is created and the
                 // caller still reports success.
                 var newFTLProgram = factory?.Create() as FTLProgramObject;
