@@ -357,7 +357,7 @@ namespace Zallevia.Robotics.FTLSync.Model
         /// </summary>
         private Task<bool> TransferAsync<T>(SyncAction action, T local, T remote, Func<IFTLSyncService, T, Task<bool>> write, Func<IFTLSyncService, T, Task<bool>> delete) where T : class
         {
-            IFTLSyncService targetService = action == SyncAction.ToTarget ? _remoteSyncService : (IFTLSyncService)_localSyncService;
+            IFTLSyncService targetService = action == SyncAction.ToTarget ? _remoteSyncService : _localSyncService;
             T source = action == SyncAction.ToTarget ? local : remote;
             T target = action == SyncAction.ToTarget ? remote : local;
             return source != null ? write(targetService, source) : delete(targetService, target);
