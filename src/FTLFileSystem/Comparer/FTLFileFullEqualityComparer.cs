@@ -68,7 +68,7 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
                 if (stream1.Length != stream2.Length)
                     return false;
             }
-            catch (ObjectDisposedException e)
+            catch (ObjectDisposedException)
             {
                 // This can happen, if the underling referenced project was deleted by VS
                 return false;
@@ -88,11 +88,8 @@ namespace Zallevia.Robotics.FTLFileSystem.Comparer
             ms1.Seek(0, SeekOrigin.Begin);
             ms2.Seek(0, SeekOrigin.Begin);
 
-            var a1 = ms1.ToArray();
-            var a2 = ms2.ToArray();
-
             // Byte-for-byte comparison; equal lengths were already confirmed above.
-            return a1.SequenceEqual(a2);
+            return ms1.ToArray().SequenceEqual(ms2.ToArray());
         }
     }
 }

@@ -36,8 +36,7 @@ namespace Zallevia.Robotics.FTLSync.UI
         {
             get
             {
-                object p = GetValue(ComparisonStateProperty);
-                return (ComparisonState)p;
+                return (ComparisonState)GetValue(ComparisonStateProperty);
             }
             set { SetValue(ComparisonStateProperty, value); }
 
