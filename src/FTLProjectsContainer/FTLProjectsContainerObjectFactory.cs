@@ -84,7 +84,7 @@ namespace Zallevia.Robotics.FTLProjectsContainer
         {
             // Each new container gets one default FTL project child, which is created through its
             // own factory.
-            var projectFact = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{796DAFDE-A5CF-49C9-BB85-7E95D5FC1644}"));
+            var projectFact = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid(FTLProjectObjectFactory.ClassGuid));
             IFTLProjectObject item = (IFTLProjectObject)projectFact.Create();
             var child = APEnvironment.ObjectMgr.AddObject(projectHandle, guidObject, Guid.NewGuid(), item, FTLProject.FTLProjectObject.DefaultName, -1);
             // Lets the project factory run its own post-creation setup on the new child.
