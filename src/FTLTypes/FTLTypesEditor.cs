@@ -430,7 +430,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentInserted(object sender, ContentChangedEventArgs e)
+        private void TypesEditor_ContentInserted(object sender, ContentChangedEventArgs e)
         {
             // All three content events end in the same write-back of the full text; the cancel
             // argument of ContentModifying is never set.
@@ -441,7 +441,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentModifying(object sender, CancelEventArgs e)
+        private void TypesEditor_ContentModifying(object sender, CancelEventArgs e)
         {
             UpdateVariables();
         }
@@ -450,7 +450,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentRemoved(object sender, ContentChangedEventArgs e)
+        private void TypesEditor_ContentRemoved(object sender, ContentChangedEventArgs e)
         {
             UpdateVariables();
         }
@@ -546,9 +546,9 @@ namespace Zallevia.Robotics.FTLTypes
             this.TypesEditor.Size = new Size(1344, 857);
             this.TypesEditor.TabIndex = 1;
             this.TypesEditor.ZoomFactor = 1F;
-            this.TypesEditor.ContentModifying += new ContentModifyingEventHandler(this.VariablesEditor_ContentModifying);
-            this.TypesEditor.ContentInserted += new ContentInsertedEventHandler(this.VariablesEditor_ContentInserted);
-            this.TypesEditor.ContentRemoved += new ContentRemovedEventHandler(this.VariablesEditor_ContentRemoved);
+            this.TypesEditor.ContentModifying += new ContentModifyingEventHandler(this.TypesEditor_ContentModifying);
+            this.TypesEditor.ContentInserted += new ContentInsertedEventHandler(this.TypesEditor_ContentInserted);
+            this.TypesEditor.ContentRemoved += new ContentRemovedEventHandler(this.TypesEditor_ContentRemoved);
             // 
             // FTLTypesEditor
             // 
