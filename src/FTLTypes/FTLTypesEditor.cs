@@ -377,7 +377,7 @@ namespace Zallevia.Robotics.FTLTypes
                 // failing.
                 var types = metaObject?.Object as IFTLTypes;
 
-                ((Control)TypesEditor).Text = types?.Interface?.TextDocument?.Text ?? "";
+                TypesEditor.Text = types?.Interface?.TextDocument?.Text ?? "";
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -468,7 +468,7 @@ namespace Zallevia.Robotics.FTLTypes
 
             // The whole editor text replaces the stored text on every change, not just the changed
             // range.
-            ftlTypes.Interface.TextDocument.Text = ((Control)TypesEditor).Text;
+            ftlTypes.Interface.TextDocument.Text = TypesEditor.Text;
         }
 
         /// <summary>
