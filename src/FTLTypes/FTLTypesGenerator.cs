@@ -154,9 +154,9 @@ namespace Zallevia.Robotics.FTLTypes
             List<api> apiSources = ApiHelper.GetApiSources(false);
             // True when an API source named "FTLTypes" is present; together with an empty source
             // this returns empty content and reports isFtlTypesEmpty.
-            bool ftlTypesIsMissing = apiSources.Any(a => a.api_filename == "FTLTypes");
+            bool ftlTypesIsPresent = apiSources.Any(a => a.api_filename == "FTLTypes");
             bool ftlTypesSourceIsEmpty = string.IsNullOrEmpty((from a in apiSources where a.api_filename == "FTLTypes" select a).FirstOrDefault()?.api_source);
-            if (ftlTypesIsMissing && ftlTypesSourceIsEmpty) {
+            if (ftlTypesIsPresent && ftlTypesSourceIsEmpty) {
                 isFtlTypesEmpty = true;
                 return string.Empty;
             }
