@@ -67,15 +67,15 @@ namespace Zallevia.Robotics.FTLTypes
             {
                 // GetResult rethrows the task's exception itself, so the specific catches below match.
                 FTLTypesImport importResult = GenerateFTLTypesAsync(APEnvironment.Engine?.Projects?.PrimaryProject?.Handle ?? 0).GetAwaiter().GetResult();
-                NativeXmlImportResult? content = importResult?.XmlContent;
+                NativeXmlImportResult? result = importResult?.Result;
                 // An empty FTLTypes source ends the command silently unless generation reported an
                 // error.
-                if (importResult.FTLTypesFileIsEmpty && content != NativeXmlImportResult.Error) {
+                if (importResult.FTLTypesFileIsEmpty && result != NativeXmlImportResult.Error) {
                     return;
                 }
-                if (content.HasValue)
+                if (result.HasValue)
                 {
-                    switch (content.Value)
+                    switch (result.Value)
                     {
                         case NativeXmlImportResult.Canceled:
                             MessageBox.Show(Resources.Resources.FTLTypesCreationNoChanges_Message, Resources.Resources.FTLTypesCreationSucceeded_Header, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -144,11 +144,11 @@ namespace Zallevia.Robotics.FTLTypes
     internal class FTLTypesImport
     {
         public bool FTLTypesFileIsEmpty { get; }
-        public NativeXmlImportResult XmlContent { get; }
+        public NativeXmlImportResult Result { get; }
 
-        public FTLTypesImport(NativeXmlImportResult xmlContent, bool ftlTypesIsEmpty)
+        public FTLTypesImport(NativeXmlImportResult result, bool ftlTypesIsEmpty)
         {
-            this.XmlContent = xmlContent;
+            this.Result = result;
             this.FTLTypesFileIsEmpty = ftlTypesIsEmpty;
         }
     }
