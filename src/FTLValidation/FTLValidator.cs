@@ -331,16 +331,16 @@ namespace Zallevia.Robotics.FTLValidation
                 if (firstFTLProjectVariablesObject.MetaObject != null)
                     APEnvironment.Engine.UpdateLanguageModel(firstFTLProjectVariablesObject.MetaObject.ProjectHandle, firstFTLProjectVariablesObject.MetaObject.ObjectGuid);
 
-                List<IFTLProgramData> ftlProgramDictionaries = FTLHelper.GetSubordinateFtlPrograms(((IObject)projectObject).MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid)).ToList();
+                List<IFTLProgramData> ftlPrograms = FTLHelper.GetSubordinateFtlPrograms(((IObject)projectObject).MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid)).ToList();
 
-                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlProgramDictionaries.Select(p => p.FtlProgramForDll).ToList());
+                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlPrograms.Select(p => p.FtlProgramForDll).ToList());
 
                 // The programs are checked together first. Only if the project variables or the
                 // joint check fail is each program checked again on its own, so that errors can be
                 // attached to the program they belong to.
                 if (validationResultProjectVars.ReturnCode != 0 || validationResultPrograms.ReturnCode != 0)
                 {
-                    foreach (IFTLProgramData ftlProgram in ftlProgramDictionaries)
+                    foreach (IFTLProgramData ftlProgram in ftlPrograms)
                     {
                         // When a single program is selected, only that program is checked on its
                         // own.
@@ -375,11 +375,11 @@ namespace Zallevia.Robotics.FTLValidation
                 null, null, null, null, null);
         }
 
-        private async Task ValidateFTLGvlAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLGvlAsync(int projectHandle, Guid activeApplicationGuid,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             List<IMessage> ftlGvlMessages = await GetFtlGvlFTLValidationMessagesAsync(_apiSources, projectHandle,
-                activeApplications);
+                activeApplicationGuid);
 
             // If the GVL already has messages, only the first message's text is reported, and the
             // wrapper pass is skipped.
@@ -397,19 +397,19 @@ namespace Zallevia.Robotics.FTLValidation
                     FTLGlobalVarList.DefaultName, null, null, null, null, null);
             }
 
-            IMetaObjectStub ftlGvlObject = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(projectHandle, activeApplications);
+            IMetaObjectStub ftlGvlObject = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(projectHandle, activeApplicationGuid);
             if (ftlGvlObject != null)
                 APEnvironment.Engine.UpdateLanguageModel(ftlGvlObject.ProjectHandle, ftlGvlObject.ObjectGuid);
 
         }
 
-        private async Task ValidateFTLTypesAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLTypesAsync(int projectHandle, Guid activeApplicationGuid,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             CSharpWrapperFTLResult validatonResultFtlTypes = await ValidateUsingCSharpWrapperAsync(_apiSources);
 
             IMetaObjectStub ftlTypesMetaObject =
-                CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(projectHandle, activeApplications);
+                CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(projectHandle, activeApplicationGuid);
 
             // A missing types object counts as valid.
             if (ftlTypesMetaObject == null)
@@ -430,9 +430,9 @@ namespace Zallevia.Robotics.FTLValidation
             }
         }
 
-        private static void CheckIfFTLTypesFolderExists(int projectHandle, Guid activeApplications, ICollection<IFTLValidationResult> interpretedValidationResults)
+        private static void CheckIfFTLTypesFolderExists(int projectHandle, Guid activeApplicationGuid, ICollection<IFTLValidationResult> interpretedValidationResults)
         {
-            string generatedFtlTypesString = CoDeSysHelper.GetFtlTypesText(projectHandle, activeApplications);
+            string generatedFtlTypesString = CoDeSysHelper.GetFtlTypesText(projectHandle, activeApplicationGuid);
             generatedFtlTypesString ??= "";
             // The search covers the direct child nodes of the active application.
             List<IPSNode> parent = ((IObjectManager8) APEnvironment.ObjectMgr).GetProjectStructure(projectHandle)
@@ -542,7 +542,7 @@ namespace Zallevia.Robotics.FTLValidation
         public void InterpretValidationResult(CSharpWrapperFTLResult validationResult,
             List<IFTLValidationResult> interpretedValidationResults, IFTLErrorLogEntry[] errorLogEntries, string apiName,
             IObject projectObject, IObject firstFTLProjectVariablesObject, IObject robotVariablesObject,
-            IFTLProgramData ftlProgram, IObject ftlTypesMos)
+            IFTLProgramData ftlProgram, IObject ftlTypesObject)
         {
             // A return code of -1 comes only from the failure paths of ValidateUsingCSharpWrapper.
             // In that case a single result without an object type is added.
@@ -561,15 +561,15 @@ namespace Zallevia.Robotics.FTLValidation
             {
                 interpretedValidationResults.AddRange(
                     GetInterpretedValidationResults(validationResult.CurrentVariables, errorLogEntries, apiName, projectObject?.MetaObject, firstFTLProjectVariablesObject,
-                        robotVariablesObject, ftlProgram, ftlTypesMos));
+                        robotVariablesObject, ftlProgram, ftlTypesObject));
             }
         }
 
         private List<IFTLValidationResult> GetInterpretedValidationResults(List<FtlVar> currentVariables,
             IFTLErrorLogEntry[] errorLogEntries, string apiName, IMetaObject ftlProjectObject,
-            IObject firstFTLProjectVariablesObject, IObject robotVariablesObject, IFTLProgramData ftlProgramData = null, IObject ftlTypesMos = null)
+            IObject firstFTLProjectVariablesObject, IObject robotVariablesObject, IFTLProgramData ftlProgramData = null, IObject ftlTypesObject = null)
         {
-            List<IFTLValidationResult> interpretedDictionary = new List<IFTLValidationResult>();
+            List<IFTLValidationResult> interpretedResults = new List<IFTLValidationResult>();
             foreach (IFTLErrorLogEntry errorLogEntry in errorLogEntries)
             {
                 string failedObjectTypeString = "";
@@ -658,14 +658,14 @@ namespace Zallevia.Robotics.FTLValidation
                 }
                 // Types errors are attached only outside program checks and only when a types
                 // object was passed in.
-                if (ftlProgramData == null && ftlTypesMos != null &&
-                         ftlTypesMos?.MetaObject != null &&
+                if (ftlProgramData == null && ftlTypesObject != null &&
+                         ftlTypesObject?.MetaObject != null &&
                          errorLogEntry.Filetype == filetype.FILETYPE_API &&
                          errorLogEntry.Filename.Contains(FTLTypesObject.DefaultName))
                 {
                     // The message is added to the object's list without a modification, so that the
                     // next build puts it with the warning list, as for programs.
-                    GenericValidationObjectBase ftlTypes = ftlTypesMos as GenericValidationObjectBase;
+                    GenericValidationObjectBase ftlTypes = ftlTypesObject as GenericValidationObjectBase;
                     FTLValidationMessage vm = new FTLValidationMessage(ftlTypes.MetaObject.ProjectHandle,
                         ftlTypes.MetaObject.ObjectGuid, errorLogEntry.Line, 0,
                         (short) errorLogEntry.Column, validationErrorMessage, Severity.Warning);
@@ -734,13 +734,13 @@ namespace Zallevia.Robotics.FTLValidation
                 }
                 else if (errorLogEntry.Filename.Equals("<application>")) continue;
 
-                interpretedDictionary.Add(new FTLValidationResult()
+                interpretedResults.Add(new FTLValidationResult()
                 {
                     IsValid = false, ErrorMessage = validationErrorMessage, ObjectType = type
                 });
             }
 
-            return interpretedDictionary;
+            return interpretedResults;
         }
 
         /// <summary>
