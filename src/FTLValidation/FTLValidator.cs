@@ -265,8 +265,7 @@ namespace Zallevia.Robotics.FTLValidation
             IMetaObjectStub activeApplicationMos = APEnvironment.ObjectMgr?.GetMetaObjectStub(projectHandle, activeApplictionGuid);
             IRobotObjectHandle[] robotObjects = FTLHelper.GetSubordinateObjectsOfType<IRobotObjectHandle>(projectHandle, activeApplicationMos).ToArray();
 
-            IEnumerable<IRobotVariablesObject> tmpLsIrvo = FTLHelper.GetRobotVariablesObjects(projectHandle, robotObjects);
-            List<IRobotVariablesObject> robotVariableObjects = tmpLsIrvo?.ToList();
+            List<IRobotVariablesObject> robotVariableObjects = FTLHelper.GetRobotVariablesObjects(projectHandle, robotObjects)?.ToList();
 
             if (validationDepth == FTLValidationDepth.RobotVariables)
             {
@@ -815,11 +814,10 @@ namespace Zallevia.Robotics.FTLValidation
                 // after awaiting, and that snapshot is what gets interpreted.
                 _errorLogger.ErrorQueue.Clear();
                 CSharpWrapperFTLAdapter validator = new CSharpWrapperFTLAdapter();
-                string seperatorString = "\n";
                 // All robot variable texts are passed as one string, joined with "\n". For
                 // example, "A : INT" and "B : REAL" become "A : INT\nB : REAL". An empty list
                 // gives an empty string.
-                string robotVariableString = string.Join(seperatorString, robotVariablesObjects?.Select(v => v.RobotVariables)?.ToList() ?? new List<string>());
+                string robotVariableString = string.Join("\n", robotVariablesObjects?.Select(v => v.RobotVariables)?.ToList() ?? new List<string>());
                 return validator.ValidateProjectWithPrograms(_errorLogger.ErrorLoggingCallback,
                     apiSources,
                     robotVariableString,
