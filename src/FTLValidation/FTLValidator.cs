@@ -293,15 +293,15 @@ namespace Zallevia.Robotics.FTLValidation
                 // container parent must be the selected one. For a project, it must be the
                 // selected object itself. For a program, the selected GUID must be one of its
                 // direct sub-objects. A whole-project run skips nothing.
-                if (((validationDepth == FTLValidationDepth.Robot && (CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.ProjectContainer && (CoDeSysHelper.GetFirstParentOfType<IFTLProjectContainerObject>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Project && (((IObject)projectObject).MetaObject.ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Program && !((IObject)projectObject).MetaObject.SubObjectGuids.Contains(selectedObjectGuid)))) continue;
+                if (((validationDepth == FTLValidationDepth.Robot && (CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectObject.MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.ProjectContainer && (CoDeSysHelper.GetFirstParentOfType<IFTLProjectContainerObject>(projectHandle, projectObject.MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Project && (projectObject.MetaObject.ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Program && !projectObject.MetaObject.SubObjectGuids.Contains(selectedObjectGuid)))) continue;
 
-                IFTLProjectVariablesObject[] variableObjects = FTLHelper.GetSubordinateObjectsOfType<IFTLProjectVariablesObject>(((IObject)projectObject).MetaObject.ProjectHandle, ((IObject)projectObject).MetaObject).ToArray();
+                IFTLProjectVariablesObject[] variableObjects = FTLHelper.GetSubordinateObjectsOfType<IFTLProjectVariablesObject>(projectObject.MetaObject.ProjectHandle, projectObject.MetaObject).ToArray();
                 // Every project must have at least one project variables object, otherwise the
                 // whole validation throws. Only the first one found is validated.
-                if (!variableObjects.Any()) throw new Exception(Resources.Resources.Error_NoSubordinateProjectVariablesFound_Message + " " + ((IObject)projectObject).MetaObject.Name);
+                if (!variableObjects.Any()) throw new Exception(Resources.Resources.Error_NoSubordinateProjectVariablesFound_Message + " " + projectObject.MetaObject.Name);
 
                 IFTLProjectVariablesObject firstFTLProjectVariablesObject = variableObjects.First();
-                IMetaObjectStub activeRobotMos = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid);
+                IMetaObjectStub activeRobotMos = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectObject.MetaObject.ObjectGuid);
                 // The project is validated against the robot variables of its own robot, and their
                 // messages are attached to them.
                 IMetaObjectStub activeRobotVariablesMos = CoDeSysHelper.GetFirstChildOfType<IRobotVariablesObject>(projectHandle, activeRobotMos.ObjectGuid);
@@ -330,7 +330,7 @@ namespace Zallevia.Robotics.FTLValidation
                 if (firstFTLProjectVariablesObject.MetaObject != null)
                     APEnvironment.Engine.UpdateLanguageModel(firstFTLProjectVariablesObject.MetaObject.ProjectHandle, firstFTLProjectVariablesObject.MetaObject.ObjectGuid);
 
-                List<IFTLProgramData> ftlPrograms = FTLHelper.GetSubordinateFtlPrograms(((IObject)projectObject).MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid)).ToList();
+                List<IFTLProgramData> ftlPrograms = FTLHelper.GetSubordinateFtlPrograms(projectObject.MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, projectObject.MetaObject.ObjectGuid)).ToList();
 
                 CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlPrograms.Select(p => p.FtlProgramForDll).ToList());
 

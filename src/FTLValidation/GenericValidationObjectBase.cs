@@ -204,7 +204,7 @@ namespace Zallevia.Robotics.FTLValidation
                         return;
                     // Failures while publishing the model are ignored so event handlers never let
                     // exceptions escape into the host.
-                    APEnvironment.LanguageModelMgr.PutLanguageModel((ILanguageModelProvider)this, false);
+                    APEnvironment.LanguageModelMgr.PutLanguageModel(this, false);
                 }
             }
             //Something failed in compilation, ignore.
