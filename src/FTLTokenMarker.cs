@@ -419,11 +419,11 @@ namespace Zallevia.Robotics
 					var count = 0;
 					// Ticks are 100 ns units, so 2,500,000 ticks is a limit of 0.25 s on the
 					// search when cancelIfTooSlow is set.
-					var stopTime = DateTime.Now.Ticks;
+					var startTime = DateTime.Now.Ticks;
 					token = GetNextToken(control, token, ref line, true);
 					while (true)
 					{
-						if (token == null || (cancelIfTooSlow && DateTime.Now.Ticks - stopTime > 2500000L))
+						if (token == null || (cancelIfTooSlow && DateTime.Now.Ticks - startTime > 2500000L))
 						{
 							return;
 						}
@@ -469,12 +469,12 @@ namespace Zallevia.Robotics
 						return;
 					}
 
-					var num2 = 0;
-					var stopTime = DateTime.Now.Ticks;
+					var count = 0;
+					var startTime = DateTime.Now.Ticks;
 					token = GetNextToken(control, token, ref line, false);
 					while (true)
 					{
-						if (token == null || (cancelIfTooSlow && DateTime.Now.Ticks - stopTime > 2500000L))
+						if (token == null || (cancelIfTooSlow && DateTime.Now.Ticks - startTime > 2500000L))
 						{
 							return;
 						}
@@ -487,20 +487,20 @@ namespace Zallevia.Robotics
 						{
 							// Going backwards, only a node with no backward partners, an opener,
 							// can end the search at depth zero.
-							if (num2 == 0 && (Array.IndexOf(node.BackwardNodes, node2) >= 0) && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
+							if (count == 0 && (Array.IndexOf(node.BackwardNodes, node2) >= 0) && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
 							{
 								break;
 							}
 
 							if (node2.IsBlock && (node2.ForwardNodes == null || node2.ForwardNodes.Length == 0))
 							{
-								num2++;
+								count++;
 							}
 							else
 							{
 								if (node2.IsBlock && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
 								{
-									num2--;
+									count--;
 								}
 							}
 						}
@@ -680,29 +680,29 @@ namespace Zallevia.Robotics
 							continue;
 						}
 						
-						string str2 = stLine.Substring(columnStart, offset - columnStart);
+						string word = stLine.Substring(columnStart, offset - columnStart);
 
 						byte tokenType;
 						// The order of these checks sets which colour wins when a word is in more
 						// than one set. Keywords come before types, and types before commands.
 						// Enum values are coloured as known types.
-						if (KEYWORDS.Contains(str2))
+						if (KEYWORDS.Contains(word))
 						{
 							tokenType = KEYWORD;
 						}
-						else if(BUILTIN_TYPES.Contains(str2))
+						else if(BUILTIN_TYPES.Contains(word))
 						{
 							tokenType = BUILTIN_TYPE;
 						}
-						else if (KNOWN_TYPES.Contains(str2))
+						else if (KNOWN_TYPES.Contains(word))
 						{
 							tokenType = KNOWN_TYPE;
 						}
-						else if (FTL_COMMANDS.Contains(str2))
+						else if (FTL_COMMANDS.Contains(word))
 						{
 							tokenType = FTL_COMMAND;
 						}
-						else if (FTL_ENUMS.Contains(str2))
+						else if (FTL_ENUMS.Contains(word))
 						{
 							tokenType = KNOWN_TYPE;
 						}
@@ -1099,15 +1099,15 @@ namespace Zallevia.Robotics
 
 				// Counts items that begin with the typed prefix, stopping at two. The list is
 				// closed right after opening when exactly one matches.
-				var suchCaseCounter = 0;
+				var prefixMatchCount = 0;
 				if (preSelection.Length > 0)
 				{
 					foreach (var item in items)
 					{
 						if (string.Compare(item.MainText, 0, preSelection, 0, preSelection.Length, StringComparison.OrdinalIgnoreCase) == 0)
 						{
-							suchCaseCounter++;
-							if (suchCaseCounter > 1)
+							prefixMatchCount++;
+							if (prefixMatchCount > 1)
 							{
 								break;
 							}
@@ -1122,7 +1122,7 @@ namespace Zallevia.Robotics
 					syned.IntelliSense.SetSelection(preSelection, false);
 				}
 
-				if (suchCaseCounter == 1)
+				if (prefixMatchCount == 1)
 				{
 					try
 					{
@@ -1506,14 +1506,14 @@ namespace Zallevia.Robotics
 			var types_and_funcs = GetTypesAndFunctions();
 			// Only the last tree returned is used. If there are none, an empty tree gives no extra
 			// types, commands or enums.
-			var trees = types_and_funcs.Count > 0 ? types_and_funcs.Last() : new FtlTree();
+			var tree = types_and_funcs.Count > 0 ? types_and_funcs.Last() : new FtlTree();
 
 			foreach (string keyword in KEYWORDS)
 			{
 				items.Add(keyword, new IntelliSenseItem(Common.FTL_KEYWORD_ICON, keyword, Common.FTL_KEYWORD_TEXT, keyword, ""));
 			}
 
-			KNOWN_TYPES.AddRange(trees.types.Select(type => type.name));
+			KNOWN_TYPES.AddRange(tree.types.Select(type => type.name));
 			foreach (var item in BUILTIN_TYPES)
 			{
 				KNOWN_TYPES.Remove(item);
@@ -1529,7 +1529,7 @@ namespace Zallevia.Robotics
 				items.Add(type, new IntelliSenseItem(null, type, Common.BUILTIN_TYPE_TEXT, type, ""));
 			}
 
-			FTL_COMMANDS.AddRange(trees.functions.Select(func => func.signature.name));
+			FTL_COMMANDS.AddRange(tree.functions.Select(func => func.signature.name));
 			foreach (var keyword in KEYWORDS)
 			{
 				FTL_COMMANDS.Remove(keyword);
@@ -1540,7 +1540,7 @@ namespace Zallevia.Robotics
 				items.Add(func, new IntelliSenseItem(Common.FTL_COMMAND_ICON, func, Common.FTL_COMMAND_TEXT, func, ""));
 			}
 
-			foreach (var enums in trees?.types?.Where(type => type is FtlEnum))
+			foreach (var enums in tree?.types?.Where(type => type is FtlEnum))
 			{
 				FTL_ENUMS.AddRange((enums as FtlEnum)?.enumvalues?.Select(e => e.name));
 			}
