@@ -76,7 +76,7 @@ namespace Zallevia.Robotics.FTLValidation
                 IProject primaryProject = APEnvironment.Engine?.Projects?.PrimaryProject;
                 // Only the exact argument "Selected Object" with exactly one selected node limits
                 // the run. Everything else validates the whole project.
-                bool isSelectedObjectCall = arguments[0] == "Selected Object";
+                bool isSelectedObjectCall = arguments[0] == FTLValidationCommand.ValidationCommandTypes.SelectedObject;
                 List<IFTLValidationResult> FTLValidationResultList = new List<IFTLValidationResult>();
                 if (isSelectedObjectCall && primaryProject != null && primaryProject.SelectedSVNodes?.Length == 1)
                 {
