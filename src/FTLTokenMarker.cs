@@ -431,23 +431,23 @@ namespace Zallevia.Robotics
 						startOffset = control.Buffer.GetLineStartOffset(line) + token.Offset;
 						tokenText = control.Buffer.GetText(startOffset, token.Length);
 
-						var node2 = BracketNode.Get(token.Id, tokenText);
-						if (node2 != null)
+						var nextNode = BracketNode.Get(token.Id, tokenText);
+						if (nextNode != null)
 						{
 							// Match only at depth zero, so a nested IF does not pair with an outer
 							// END_IF.
-							if (count == 0 && Array.IndexOf(node.ForwardNodes, node2) >= 0)
+							if (count == 0 && Array.IndexOf(node.ForwardNodes, nextNode) >= 0)
 							{
 								break;
 							}
 
-							if (node2.IsBlock && (node2.ForwardNodes == null || node2.ForwardNodes.Length == 0))
+							if (nextNode.IsBlock && (nextNode.ForwardNodes == null || nextNode.ForwardNodes.Length == 0))
 							{
 								count++;
 							}
 							else
 							{
-								if (node2.IsBlock && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
+								if (nextNode.IsBlock && (nextNode.BackwardNodes == null || nextNode.BackwardNodes.Length == 0))
 								{
 									count--;
 								}
@@ -482,23 +482,23 @@ namespace Zallevia.Robotics
 						startOffset = control.Buffer.GetLineStartOffset(line) + token.Offset;
 						tokenText = control.Buffer.GetText(startOffset, token.Length);
 
-						var node2 = BracketNode.Get(token.Id, tokenText);
-						if(node2 != null)
+						var nextNode = BracketNode.Get(token.Id, tokenText);
+						if(nextNode != null)
 						{
 							// Going backwards, only a node with no backward partners, an opener,
 							// can end the search at depth zero.
-							if (count == 0 && (Array.IndexOf(node.BackwardNodes, node2) >= 0) && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
+							if (count == 0 && (Array.IndexOf(node.BackwardNodes, nextNode) >= 0) && (nextNode.BackwardNodes == null || nextNode.BackwardNodes.Length == 0))
 							{
 								break;
 							}
 
-							if (node2.IsBlock && (node2.ForwardNodes == null || node2.ForwardNodes.Length == 0))
+							if (nextNode.IsBlock && (nextNode.ForwardNodes == null || nextNode.ForwardNodes.Length == 0))
 							{
 								count++;
 							}
 							else
 							{
-								if (node2.IsBlock && (node2.BackwardNodes == null || node2.BackwardNodes.Length == 0))
+								if (nextNode.IsBlock && (nextNode.BackwardNodes == null || nextNode.BackwardNodes.Length == 0))
 								{
 									count--;
 								}
