@@ -377,7 +377,7 @@ namespace Zallevia.Robotics.FTLTypes
                 // failing.
                 var types = metaObject?.Object as IFTLTypes;
 
-                ((Control)TypesEditor).Text = types?.Interface?.TextDocument?.Text ?? "";
+                TypesEditor.Text = types?.Interface?.TextDocument?.Text ?? "";
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -430,7 +430,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentInserted(object sender, ContentChangedEventArgs e)
+        private void TypesEditor_ContentInserted(object sender, ContentChangedEventArgs e)
         {
             // All three content events end in the same write-back of the full text; the cancel
             // argument of ContentModifying is never set.
@@ -441,7 +441,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentModifying(object sender, CancelEventArgs e)
+        private void TypesEditor_ContentModifying(object sender, CancelEventArgs e)
         {
             UpdateVariables();
         }
@@ -450,7 +450,7 @@ namespace Zallevia.Robotics.FTLTypes
         /// <summary>
         /// Called by wrapper if an external modification shall commit the changes
         /// </summary>
-        private void VariablesEditor_ContentRemoved(object sender, ContentChangedEventArgs e)
+        private void TypesEditor_ContentRemoved(object sender, ContentChangedEventArgs e)
         {
             UpdateVariables();
         }
@@ -468,7 +468,7 @@ namespace Zallevia.Robotics.FTLTypes
 
             // The whole editor text replaces the stored text on every change, not just the changed
             // range.
-            ftlTypes.Interface.TextDocument.Text = ((Control)TypesEditor).Text;
+            ftlTypes.Interface.TextDocument.Text = TypesEditor.Text;
         }
 
         /// <summary>
@@ -546,9 +546,9 @@ namespace Zallevia.Robotics.FTLTypes
             this.TypesEditor.Size = new Size(1344, 857);
             this.TypesEditor.TabIndex = 1;
             this.TypesEditor.ZoomFactor = 1F;
-            this.TypesEditor.ContentModifying += new ContentModifyingEventHandler(this.VariablesEditor_ContentModifying);
-            this.TypesEditor.ContentInserted += new ContentInsertedEventHandler(this.VariablesEditor_ContentInserted);
-            this.TypesEditor.ContentRemoved += new ContentRemovedEventHandler(this.VariablesEditor_ContentRemoved);
+            this.TypesEditor.ContentModifying += new ContentModifyingEventHandler(this.TypesEditor_ContentModifying);
+            this.TypesEditor.ContentInserted += new ContentInsertedEventHandler(this.TypesEditor_ContentInserted);
+            this.TypesEditor.ContentRemoved += new ContentRemovedEventHandler(this.TypesEditor_ContentRemoved);
             // 
             // FTLTypesEditor
             // 

@@ -76,7 +76,7 @@ namespace Zallevia.Robotics.FTLValidation
                 IProject primaryProject = APEnvironment.Engine?.Projects?.PrimaryProject;
                 // Only the exact argument "Selected Object" with exactly one selected node limits
                 // the run. Everything else validates the whole project.
-                bool isSelectedObjectCall = arguments[0] == "Selected Object";
+                bool isSelectedObjectCall = arguments[0] == FTLValidationCommand.ValidationCommandTypes.SelectedObject;
                 List<IFTLValidationResult> FTLValidationResultList = new List<IFTLValidationResult>();
                 if (isSelectedObjectCall && primaryProject != null && primaryProject.SelectedSVNodes?.Length == 1)
                 {
@@ -265,8 +265,7 @@ namespace Zallevia.Robotics.FTLValidation
             IMetaObjectStub activeApplicationMos = APEnvironment.ObjectMgr?.GetMetaObjectStub(projectHandle, activeApplictionGuid);
             IRobotObjectHandle[] robotObjects = FTLHelper.GetSubordinateObjectsOfType<IRobotObjectHandle>(projectHandle, activeApplicationMos).ToArray();
 
-            IEnumerable<IRobotVariablesObject> tmpLsIrvo = FTLHelper.GetRobotVariablesObjects(projectHandle, robotObjects);
-            List<IRobotVariablesObject> robotVariableObjects = tmpLsIrvo?.ToList();
+            List<IRobotVariablesObject> robotVariableObjects = FTLHelper.GetRobotVariablesObjects(projectHandle, robotObjects)?.ToList();
 
             if (validationDepth == FTLValidationDepth.RobotVariables)
             {
@@ -294,15 +293,15 @@ namespace Zallevia.Robotics.FTLValidation
                 // container parent must be the selected one. For a project, it must be the
                 // selected object itself. For a program, the selected GUID must be one of its
                 // direct sub-objects. A whole-project run skips nothing.
-                if (((validationDepth == FTLValidationDepth.Robot && (CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.ProjectContainer && (CoDeSysHelper.GetFirstParentOfType<IFTLProjectContainerObject>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Project && (((IObject)projectObject).MetaObject.ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Program && !((IObject)projectObject).MetaObject.SubObjectGuids.Contains(selectedObjectGuid)))) continue;
+                if (((validationDepth == FTLValidationDepth.Robot && (CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectObject.MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.ProjectContainer && (CoDeSysHelper.GetFirstParentOfType<IFTLProjectContainerObject>(projectHandle, projectObject.MetaObject.ObjectGuid).ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Project && (projectObject.MetaObject.ObjectGuid != selectedObjectGuid)) || (validationDepth == FTLValidationDepth.Program && !projectObject.MetaObject.SubObjectGuids.Contains(selectedObjectGuid)))) continue;
 
-                IFTLProjectVariablesObject[] variableObjects = FTLHelper.GetSubordinateObjectsOfType<IFTLProjectVariablesObject>(((IObject)projectObject).MetaObject.ProjectHandle, ((IObject)projectObject).MetaObject).ToArray();
+                IFTLProjectVariablesObject[] variableObjects = FTLHelper.GetSubordinateObjectsOfType<IFTLProjectVariablesObject>(projectObject.MetaObject.ProjectHandle, projectObject.MetaObject).ToArray();
                 // Every project must have at least one project variables object, otherwise the
                 // whole validation throws. Only the first one found is validated.
-                if (!variableObjects.Any()) throw new Exception(Resources.Resources.Error_NoSubordinateProjectVariablesFound_Message + " " + ((IObject)projectObject).MetaObject.Name);
+                if (!variableObjects.Any()) throw new Exception(Resources.Resources.Error_NoSubordinateProjectVariablesFound_Message + " " + projectObject.MetaObject.Name);
 
                 IFTLProjectVariablesObject firstFTLProjectVariablesObject = variableObjects.First();
-                IMetaObjectStub activeRobotMos = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid);
+                IMetaObjectStub activeRobotMos = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectObject.MetaObject.ObjectGuid);
                 // The project is validated against the robot variables of its own robot, and their
                 // messages are attached to them.
                 IMetaObjectStub activeRobotVariablesMos = CoDeSysHelper.GetFirstChildOfType<IRobotVariablesObject>(projectHandle, activeRobotMos.ObjectGuid);
@@ -331,16 +330,16 @@ namespace Zallevia.Robotics.FTLValidation
                 if (firstFTLProjectVariablesObject.MetaObject != null)
                     APEnvironment.Engine.UpdateLanguageModel(firstFTLProjectVariablesObject.MetaObject.ProjectHandle, firstFTLProjectVariablesObject.MetaObject.ObjectGuid);
 
-                List<IFTLProgramData> ftlProgramDictionaries = FTLHelper.GetSubordinateFtlPrograms(((IObject)projectObject).MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, ((IObject)projectObject).MetaObject.ObjectGuid)).ToList();
+                List<IFTLProgramData> ftlPrograms = FTLHelper.GetSubordinateFtlPrograms(projectObject.MetaObject.ProjectHandle, APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, projectObject.MetaObject.ObjectGuid)).ToList();
 
-                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlProgramDictionaries.Select(p => p.FtlProgramForDll).ToList());
+                CSharpWrapperFTLResult validationResultPrograms = await ValidateUsingCSharpWrapperAsync(_apiSources, projectRobotVariables, firstFTLProjectVariablesObject, ftlPrograms.Select(p => p.FtlProgramForDll).ToList());
 
                 // The programs are checked together first. Only if the project variables or the
                 // joint check fail is each program checked again on its own, so that errors can be
                 // attached to the program they belong to.
                 if (validationResultProjectVars.ReturnCode != 0 || validationResultPrograms.ReturnCode != 0)
                 {
-                    foreach (IFTLProgramData ftlProgram in ftlProgramDictionaries)
+                    foreach (IFTLProgramData ftlProgram in ftlPrograms)
                     {
                         // When a single program is selected, only that program is checked on its
                         // own.
@@ -375,11 +374,11 @@ namespace Zallevia.Robotics.FTLValidation
                 null, null, null, null, null);
         }
 
-        private async Task ValidateFTLGvlAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLGvlAsync(int projectHandle, Guid activeApplicationGuid,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             List<IMessage> ftlGvlMessages = await GetFtlGvlFTLValidationMessagesAsync(_apiSources, projectHandle,
-                activeApplications);
+                activeApplicationGuid);
 
             // If the GVL already has messages, only the first message's text is reported, and the
             // wrapper pass is skipped.
@@ -397,19 +396,19 @@ namespace Zallevia.Robotics.FTLValidation
                     FTLGlobalVarList.DefaultName, null, null, null, null, null);
             }
 
-            IMetaObjectStub ftlGvlObject = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(projectHandle, activeApplications);
+            IMetaObjectStub ftlGvlObject = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(projectHandle, activeApplicationGuid);
             if (ftlGvlObject != null)
                 APEnvironment.Engine.UpdateLanguageModel(ftlGvlObject.ProjectHandle, ftlGvlObject.ObjectGuid);
 
         }
 
-        private async Task ValidateFTLTypesAsync(int projectHandle, Guid activeApplications,
+        private async Task ValidateFTLTypesAsync(int projectHandle, Guid activeApplicationGuid,
             List<IFTLValidationResult> interpretedValidationResults)
         {
             CSharpWrapperFTLResult validatonResultFtlTypes = await ValidateUsingCSharpWrapperAsync(_apiSources);
 
             IMetaObjectStub ftlTypesMetaObject =
-                CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(projectHandle, activeApplications);
+                CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(projectHandle, activeApplicationGuid);
 
             // A missing types object counts as valid.
             if (ftlTypesMetaObject == null)
@@ -430,9 +429,9 @@ namespace Zallevia.Robotics.FTLValidation
             }
         }
 
-        private static void CheckIfFTLTypesFolderExists(int projectHandle, Guid activeApplications, ICollection<IFTLValidationResult> interpretedValidationResults)
+        private static void CheckIfFTLTypesFolderExists(int projectHandle, Guid activeApplicationGuid, ICollection<IFTLValidationResult> interpretedValidationResults)
         {
-            string generatedFtlTypesString = CoDeSysHelper.GetFtlTypesText(projectHandle, activeApplications);
+            string generatedFtlTypesString = CoDeSysHelper.GetFtlTypesText(projectHandle, activeApplicationGuid);
             generatedFtlTypesString ??= "";
             // The search covers the direct child nodes of the active application.
             List<IPSNode> parent = ((IObjectManager8) APEnvironment.ObjectMgr).GetProjectStructure(projectHandle)
@@ -542,7 +541,7 @@ namespace Zallevia.Robotics.FTLValidation
         public void InterpretValidationResult(CSharpWrapperFTLResult validationResult,
             List<IFTLValidationResult> interpretedValidationResults, IFTLErrorLogEntry[] errorLogEntries, string apiName,
             IObject projectObject, IObject firstFTLProjectVariablesObject, IObject robotVariablesObject,
-            IFTLProgramData ftlProgram, IObject ftlTypesMos)
+            IFTLProgramData ftlProgram, IObject ftlTypesObject)
         {
             // A return code of -1 comes only from the failure paths of ValidateUsingCSharpWrapper.
             // In that case a single result without an object type is added.
@@ -561,15 +560,15 @@ namespace Zallevia.Robotics.FTLValidation
             {
                 interpretedValidationResults.AddRange(
                     GetInterpretedValidationResults(validationResult.CurrentVariables, errorLogEntries, apiName, projectObject?.MetaObject, firstFTLProjectVariablesObject,
-                        robotVariablesObject, ftlProgram, ftlTypesMos));
+                        robotVariablesObject, ftlProgram, ftlTypesObject));
             }
         }
 
         private List<IFTLValidationResult> GetInterpretedValidationResults(List<FtlVar> currentVariables,
             IFTLErrorLogEntry[] errorLogEntries, string apiName, IMetaObject ftlProjectObject,
-            IObject firstFTLProjectVariablesObject, IObject robotVariablesObject, IFTLProgramData ftlProgramData = null, IObject ftlTypesMos = null)
+            IObject firstFTLProjectVariablesObject, IObject robotVariablesObject, IFTLProgramData ftlProgramData = null, IObject ftlTypesObject = null)
         {
-            List<IFTLValidationResult> interpretedDictionary = new List<IFTLValidationResult>();
+            List<IFTLValidationResult> interpretedResults = new List<IFTLValidationResult>();
             foreach (IFTLErrorLogEntry errorLogEntry in errorLogEntries)
             {
                 string failedObjectTypeString = "";
@@ -658,14 +657,14 @@ namespace Zallevia.Robotics.FTLValidation
                 }
                 // Types errors are attached only outside program checks and only when a types
                 // object was passed in.
-                if (ftlProgramData == null && ftlTypesMos != null &&
-                         ftlTypesMos?.MetaObject != null &&
+                if (ftlProgramData == null && ftlTypesObject != null &&
+                         ftlTypesObject?.MetaObject != null &&
                          errorLogEntry.Filetype == filetype.FILETYPE_API &&
                          errorLogEntry.Filename.Contains(FTLTypesObject.DefaultName))
                 {
                     // The message is added to the object's list without a modification, so that the
                     // next build puts it with the warning list, as for programs.
-                    GenericValidationObjectBase ftlTypes = ftlTypesMos as GenericValidationObjectBase;
+                    GenericValidationObjectBase ftlTypes = ftlTypesObject as GenericValidationObjectBase;
                     FTLValidationMessage vm = new FTLValidationMessage(ftlTypes.MetaObject.ProjectHandle,
                         ftlTypes.MetaObject.ObjectGuid, errorLogEntry.Line, 0,
                         (short) errorLogEntry.Column, validationErrorMessage, Severity.Warning);
@@ -734,13 +733,13 @@ namespace Zallevia.Robotics.FTLValidation
                 }
                 else if (errorLogEntry.Filename.Equals("<application>")) continue;
 
-                interpretedDictionary.Add(new FTLValidationResult()
+                interpretedResults.Add(new FTLValidationResult()
                 {
                     IsValid = false, ErrorMessage = validationErrorMessage, ObjectType = type
                 });
             }
 
-            return interpretedDictionary;
+            return interpretedResults;
         }
 
         /// <summary>
@@ -815,11 +814,10 @@ namespace Zallevia.Robotics.FTLValidation
                 // after awaiting, and that snapshot is what gets interpreted.
                 _errorLogger.ErrorQueue.Clear();
                 CSharpWrapperFTLAdapter validator = new CSharpWrapperFTLAdapter();
-                string seperatorString = "\n";
                 // All robot variable texts are passed as one string, joined with "\n". For
                 // example, "A : INT" and "B : REAL" become "A : INT\nB : REAL". An empty list
                 // gives an empty string.
-                string robotVariableString = string.Join(seperatorString, robotVariablesObjects?.Select(v => v.RobotVariables)?.ToList() ?? new List<string>());
+                string robotVariableString = string.Join("\n", robotVariablesObjects?.Select(v => v.RobotVariables)?.ToList() ?? new List<string>());
                 return validator.ValidateProjectWithPrograms(_errorLogger.ErrorLoggingCallback,
                     apiSources,
                     robotVariableString,
