@@ -165,10 +165,10 @@ namespace Zallevia.Robotics
         /// Only the listed robot program types open an online modification window; other types
         /// leave the online state unchanged.
         /// </summary>
-        static void AllowFTLTypeModification(IObject objectToAdd)
+        static void AllowFTLTypeModification(IObject objectToChange)
         {
-            bool allow = objectToAdd is IFTLProgramObject || objectToAdd is IFTLProjectObject || objectToAdd is IFTLProjectVariablesObject
-                || objectToAdd is IRobotVariablesObject || objectToAdd is IFTLGlobalVarList;
+            bool allow = objectToChange is IFTLProgramObject || objectToChange is IFTLProjectObject || objectToChange is IFTLProjectVariablesObject
+                || objectToChange is IRobotVariablesObject || objectToChange is IFTLGlobalVarList;
             if (allow)
             {
                 APEnvironment.OnlineUIMgr?.BeginAllowOnlineModification();
@@ -235,15 +235,15 @@ namespace Zallevia.Robotics
             }
             // Reads the object before it is removed so its type can decide whether removal is
             // allowed.
-            IObject objAdding = APEnvironment.ObjectMgr.GetObjectToRead(objectRemovingEventArgs.ProjectHandle, objectRemovingEventArgs.ObjectGuid).Object;
-            AllowFTLTypeModification(objAdding);
+            IObject objectToRemove = APEnvironment.ObjectMgr.GetObjectToRead(objectRemovingEventArgs.ProjectHandle, objectRemovingEventArgs.ObjectGuid).Object;
+            AllowFTLTypeModification(objectToRemove);
             // Robot objects, handles and containers cannot be deleted while connected; the online
             // window opened above is closed straight after cancelling.
-            bool typeBlocked = objAdding is IRobotObject || objAdding is Robot.RobotObjectHandle.IRobotObjectHandle
-                || objAdding is IRobotContainerObject;
+            bool typeBlocked = objectToRemove is IRobotObject || objectToRemove is Robot.RobotObjectHandle.IRobotObjectHandle
+                || objectToRemove is IRobotContainerObject;
             if (typeBlocked)
             {
-                objectRemovingEventArgs.Cancel(new OnlineManagerException(string.Format(Resources.Resources.Error_CouldNotDeleteWhileLoggedIn_Message, objAdding.MetaObject?.Name ?? "")));
+                objectRemovingEventArgs.Cancel(new OnlineManagerException(string.Format(Resources.Resources.Error_CouldNotDeleteWhileLoggedIn_Message, objectToRemove.MetaObject?.Name ?? "")));
                 APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
             }
         }
@@ -267,8 +267,8 @@ namespace Zallevia.Robotics
         {
             try
             {
-                IEnumerable<Robot.RobotObjectHandle.IRobotObjectHandle> rbos = CoDeSysHelper.GetRobotObjectHandles(projectHandle);
-                foreach (Robot.RobotObjectHandle.IRobotObjectHandle handle in rbos)
+                IEnumerable<Robot.RobotObjectHandle.IRobotObjectHandle> robotObjectHandles = CoDeSysHelper.GetRobotObjectHandles(projectHandle);
+                foreach (Robot.RobotObjectHandle.IRobotObjectHandle handle in robotObjectHandles)
                 {
                     try
                     {
