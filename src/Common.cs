@@ -573,11 +573,11 @@ namespace Zallevia.Robotics
             }
 
             uint max = 0U;
-            foreach (Zallevia.Robotics.IRobotObject idi in Zallevia.Robotics.Helper.CoDeSysHelper.AllObjects<IRobotObject>(primaryProject.Handle))
+            foreach (Zallevia.Robotics.IRobotObject robotObject in Zallevia.Robotics.Helper.CoDeSysHelper.AllObjects<IRobotObject>(primaryProject.Handle))
             {
                 // Ids are not assumed to be contiguous. With robots 1 and 5, the next id is 6, and
                 // gaps are never reused.
-                max = Math.Max(max, idi.Id);
+                max = Math.Max(max, robotObject.Id);
             }
 
             // Unchecked uint arithmetic, so a maximum of uint.MaxValue would wrap to 0.
