@@ -23,7 +23,7 @@ namespace Zallevia.Robotics.Helper
 
             var apiFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CODESYS", "Managed Libraries",
                 LIB_PATH_ZALLEVIA, ZALLEVIA_ROBOTICS_3_LIB_NAME, version.ToString(), LIB_PATH_ZALLEVIA_ROBOTICS_3_API);
-            foreach (var fileName in new[] { API_FILENAME, API_FILENAME_2, API_FILENAME_DYNAMIC })
+            foreach (var fileName in new[] { API_FILENAME, API_FILENAME_EXTENSION, API_FILENAME_DYNAMIC })
             {
                 var file = Path.Combine(apiFolder, fileName);
                 if (File.Exists(file))

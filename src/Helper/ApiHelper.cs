@@ -25,7 +25,7 @@ namespace Zallevia.Robotics.Helper
         /// </summary>
         internal static readonly string API_SOURCE_EXTENSION_STRING = "FUNCTION EXTERN SIN : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN COS : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN TAN : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN LN : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ABS : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN SQRT : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN EXP : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ASIN : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ACOS : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ATAN : REAL\r\nVAR_INPUT\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ATAN2 : REAL\r\nVAR_INPUT\r\n y : REAL\r\n x : REAL\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN SHR : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN SHL : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ROR : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ROL : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN CheckBit : BOOL\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN SetBit : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n\r\nFUNCTION EXTERN ResetBit : DINT\r\nVAR_INPUT\r\n x : DINT\r\n n : DINT\r\nEND_VAR\r\nEND_FUNCTION\r\n";
         public static readonly string API_FILENAME = "ftl.api";
-        public static readonly string API_FILENAME_2 = "ftl_extension.api";
+        public static readonly string API_FILENAME_EXTENSION = "ftl_extension.api";
         public static readonly string API_FILENAME_DYNAMIC = "ftl_dynamic.api";
         public static readonly string LIB_PATH_ZALLEVIA = "zallevia";
         public static readonly string LIB_PATH_ZALLEVIA_ROBOTICS_3_API = "API_";
@@ -34,7 +34,7 @@ namespace Zallevia.Robotics.Helper
         /// an entry changes it for all later calls.
         /// </summary>
         private static api API_SOURCE_DEFAULT = new api() { api_filename = API_FILENAME, api_source = API_SOURCE_DEFAULT_STRING, has_var_global_allowed = true };
-        private static api API_SOURCE_EXTENSION = new api() { api_filename = API_FILENAME_2, api_source = API_SOURCE_EXTENSION_STRING, has_var_global_allowed = true };
+        private static api API_SOURCE_EXTENSION = new api() { api_filename = API_FILENAME_EXTENSION, api_source = API_SOURCE_EXTENSION_STRING, has_var_global_allowed = true };
         public static readonly string FTLTYPES_FOLDER_NAME = Resources.Resources.FTLTypesFolderName;
         /// <summary>
         /// Returns null when there is no readable active application; otherwise a list holding the
@@ -119,8 +119,8 @@ namespace Zallevia.Robotics.Helper
         {
             // Starts from the primary project's handle; the helper may replace it through the ref
             // argument.
-            var c = APEnvironment.Engine.Projects.PrimaryProject.Handle;
-            Guid guid = CoDeSysHelper.GetActiveApplicationGuid(ref c);
+            var projectHandle = APEnvironment.Engine.Projects.PrimaryProject.Handle;
+            Guid guid = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
 
             try
             {
