@@ -27,7 +27,7 @@ namespace Zallevia.Robotics.Helper
             var allObjects = objectManager.GetAllObjects(projectHandle);
             // Every object in the project is opened for reading just to check its name, so the
             // cost grows with project size. The prefix match is case-sensitive.
-            var allDrives = allObjects.Select(smDrive => APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, smDrive)).Where(x => x.Name.StartsWith("SM_Drive"));
+            var allDrives = allObjects.Select(objectGuid => APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid)).Where(x => x.Name.StartsWith("SM_Drive"));
 
             // Deferred: the objects are read when the caller enumerates, not when this method
             // returns.
@@ -41,8 +41,8 @@ namespace Zallevia.Robotics.Helper
         /// <returns>Library path of the drive.</returns>
         public static string GetAxisReferenceLibraryPath(string referenceName)
         {
-            int activeAppIndex = 0;
-            var appIdCurrent = CoDeSysHelper.GetActiveApplicationGuid(ref activeAppIndex);
+            int projectHandle = 0;
+            var appIdCurrent = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
             var compileContext = APEnvironment.LanguageModelMgr.GetCompileContext(appIdCurrent) as ICompileContext10;
 
             // Returns an empty string when no compile context is available and null when the name

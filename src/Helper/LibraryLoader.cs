@@ -155,8 +155,8 @@ namespace Zallevia.Robotics.Helper
         /// <returns>The version of Zallevia_Robotics_3 if it is available. Otherwise, null</returns>
         public static Version UpdateZalleviaRobotics3Version()
         {
-            int activeAppIndex = 0;
-            Guid appIdCurrent = CoDeSysHelper.GetActiveApplicationGuid(ref activeAppIndex);
+            int projectHandle = 0;
+            Guid appIdCurrent = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
             IManagedLibraryManager libraryManager = ComponentManager.Singleton?.TryCreateInstance<IManagedLibraryManager>(MANAGEDLIBRARYMANAGER_GUID);
 
             if (libraryManager == null)
@@ -175,16 +175,16 @@ namespace Zallevia.Robotics.Helper
             }
 
             List<string> librariesWithoutPlaceholdersInLibraryManager = new List<string>();
-            // Passes the active application index where LoadRoboticLibraries passes a project
-            // handle.
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME, false);
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME, false);
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME, false);
+            // Passes the handle left by the active application lookup, which starts from 0
+            // where LoadRoboticLibraries gets a project handle.
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME, false);
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME, false);
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithoutPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME, false);
 
             List<string> librariesWithPlaceholdersInLibraryManager = new List<string>();
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME, true);
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME, true);
-            AddLibs(activeAppIndex, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME, true);
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME, true);
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_RTV_LIB_NAME, true);
+            AddLibs(projectHandle, appIdCurrent, libraryLoader, librariesWithPlaceholdersInLibraryManager, ROBOTIC_REQUIRED_ZALLEVIA_TEACH_LANGUAGE_LIB_NAME, true);
 
             // Get the highest version of Zallevia_Robotics_3
             var lib = allAvailiableLibraries.OrderByDescending(v => v.Version).FirstOrDefault(l => l.Title == ROBOTIC_REQUIRED_ZALLEVIA_LIB_NAME && (l.Company == COMPANY_NAME_OLD || l.Company == COMPANY_NAME || l.Company == COMPANY_NAME_PLAIN));
