@@ -114,14 +114,14 @@ namespace Zallevia.Robotics.Helper
             List<IMetaObjectStub> ftlProjectObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.IFTLProjectObject));
             foreach (IMetaObjectStub projectObject in ftlProjectObjectStubs)
             {
-                IFTLProjectObject tftProjectObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, projectObject.ObjectGuid).Object as IFTLProjectObject;
+                IFTLProjectObject ftlProjectObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, projectObject.ObjectGuid).Object as IFTLProjectObject;
                 // If the object could not be read, Guid.Empty is passed and the parent lookup is
                 // expected to return null, which skips the entry.
-                IMetaObjectStub applicationObjectStub = CoDeSysHelper.GetFirstParentOfType<IApplicationObject>(projectHandle, tftProjectObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
+                IMetaObjectStub applicationObjectStub = CoDeSysHelper.GetFirstParentOfType<IApplicationObject>(projectHandle, ftlProjectObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
                 if (applicationObjectStub != null)
                 {
                     Guid applicationGuid = applicationObjectStub.ObjectGuid;
-                    IMetaObjectStub robotObjectHandleStub = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, tftProjectObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
+                    IMetaObjectStub robotObjectHandleStub = CoDeSysHelper.GetFirstParentOfType<IRobotObjectHandle>(projectHandle, ftlProjectObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
                     if (robotObjectHandleStub != null)
                     {
                         // The name comparison is ordinal and case-sensitive, unlike the
@@ -131,7 +131,7 @@ namespace Zallevia.Robotics.Helper
                         // under a robot with the requested name. Several projects may match.
                         if (applicationGuid == activeApplicationGuid && hasRequestedRobotName)
                         {
-                            yield return tftProjectObject;
+                            yield return ftlProjectObject;
                         }
                     }
                 }
@@ -409,13 +409,13 @@ namespace Zallevia.Robotics.Helper
         {
             // This list is filled eagerly, unlike the iterators above, so the try/catch can cover
             // the whole lookup.
-            List<IRobotContainerObject> ftlGlobalVarListObject = new List<IRobotContainerObject>();
+            List<IRobotContainerObject> robotContainerObjects = new List<IRobotContainerObject>();
             try
             {
                 List<IMetaObjectStub> robotContainers = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(Robotics.IRobotContainerObject));
                 foreach (IMetaObjectStub container in robotContainers)
                 {
-                    ftlGlobalVarListObject.Add((IRobotContainerObject)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, container.ObjectGuid).Object);
+                    robotContainerObjects.Add((IRobotContainerObject)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, container.ObjectGuid).Object);
                 }
             }
             catch (InvalidProjectHandleException)
@@ -425,7 +425,7 @@ namespace Zallevia.Robotics.Helper
                 APEnvironment.Engine?.MessageService?.Error(Zallevia.Robotics.Resources.Resources.Error_NoValidProjectHandle_Message + ": '" + projectHandle + "' IRobotContainerObject");
             }
 
-            return ftlGlobalVarListObject;
+            return robotContainerObjects;
         }
 
         /// <summary>
