@@ -220,12 +220,12 @@ namespace Zallevia.Robotics.Helper
                 IMetaObjectStub objectStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, metaObjectGuid);
                 if (typeof(T).IsAssignableFrom(objectStub.ObjectType))
                 {
-                    IObject updatedFTLProgramObject = null;
+                    IObject updatedObject = null;
                     // Returning the MetaObject from the callback hands it back to be saved, so
                     // every yielded object has also been written back.
                     CoDeSysHelper.ModifyObject<T>(projectHandle, metaObjectGuid, (T ftlObjectToModify) =>
                     {
-                        updatedFTLProgramObject = ftlObjectToModify;
+                        updatedObject = ftlObjectToModify;
                         // Validation messages still pending from an earlier run are dropped before
                         // the save, so that its language model does not put them again.
                         (ftlObjectToModify as IFTLValidationObject)?.FTLValidationMessages?.Clear();
@@ -233,7 +233,7 @@ namespace Zallevia.Robotics.Helper
                     });
                     // This yields whatever the callback received. It is null if the callback saw
                     // no object, or if the object is not a T.
-                    yield return updatedFTLProgramObject as T;
+                    yield return updatedObject as T;
                 }
                 else // Iterate down the hierarchy to search for more sub objects of type T
                 {
@@ -264,13 +264,13 @@ namespace Zallevia.Robotics.Helper
                 IMetaObjectStub objectStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, metaObjectGuid);
                 if (typeof(T).IsAssignableFrom(objectStub.ObjectType))
                 {
-                    IObject updatedFTLProgramObject = null;
+                    IObject updatedObject = null;
                     CoDeSysHelper.ModifyObject<T>(projectHandle, metaObjectGuid, (T ftlObjectToModify) =>
                     {
-                        updatedFTLProgramObject = ftlObjectToModify;
+                        updatedObject = ftlObjectToModify;
                         return ftlObjectToModify?.MetaObject;
                     });
-                    yield return updatedFTLProgramObject as T;
+                    yield return updatedObject as T;
                 }
                 else // Iterate down the hierarchy to search for more sub objects of type T
                 {
