@@ -53,17 +53,17 @@ namespace Zallevia.Robotics.Helper
             IObjectFactory objFac = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{796DAFDE-A5CF-49C9-BB85-7E95D5FC1644}"));
             IFTLProjectObject projectObj = (IFTLProjectObject)objFac.Create();
             IEnumerable<IFTLProjectContainerObject> projectContainerObjects = GetFTLProjectContainerObjects(projectHandle, robotName);
-            foreach (var o in projectContainerObjects)
+            foreach (var projectContainerObject in projectContainerObjects)
             {
                 // Every path through the loop body returns, so only the first container is ever
                 // considered. A first container under a different robot gives Guid.Empty even if a
                 // later one matches.
-                IMetaObjectStub firstParentOfType = GetFirstParentOfType<IRobotObjectHandle>(projectHandle, o?.MetaObject?.ObjectGuid ?? Guid.Empty);
+                IMetaObjectStub firstParentOfType = GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectContainerObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
                 if (firstParentOfType == null) return Guid.Empty;
                 if (firstParentOfType?.Name != robotName) return Guid.Empty;
                 try
                 {
-                    Guid guidProjectObject = APEnvironment.ObjectMgr.AddObject(projectHandle, o.MetaObject.ObjectGuid, Guid.NewGuid(), projectObj, projectName, -1);
+                    Guid guidProjectObject = APEnvironment.ObjectMgr.AddObject(projectHandle, projectContainerObject.MetaObject.ObjectGuid, Guid.NewGuid(), projectObj, projectName, -1);
                     objFac.ObjectCreated(projectHandle, guidProjectObject);
                     return guidProjectObject;
                 }
@@ -325,9 +325,9 @@ namespace Zallevia.Robotics.Helper
             var taskConfigObject = ComponentManager.Singleton?.TryCreateInstance<ITaskConfigObject6>(Common.GUID_TASKCONFIGOBJECT);
             if (taskConfigObject == null) return null;
 
-            var guidTask = APEnvironment.ObjectMgr.AddObject(projectHandle, applicationObjectGuid, Guid.NewGuid(), taskConfigObject, "Task Configuration", -1);
+            var taskConfigGuid = APEnvironment.ObjectMgr.AddObject(projectHandle, applicationObjectGuid, Guid.NewGuid(), taskConfigObject, "Task Configuration", -1);
 
-            return (ITaskConfigObject6)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, guidTask).Object;
+            return (ITaskConfigObject6)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, taskConfigGuid).Object;
         }
 
         public static IPSNode GetPlcDeviceObjectGuid(int projectHandle, Guid objectGuid)
@@ -349,9 +349,9 @@ namespace Zallevia.Robotics.Helper
         {
             if (objectGuid == Guid.Empty) return null;
 
-            var appMetaObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid);
+            var metaObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid);
 
-            foreach (Guid guid in appMetaObject.SubObjectGuids)
+            foreach (Guid guid in metaObject.SubObjectGuids)
             {
                 IMetaObjectStub firstChildMos = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, guid);
                 // The search is depth-first. Each direct child is tested before its subtree is
@@ -455,7 +455,7 @@ namespace Zallevia.Robotics.Helper
 
         private static IEnumerable<IMetaObjectStub> AllObjectStubs(int nProj)
         {
-            return Fun.Map((Guid gd) => APEnvironment.ObjectMgr.GetMetaObjectStub(nProj, gd),
+            return Fun.Map((Guid guid) => APEnvironment.ObjectMgr.GetMetaObjectStub(nProj, guid),
                 APEnvironment.ObjectMgr.GetAllObjects(nProj));
         }
 
