@@ -121,7 +121,7 @@ namespace Zallevia.Robotics.Conveyor
             // Guid.Empty means the device has not been looked up yet. The first access queries the
             // helper and caches the result. If the lookup itself yields Guid.Empty, every access
             // queries again.
-            get { return _plcDeviceObjectGuid != Guid.Empty ? _plcDeviceObjectGuid : (_plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceObjectGuid(MetaObject.ProjectHandle, MetaObject.ObjectGuid).ObjectGuid); }
+            get { return _plcDeviceObjectGuid != Guid.Empty ? _plcDeviceObjectGuid : (_plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceNode(MetaObject.ProjectHandle, MetaObject.ObjectGuid).ObjectGuid); }
         }
 
         /// <summary>

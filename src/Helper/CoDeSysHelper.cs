@@ -258,10 +258,10 @@ namespace Zallevia.Robotics.Helper
 
         public static IMetaObjectStub GetMosOfType<TObj>(int projectHandle, Guid objectToIdentify)
         {
-            IPSNode plcDeviceObjectGuid = GetPlcDeviceObjectGuid(projectHandle, objectToIdentify);
-            if (plcDeviceObjectGuid == null || !APEnvironment.ObjectMgr.ExistsObject(projectHandle, plcDeviceObjectGuid.ObjectGuid)) return null;
+            IPSNode plcDeviceNode = GetPlcDeviceNode(projectHandle, objectToIdentify);
+            if (plcDeviceNode == null || !APEnvironment.ObjectMgr.ExistsObject(projectHandle, plcDeviceNode.ObjectGuid)) return null;
 
-            string plcDeviceObjectName = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcDeviceObjectGuid.ObjectGuid)
+            string plcDeviceObjectName = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcDeviceNode.ObjectGuid)
                 .Name;
 
             var allMetaObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(TObj));
@@ -270,8 +270,8 @@ namespace Zallevia.Robotics.Helper
             // first.
             foreach (var metaObjectStub in allMetaObjectStubs)
             {
-                var plcGuidOfStub = GetPlcDeviceObjectGuid(projectHandle, metaObjectStub.ObjectGuid);
-                var plcNameOfStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcGuidOfStub.ObjectGuid)
+                var plcNodeOfStub = GetPlcDeviceNode(projectHandle, metaObjectStub.ObjectGuid);
+                var plcNameOfStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcNodeOfStub.ObjectGuid)
                     .Name;
                 // The comparison is by top-node name, not GUID, so two top nodes with the same
                 // name count as one.
@@ -330,7 +330,7 @@ namespace Zallevia.Robotics.Helper
             return (ITaskConfigObject6)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, taskConfigGuid).Object;
         }
 
-        public static IPSNode GetPlcDeviceObjectGuid(int projectHandle, Guid objectGuid)
+        public static IPSNode GetPlcDeviceNode(int projectHandle, Guid objectGuid)
         {
             return GetPlcNode(
                 APEnvironment.ObjectMgr.GetProjectStructure(projectHandle)

@@ -474,7 +474,7 @@ namespace Zallevia.Robotics.SingleAxis
         /// </summary>
         private Guid PlcDeviceObjectGuid => this._plcDeviceObjectGuid != Guid.Empty ?
                                                 this._plcDeviceObjectGuid :
-                                                this._plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceObjectGuid(this.MetaObject.ProjectHandle, this.MetaObject.ObjectGuid).ObjectGuid;
+                                                this._plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceNode(this.MetaObject.ProjectHandle, this.MetaObject.ObjectGuid).ObjectGuid;
 
         /// <inheritdoc/>
         protected override bool IsValidParent(IObject parentObject)

@@ -81,7 +81,7 @@ namespace Zallevia.Robotics.Robot.FtlGvl
         // "not looked up yet".
         if (_plcDeviceObjectGuid == Guid.Empty)
         {
-          _plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceObjectGuid(MetaObject.ProjectHandle, MetaObject.ObjectGuid).ObjectGuid;
+          _plcDeviceObjectGuid = CoDeSysHelper.GetPlcDeviceNode(MetaObject.ProjectHandle, MetaObject.ObjectGuid).ObjectGuid;
         }
 
         return _plcDeviceObjectGuid;
