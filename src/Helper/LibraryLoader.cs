@@ -212,13 +212,13 @@ namespace Zallevia.Robotics.Helper
         /// </summary>
         private static void AddLibs(int projectHandle, Guid applicationGuid, ILibraryLoader8 libraryLoader, List<string> allLibs, string libName, bool withPlaceholders)
         {
-            var referencedLibs_withoutPlaceholders_OLD_Zallevia = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME_OLD, true, withPlaceholders);
-            var referencedLibs_withoutPlaceholders = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME, true, withPlaceholders);
-            var referencedLibs_withoutPlaceholders_Zallevia = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME_PLAIN, true, withPlaceholders);
+            var referencedLibsOldCompanyName = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME_OLD, true, withPlaceholders);
+            var referencedLibsCompanyName = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME, true, withPlaceholders);
+            var referencedLibsPlainCompanyName = libraryLoader.GetReferencedLibraries(projectHandle, applicationGuid, libName, COMPANY_NAME_PLAIN, true, withPlaceholders);
 
-            allLibs.AddRange(referencedLibs_withoutPlaceholders_OLD_Zallevia);
-            allLibs.AddRange(referencedLibs_withoutPlaceholders);
-            allLibs.AddRange(referencedLibs_withoutPlaceholders_Zallevia);
+            allLibs.AddRange(referencedLibsOldCompanyName);
+            allLibs.AddRange(referencedLibsCompanyName);
+            allLibs.AddRange(referencedLibsPlainCompanyName);
         }
 
         #endregion
