@@ -86,7 +86,7 @@ namespace Zallevia.Robotics.Helper
             {
                 // Lookup failures are logged and turned into null, so callers such as
                 // IsPositionKinematic only ever see "no kinematic".
-                kinematics = CONTROL_CREATION?.LookupKinematics(editor); ;
+                kinematics = CONTROL_CREATION?.LookupKinematics(editor);
             }
             catch (Exception exception)
             {
