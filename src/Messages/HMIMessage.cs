@@ -44,8 +44,7 @@ namespace Zallevia.Robotics.Messages
         /// </summary>
         public static void PostMessage(Severity severity, string text)
         {
-            var sev = new HMIMessage(severity, text);
-            SystemInstances.MessageStorage.AddMessage(HMIMessageCategory.Instance, sev);
+            SystemInstances.MessageStorage.AddMessage(HMIMessageCategory.Instance, new HMIMessage(severity, text));
         }
 
         /// <summary>
