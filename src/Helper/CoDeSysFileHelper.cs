@@ -75,9 +75,9 @@ namespace Zallevia.Robotics.Helper
         internal static async Task<IDirInfo> GetFileInfoAsync(IDirectoryFunctionService directoryFunctionService, string targetFileName)
         {
             // The device path is split at its last '/', so "a/b/c.txt" lists "a/b" and looks for "c.txt".
-            var separator = targetFileName.LastIndexOf(DirectorySeparator);
-            var path = targetFileName.Substring(0, separator);
-            targetFileName = targetFileName.Substring(separator + 1);
+            var separatorIndex = targetFileName.LastIndexOf(DirectorySeparator);
+            var path = targetFileName.Substring(0, separatorIndex);
+            targetFileName = targetFileName.Substring(separatorIndex + 1);
             var dirInfos = await GetDirectoryInfosAsync(directoryFunctionService, path).ConfigureAwait(false);
             return dirInfos?.FirstOrDefault(x => x.Flag == FileFlag && x.Name == targetFileName);
         }
@@ -112,10 +112,10 @@ namespace Zallevia.Robotics.Helper
                         if (directoryFunctionService == null)
                             return false;
 
-                        bool directortExists = await DirectoryExistsAsync(directoryFunctionService, currentPath.ToString()).ConfigureAwait(false);
+                        bool directoryExists = await DirectoryExistsAsync(directoryFunctionService, currentPath.ToString()).ConfigureAwait(false);
 
                         //Skip $PlcLogic$ because it already exists, but the return of directory operations is false in this case
-                        if (!currentPath.ToString().Equals("$PlcLogic$") && !directortExists)
+                        if (!currentPath.ToString().Equals("$PlcLogic$") && !directoryExists)
                         {
                             try
                             {
@@ -548,8 +548,8 @@ namespace Zallevia.Robotics.Helper
                 }
                 else if (info.Flag == DirectoryFlag & recursive)
                 {
-                    var list2 = await GetFilesAsync(directoryFunctionService, path, true).ConfigureAwait(false);
-                    fileList.AddRange(list2);
+                    var subdirectoryFiles = await GetFilesAsync(directoryFunctionService, path, true).ConfigureAwait(false);
+                    fileList.AddRange(subdirectoryFiles);
                 }
             }
 
