@@ -358,8 +358,8 @@ namespace Zallevia.Robotics.Helper
                 // searched, so a nearer match can lose to one inside an earlier sibling's subtree.
                 if (typeof(T).IsAssignableFrom(firstChildMos?.ObjectType)) return firstChildMos;
                 
-                var recursiveChildType = GetFirstChildOfType<T>(projectHandle, guid);
-                if (typeof(T).IsAssignableFrom(recursiveChildType?.ObjectType)) return recursiveChildType;
+                var recursiveChildMos = GetFirstChildOfType<T>(projectHandle, guid);
+                if (typeof(T).IsAssignableFrom(recursiveChildMos?.ObjectType)) return recursiveChildMos;
             }
 
             return null;
