@@ -53,17 +53,17 @@ namespace Zallevia.Robotics.Helper
             IObjectFactory objFac = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{796DAFDE-A5CF-49C9-BB85-7E95D5FC1644}"));
             IFTLProjectObject projectObj = (IFTLProjectObject)objFac.Create();
             IEnumerable<IFTLProjectContainerObject> projectContainerObjects = GetFTLProjectContainerObjects(projectHandle, robotName);
-            foreach (var o in projectContainerObjects)
+            foreach (var projectContainerObject in projectContainerObjects)
             {
                 // Every path through the loop body returns, so only the first container is ever
                 // considered. A first container under a different robot gives Guid.Empty even if a
                 // later one matches.
-                IMetaObjectStub firstParentOfType = GetFirstParentOfType<IRobotObjectHandle>(projectHandle, o?.MetaObject?.ObjectGuid ?? Guid.Empty);
+                IMetaObjectStub firstParentOfType = GetFirstParentOfType<IRobotObjectHandle>(projectHandle, projectContainerObject?.MetaObject?.ObjectGuid ?? Guid.Empty);
                 if (firstParentOfType == null) return Guid.Empty;
                 if (firstParentOfType?.Name != robotName) return Guid.Empty;
                 try
                 {
-                    Guid guidProjectObject = APEnvironment.ObjectMgr.AddObject(projectHandle, o.MetaObject.ObjectGuid, Guid.NewGuid(), projectObj, projectName, -1);
+                    Guid guidProjectObject = APEnvironment.ObjectMgr.AddObject(projectHandle, projectContainerObject.MetaObject.ObjectGuid, Guid.NewGuid(), projectObj, projectName, -1);
                     objFac.ObjectCreated(projectHandle, guidProjectObject);
                     return guidProjectObject;
                 }
@@ -258,10 +258,10 @@ namespace Zallevia.Robotics.Helper
 
         public static IMetaObjectStub GetMosOfType<TObj>(int projectHandle, Guid objectToIdentify)
         {
-            IPSNode plcDeviceObjectGuid = GetPlcDeviceObjectGuid(projectHandle, objectToIdentify);
-            if (plcDeviceObjectGuid == null || !APEnvironment.ObjectMgr.ExistsObject(projectHandle, plcDeviceObjectGuid.ObjectGuid)) return null;
+            IPSNode plcDeviceNode = GetPlcDeviceNode(projectHandle, objectToIdentify);
+            if (plcDeviceNode == null || !APEnvironment.ObjectMgr.ExistsObject(projectHandle, plcDeviceNode.ObjectGuid)) return null;
 
-            string plcDeviceObjectName = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcDeviceObjectGuid.ObjectGuid)
+            string plcDeviceObjectName = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcDeviceNode.ObjectGuid)
                 .Name;
 
             var allMetaObjectStubs = APEnvironment.ObjectMgrUtilities.GetAllMetaObjectStubs(projectHandle, typeof(TObj));
@@ -270,8 +270,8 @@ namespace Zallevia.Robotics.Helper
             // first.
             foreach (var metaObjectStub in allMetaObjectStubs)
             {
-                var plcGuidOfStub = GetPlcDeviceObjectGuid(projectHandle, metaObjectStub.ObjectGuid);
-                var plcNameOfStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcGuidOfStub.ObjectGuid)
+                var plcNodeOfStub = GetPlcDeviceNode(projectHandle, metaObjectStub.ObjectGuid);
+                var plcNameOfStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, plcNodeOfStub.ObjectGuid)
                     .Name;
                 // The comparison is by top-node name, not GUID, so two top nodes with the same
                 // name count as one.
@@ -325,12 +325,12 @@ namespace Zallevia.Robotics.Helper
             var taskConfigObject = ComponentManager.Singleton?.TryCreateInstance<ITaskConfigObject6>(Common.GUID_TASKCONFIGOBJECT);
             if (taskConfigObject == null) return null;
 
-            var guidTask = APEnvironment.ObjectMgr.AddObject(projectHandle, applicationObjectGuid, Guid.NewGuid(), taskConfigObject, "Task Configuration", -1);
+            var taskConfigGuid = APEnvironment.ObjectMgr.AddObject(projectHandle, applicationObjectGuid, Guid.NewGuid(), taskConfigObject, "Task Configuration", -1);
 
-            return (ITaskConfigObject6)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, guidTask).Object;
+            return (ITaskConfigObject6)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, taskConfigGuid).Object;
         }
 
-        public static IPSNode GetPlcDeviceObjectGuid(int projectHandle, Guid objectGuid)
+        public static IPSNode GetPlcDeviceNode(int projectHandle, Guid objectGuid)
         {
             return GetPlcNode(
                 APEnvironment.ObjectMgr.GetProjectStructure(projectHandle)
@@ -349,17 +349,17 @@ namespace Zallevia.Robotics.Helper
         {
             if (objectGuid == Guid.Empty) return null;
 
-            var appMetaObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid);
+            var metaObject = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid);
 
-            foreach (Guid guid in appMetaObject.SubObjectGuids)
+            foreach (Guid guid in metaObject.SubObjectGuids)
             {
                 IMetaObjectStub firstChildMos = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, guid);
                 // The search is depth-first. Each direct child is tested before its subtree is
                 // searched, so a nearer match can lose to one inside an earlier sibling's subtree.
                 if (typeof(T).IsAssignableFrom(firstChildMos?.ObjectType)) return firstChildMos;
                 
-                var recursiveChildType = GetFirstChildOfType<T>(projectHandle, guid);
-                if (typeof(T).IsAssignableFrom(recursiveChildType?.ObjectType)) return recursiveChildType;
+                var recursiveChildMos = GetFirstChildOfType<T>(projectHandle, guid);
+                if (typeof(T).IsAssignableFrom(recursiveChildMos?.ObjectType)) return recursiveChildMos;
             }
 
             return null;
@@ -455,7 +455,7 @@ namespace Zallevia.Robotics.Helper
 
         private static IEnumerable<IMetaObjectStub> AllObjectStubs(int nProj)
         {
-            return Fun.Map((Guid gd) => APEnvironment.ObjectMgr.GetMetaObjectStub(nProj, gd),
+            return Fun.Map((Guid guid) => APEnvironment.ObjectMgr.GetMetaObjectStub(nProj, guid),
                 APEnvironment.ObjectMgr.GetAllObjects(nProj));
         }
 
