@@ -32,8 +32,7 @@ namespace Zallevia.Robotics.Conveyor
             get { return _name; }
             set
             {
-                // Exact double comparison; NaN never equals itself, so assigning NaN always
-                // notifies.
+                // Assigning the same name again does not notify.
                 if (_name == value)
                 {
                     return;

@@ -508,7 +508,7 @@ namespace Zallevia.Robotics.FTLValidation
                 if (_errorLogger.ErrorQueue.Any(e => e.Filename == "gvl"))
                 {
                     // One message is built for the whole GVL text, and one for each name listed as
-                    // invalid at line 463. Each message is added only if the object's message list
+                    // invalid below. Each message is added only if the object's message list
                     // does not already hold the same text.
                     string errorMessage = Resources.Resources.Error_FTLValidator_ErrorIn + ": " + string.Format(FTLGlobalVarList.DefaultName + " " +
                                           Resources.Resources.Error_FTL_InvalidDeclaredType_Message, ftlGvlObject.Interface.TextDocument.Text, string.Join(", ", Common.FTL_VALID_DATATYPES));

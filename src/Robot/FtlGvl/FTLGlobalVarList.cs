@@ -276,7 +276,7 @@ namespace Zallevia.Robotics.Robot.FtlGvl
         lmBuilder3.ParseInterfaceSnippet(GetVarInfoSnippet(RobotVariableDeclarationVisitor?.ValidVariableNames), false);
 
       // The var-info list gets a name made of the object name plus VarInfoGvlSuffix and a
-      // generated GUID of its own. Line 281 then sets its ObjectGuid to this object.
+      // generated GUID of its own. Its ObjectGuid is then set to this object below.
       ILMGlobVarlist varInfoGlobVarlist = lmBuilder8.CreateGlobVarlist(MetaObject.Name + LangModelNamingConstants.VarInfoGvlSuffix, VarInfoGuid);
       varInfoGlobVarlist.Interface = varInfoDeclarationVisitorStatements;
 
@@ -314,7 +314,7 @@ namespace Zallevia.Robotics.Robot.FtlGvl
       }
 
       // The warning list and the stored messages are only produced when message storage exists.
-      // Pending messages are cleared at line 333 either way, so they are not kept for a later
+      // Pending messages are cleared below either way, so they are not kept for a later
       // build.
       if (SystemInstances.IsMessageStorageAvailable)
       {

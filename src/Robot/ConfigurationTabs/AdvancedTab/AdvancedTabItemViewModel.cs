@@ -172,7 +172,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
         private void ReloadToolKinematicsConfigurator()
         {
             RefillToolKinematicViewItems();
-            var toolKinematic = this.Editor?.GetToolKinematics(/*readOnly:*/false);
+            var toolKinematic = this.Editor?.GetToolKinematics(bToModify: false);
 
             // No tool kinematics
             if (toolKinematic == null)
@@ -216,7 +216,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
         private void UpdateIsToolKinematicsConfigurable()
         {
-            var axisGroupObject = this.Editor?.GetAxisGroupObject(/*readOnly*/ false);
+            var axisGroupObject = this.Editor?.GetAxisGroupObject(bToModify: false);
             if (axisGroupObject?.MainKinematics != null)
             {
                 IsToolKinematicConfigurable = KinematicsHelper.IsPositionKinematic(this.Editor, axisGroupObject.MainKinematics);
@@ -248,9 +248,9 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
             // An error is recorded only when tool kinematics exist and the main kinematics is
             // recognised by IsZalleviaKinematic; otherwise a null mapping is silent.
-            if (this.Editor?.GetToolKinematics(/*readOnly:*/false) != null)
+            if (this.Editor?.GetToolKinematics(bToModify: false) != null)
             {
-                if (KinematicsHelper.IsZalleviaKinematic(this.Editor?.GetMainKinematics(/*readOnly:*/false)))
+                if (KinematicsHelper.IsZalleviaKinematic(this.Editor?.GetMainKinematics(bToModify: false)))
                 {
                     AddErrorMessage(isToolKinematic);
                 }
@@ -384,7 +384,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             }
             _reloading = true;
             // The main mapping is rebuilt only when the main kinematics is an IKinematicsConfig.
-            if (this.Editor?.GetMainKinematics(/*readOnly:*/false) is IKinematicsConfig)
+            if (this.Editor?.GetMainKinematics(bToModify: false) is IKinematicsConfig)
             {
                 ReloadAxisMappingMainKinematic();
             }
@@ -413,7 +413,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
 
             // Remove those tool kinematic that contradict the hand axis count
             var items = new List<ToolKinematicViewItem>(ToolKinematicViewItems);
-            var maxHandAxis = KinematicTabItemViewModel.EvaluatePossibleHandAxisCount(this.Editor?.GetMainKinematics(/*readOnly:*/false), items);
+            var maxHandAxis = KinematicTabItemViewModel.EvaluatePossibleHandAxisCount(this.Editor?.GetMainKinematics(bToModify: false), items);
             // Items needing more hand axes than the main kinematics allows are removed; for
             // example with a limit of 2, an item with Count 3 is dropped.
             var itemsToRemove = items.Where(item => item.Count > maxHandAxis);
