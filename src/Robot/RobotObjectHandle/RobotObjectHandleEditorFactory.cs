@@ -16,7 +16,7 @@ namespace Zallevia.Robotics.Robot.RobotObjectHandle
     /// <summary>
     /// Robot Editor Factory
     /// </summary>
-    [TypeGuid("{6C450257-44E3-48B6-8ED1-1343705B48C3}")]
+    [TypeGuid(ClassGuid)]
     public class RobotObjectHandleEditorFactory : IRobotObjectHandleEditorFactory, IModelessEditorViewFactory
     {
         /// <summary>
