@@ -162,7 +162,7 @@ namespace Zallevia.Robotics.Robot
                 }
 
                 //Resolution is better than sliced string names:, sometimes you didn't have a proper string in your syntax (WString)
-                var baseTypeName = (((ICompiledType)decl.DeclaredType).BaseType).ToString();
+                var baseTypeName = decl.DeclaredType.BaseType.ToString();
 
                 //Variable type must be one of the following:
                 if (!Common.FTL_VALID_DATATYPES.Contains(baseTypeName, StringComparer.InvariantCultureIgnoreCase))
