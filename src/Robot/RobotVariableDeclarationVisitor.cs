@@ -181,12 +181,12 @@ namespace Zallevia.Robotics.Robot
                     {
                         try
                         {
-                            string invalidIdentifier;
+                            string reason;
 
                             //Variable names must start with a letter or _
                             //Variable names may contain letters/digits/_
                             //Variabls names may have 0 to (MAX_IDENTIFIER_LENGTH-1) chars
-                            if (Common.IsValidFTLIdentifier(name?.ToString(), out invalidIdentifier))
+                            if (Common.IsValidFTLIdentifier(name?.ToString(), out reason))
                             {
                                 ValidVariableNames.Add(name.ToString());
 
@@ -226,7 +226,7 @@ namespace Zallevia.Robotics.Robot
                                 string errorMessage = Resources.Resources.Error_FTLValidator_ErrorIn
                                                       + ": " + Resources.Resources.Error_FTL_InvalidIdentifier
                                                       + ": " + name + ". "
-                                                      + Resources.Resources.Error_FTL_ConsiderRestrictions + ". " + invalidIdentifier;
+                                                      + Resources.Resources.Error_FTL_ConsiderRestrictions + ". " + reason;
                                 decl.AddError(errorMessage);
                             }
                         }
