@@ -526,12 +526,12 @@ namespace Zallevia.Robotics.Robot.RobotObject
 
                     // The last available style whose stored name contains "Zallevia Design Theme"
                     // is used; without a match the manager keeps its default style.
-                    var styleList = APEnvironment.StyleListHelper
+                    var style = APEnvironment.StyleListHelper
                         .GetAllAvailableStyles(null, true)
                         .LastOrDefault(t => t.DisplayNameToStore.Contains("Zallevia Design Theme"));
-                    if (styleList != null)
+                    if (style != null)
                     {
-                        viewSettings.VisualizationStyle = styleList.DisplayNameToStore;
+                        viewSettings.VisualizationStyle = style.DisplayNameToStore;
                     }
                     return visuManagerObject.MetaObject;
                 });
