@@ -341,8 +341,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
             // object value, with Axis when no object is readable.
             get
             {
-                IRobotObject obj = this.Editor?.GetRobotObjectToRead();
-                _orientationMode = obj != null ? obj.Limits.OrientationMode : Common.OrientationModeType.Axis.ToString();
+                IRobotObject robotObject = this.Editor?.GetRobotObjectToRead();
+                _orientationMode = robotObject != null ? robotObject.Limits.OrientationMode : Common.OrientationModeType.Axis.ToString();
                 return _orientationMode.ToUserReadableOrientationModeString();
             }
             set
@@ -353,8 +353,8 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                 }
                 _orientationMode = value;
                 string newOrimode = _orientationMode.ToOrientationModeType().ToString();
-                IRobotObject obj = this.Editor?.GetRobotObjectToRead();
-                if (obj?.Limits.OrientationMode != newOrimode)
+                IRobotObject robotObject = this.Editor?.GetRobotObjectToRead();
+                if (robotObject?.Limits.OrientationMode != newOrimode)
                 {
                     var modifyRobotObj = this.Editor?.GetRobotObjectToModifyByEditor();
                     // Without a modifiable robot object the field reverts to Axis or GreatCircle
@@ -362,7 +362,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.AdvancedTab
                     if (modifyRobotObj == null)
                     {
                         // set back to view
-                        _orientationMode = obj?.Limits.OrientationMode == Common.OrientationModeType.Axis.ToString() ? Common.OrientationModeType.Axis.ToString() :
+                        _orientationMode = robotObject?.Limits.OrientationMode == Common.OrientationModeType.Axis.ToString() ? Common.OrientationModeType.Axis.ToString() :
                             Common.OrientationModeType.GreatCircle.ToString();
                     }
                     else
