@@ -435,11 +435,11 @@ namespace Zallevia.Robotics.Robot.FtlGvl
 
     public _3S.CoDeSys.TextDocument.ITextDocument GetTextDocument(_3S.CoDeSys.Core.Objects.IObject obj)
     {
-      IFTLGlobalVarList st = obj as IFTLGlobalVarList;
+      IFTLGlobalVarList globalVarList = obj as IFTLGlobalVarList;
       // The editor can only open objects of type IFTLGlobalVarList that have an Interface. Any
       // other object causes an ArgumentException.
-      if (st?.Interface != null)
-        return st.Interface.TextDocument;
+      if (globalVarList?.Interface != null)
+        return globalVarList.Interface.TextDocument;
       throw new System.ArgumentException(Resources.Resources.Error_FailedToCreateObject_Message + ": '" + FTLGlobalVarList.DefaultName + "'");
     }
 
