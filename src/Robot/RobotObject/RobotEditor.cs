@@ -329,10 +329,10 @@ namespace Zallevia.Robotics.Robot.RobotObject
         {
             // If the target is a robot object handle, the guid is redirected to the linked robot
             // object, so the rest of the editor only ever sees the robot object.
-            var robot = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, objectGuid);
-            if (typeof(IRobotObjectHandle).IsAssignableFrom(robot.ObjectType))
+            var objectStub = APEnvironment.ObjectMgr.GetMetaObjectStub(projectHandle, objectGuid);
+            if (typeof(IRobotObjectHandle).IsAssignableFrom(objectStub.ObjectType))
             {
-                var handle = (IRobotObjectHandle)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, robot.ObjectGuid).Object;
+                var handle = (IRobotObjectHandle)APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectStub.ObjectGuid).Object;
 
                 objectGuid = handle.LinkedRobotObjectGuid;
             }
