@@ -28,19 +28,19 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             {
                 return new ValidationResult(false, Resources.Resources.BaseTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.ValidationResult_InvalidCharacter_Message + "','" + Resources.Resources.CurrentValue + ": " + value + ".");
             }
-            bool res = false;
+            bool isNumber = false;
             double parsedValue = 0;
             // Only input containing a point is parsed as floating point. Otherwise only integers
             // are accepted, so "1e3" is rejected.
             if (stringValue.Contains(".")) 
             {
-                res = double.TryParse(stringValue, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out parsedValue);
+                isNumber = double.TryParse(stringValue, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out parsedValue);
             }
             else 
             {
-                res = double.TryParse(stringValue, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out parsedValue);
+                isNumber = double.TryParse(stringValue, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out parsedValue);
             }
-            if (!res)
+            if (!isNumber)
             {
                 validationResult = new ValidationResult(false, Resources.Resources.BaseTabLabel + " : " + Resources.Resources.ValidationResult_InvalidCharacters_Message + " " + Resources.Resources.CurrentValue + ": " + value + ".");
             }

@@ -16,7 +16,7 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
         {
             ValidationResult validationResult = ValidationResult.ValidResult;
             string stringValue = value as string;
-            bool res = false;
+            bool isNumber = false;
 
             if (string.IsNullOrEmpty(stringValue))
             {
@@ -30,13 +30,13 @@ namespace Zallevia.Robotics.Robot.ConfigurationTabs.BaseTab
             double parsedValue;
             if (stringValue.Contains("."))
             {
-                res = double.TryParse(stringValue, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out parsedValue);
+                isNumber = double.TryParse(stringValue, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out parsedValue);
             }
             else
             {
-                res = double.TryParse(stringValue, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out parsedValue);
+                isNumber = double.TryParse(stringValue, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out parsedValue);
             }
-            if (!res)
+            if (!isNumber)
             {
                 // When parsing fails, parsedValue is 0, so the message always reports 0 as the
                 // parsed value.
