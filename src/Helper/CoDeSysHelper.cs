@@ -50,7 +50,7 @@ namespace Zallevia.Robotics.Helper
 
         public static Guid CreateProjectObject(int projectHandle, string projectName, string robotName)
         {
-            IObjectFactory objFac = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid("{796DAFDE-A5CF-49C9-BB85-7E95D5FC1644}"));
+            IObjectFactory objFac = APEnvironment.ObjectMgr.ObjectFactoryManager.GetFactory(new Guid(FTLProject.FTLProjectObjectFactory.ClassGuid));
             IFTLProjectObject projectObj = (IFTLProjectObject)objFac.Create();
             IEnumerable<IFTLProjectContainerObject> projectContainerObjects = GetFTLProjectContainerObjects(projectHandle, robotName);
             foreach (var projectContainerObject in projectContainerObjects)
