@@ -43,11 +43,11 @@ namespace Zallevia.Robotics.Helper
         /// </summary>
         public static List<api> GetApiSources(bool showErrorMessage = true)
         {
-            var applicationCtx = 0;
-            Guid applicationGuid = CoDeSysHelper.GetActiveApplicationGuid(ref applicationCtx);
+            var projectHandle = 0;
+            Guid applicationGuid = CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle);
             // Without a readable application object there is no context to resolve variables and
             // types, so nothing is returned.
-            if (APEnvironment.ObjectMgr?.GetObjectToRead(applicationCtx, applicationGuid)?.Object == null)
+            if (APEnvironment.ObjectMgr?.GetObjectToRead(projectHandle, applicationGuid)?.Object == null)
             {
                 return null;
             }
@@ -84,7 +84,7 @@ namespace Zallevia.Robotics.Helper
                     apiList.Add(new api()
                     {
                         api_filename = FTLGlobalVarList.DefaultName,
-                        api_source = FTLValidator.GetFtlGvlApiString(applicationCtx, applicationGuid) ?? "",
+                        api_source = FTLValidator.GetFtlGvlApiString(projectHandle, applicationGuid) ?? "",
                         has_var_global_allowed = true
                     });
                 }
@@ -97,7 +97,7 @@ namespace Zallevia.Robotics.Helper
                     apiList.Add(new api()
                     {
                         api_filename = FTLTypesObject.DefaultName,
-                        api_source = CoDeSysHelper.GetFtlTypesText(applicationCtx, applicationGuid) ?? "",
+                        api_source = CoDeSysHelper.GetFtlTypesText(projectHandle, applicationGuid) ?? "",
                         has_var_global_allowed = false
                     });
                 }
