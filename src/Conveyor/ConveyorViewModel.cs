@@ -53,9 +53,8 @@ namespace Zallevia.Robotics.Conveyor
                 var conveyorObject = ConveyorEditor?.GetConveyorObjectToRead();
                 if (conveyorObject != null)
                 {
-                    double conveyorResolution = conveyorObject.Resolution;
                     //the tiny tolerance is needed to prevent recalculation erors
-                    if (Math.Abs(conveyorResolution - value) > Common.DOUBLE_TOLERANCE)
+                    if (Math.Abs(conveyorObject.Resolution - value) > Common.DOUBLE_TOLERANCE)
                     {
                         var modifiableConveyorObject = ConveyorEditor?.GetConveyorObjectToModifyByEditor();
                         if (modifiableConveyorObject != null)
@@ -81,9 +80,8 @@ namespace Zallevia.Robotics.Conveyor
                 var conveyorObject = ConveyorEditor?.GetConveyorObjectToRead();
                 if (conveyorObject != null)
                 {
-                    double tolerance = conveyorObject.DuplicationTolerance;
                     //the tiny tolerance is needed to prevent recalculation erors
-                    if (Math.Abs(tolerance - value) > Common.DOUBLE_TOLERANCE)
+                    if (Math.Abs(conveyorObject.DuplicationTolerance - value) > Common.DOUBLE_TOLERANCE)
                     {
                         var modifiableConveyorObject = ConveyorEditor?.GetConveyorObjectToModifyByEditor();
                         if (modifiableConveyorObject != null)
@@ -109,9 +107,8 @@ namespace Zallevia.Robotics.Conveyor
                 var conveyorObject = ConveyorEditor?.GetConveyorObjectToRead();
                 if (conveyorObject != null)
                 {
-                    double distanceKeepInWorkObjects = conveyorObject.DistanceKeepInWorkObjects;
                     // The same tolerance compare as the other numeric setters.
-                    if (Math.Abs(distanceKeepInWorkObjects - value) > Common.DOUBLE_TOLERANCE)
+                    if (Math.Abs(conveyorObject.DistanceKeepInWorkObjects - value) > Common.DOUBLE_TOLERANCE)
                     {
                         var modifiableConveyorObject = ConveyorEditor?.GetConveyorObjectToModifyByEditor();
                         if (modifiableConveyorObject != null)
