@@ -142,9 +142,7 @@ namespace Zallevia.Robotics.Helper
             IMetaObjectStub iFtlGlobalVarList = GetFirstChildOfType<IFTLGlobalVarList>(projectHandle, activeApplicationGuid);
             if (iFtlGlobalVarList == null) return null;
 
-            var guid = iFtlGlobalVarList.ObjectGuid;
-
-            return (APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, guid));
+            return (APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, iFtlGlobalVarList.ObjectGuid));
         }
 
         public static IMetaObjectStub GetSingleSelectedNodeMos(IProject project)
@@ -248,9 +246,7 @@ namespace Zallevia.Robotics.Helper
             IMetaObjectStub iFtlTypes = GetFirstChildOfType<IFTLTypes>(projectHandle, activeApplicationGuid);
             if (iFtlTypes == null) return null;
 
-            Guid guid = iFtlTypes.ObjectGuid;
-
-            var objectToRead = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, guid);
+            var objectToRead = APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, iFtlTypes.ObjectGuid);
             // The result is null when there is no types object, and an empty string when the
             // object exists but has no readable text.
             return (objectToRead?.Object as IFTLValidationObject)?.Interface?.TextDocument?.Text ?? "";
