@@ -23,8 +23,7 @@ namespace Zallevia.Robotics.Helper
             int projectHandle = e?.ProjectHandle ?? APEnvironment.Engine.Projects.PrimaryProject.Handle;
 
             // Get all drives
-            var objectManager = APEnvironment.ObjectMgr;
-            var allObjects = objectManager.GetAllObjects(projectHandle);
+            var allObjects = APEnvironment.ObjectMgr.GetAllObjects(projectHandle);
             // Every object in the project is opened for reading just to check its name, so the
             // cost grows with project size. The prefix match is case-sensitive.
             var allDrives = allObjects.Select(objectGuid => APEnvironment.ObjectMgr.GetObjectToRead(projectHandle, objectGuid)).Where(x => x.Name.StartsWith("SM_Drive"));
