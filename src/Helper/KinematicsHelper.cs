@@ -121,18 +121,18 @@ namespace Zallevia.Robotics.Helper
                 var obj = (IObject)(IAxisGroupObject2)editor.GetAxisGroupObject(false);
                 var projectHandle = obj.MetaObject.ProjectHandle;
                 var parentGuid = obj.MetaObject.ParentObjectGuid;
-                var factory = APEnvironment.CreateKinematicFBUtils();
+                var kinematicFBUtils = APEnvironment.CreateKinematicFBUtils();
 
                 IEnumerable<IKinematicFB> kinematics;
-                // When the precompile cannot be made complete, the factory lookup is skipped and
+                // When the precompile cannot be made complete, the FB utilities lookup is skipped and
                 // the control creation lookup is used instead.
-                if (!factory.EnforcePrecompileComplete())
+                if (!kinematicFBUtils.EnforcePrecompileComplete())
                 {
                     kinematics = CONTROL_CREATION?.LookupKinematics(editor);
                 }
                 else
                 {
-                    kinematics = factory.LookupKinematics(projectHandle, parentGuid, factory.KinematicInterfaceName);
+                    kinematics = kinematicFBUtils.LookupKinematics(projectHandle, parentGuid, kinematicFBUtils.KinematicInterfaceName);
                 }
 
                 return GetFirstMatchingKinematic(editor, toolKinematics, kinematics);
