@@ -154,8 +154,8 @@ namespace Zallevia.Robotics.FTLTypes
             List<api> apiSources = ApiHelper.GetApiSources(false);
             // True when an API source named "FTLTypes" is present; together with an empty source
             // this returns empty content and reports isFtlTypesEmpty.
-            bool ftlTypesIsPresent = apiSources.Any(a => a.api_filename == "FTLTypes");
-            bool ftlTypesSourceIsEmpty = string.IsNullOrEmpty((from a in apiSources where a.api_filename == "FTLTypes" select a).FirstOrDefault()?.api_source);
+            bool ftlTypesIsPresent = apiSources.Any(a => a.api_filename == FTLTypesObject.DefaultName);
+            bool ftlTypesSourceIsEmpty = string.IsNullOrEmpty((from a in apiSources where a.api_filename == FTLTypesObject.DefaultName select a).FirstOrDefault()?.api_source);
             if (ftlTypesIsPresent && ftlTypesSourceIsEmpty) {
                 isFtlTypesEmpty = true;
                 return string.Empty;
