@@ -124,7 +124,7 @@ namespace Zallevia.Robotics.FTLValidation
             // Returning null while the name still equals DefaultName keeps a warning list from
             // being built under the placeholder name.
             if (!(lmBuilder is ILanguageModelBuilder8 structuredLanguageModelBuilder) ||
-                 GetDefaultName() == "GenericValidationObjectBase")
+                 GetDefaultName() == DefaultName)
             {
                 //no builder for structured language model available or invalid object name
                 return null;
