@@ -434,14 +434,14 @@ namespace Zallevia.Robotics.FTLValidation
             string generatedFtlTypesString = CoDeSysHelper.GetFtlTypesText(projectHandle, activeApplicationGuid);
             generatedFtlTypesString ??= "";
             // The search covers the direct child nodes of the active application.
-            List<IPSNode> parent = ((IObjectManager8) APEnvironment.ObjectMgr).GetProjectStructure(projectHandle)
+            List<IPSNode> ftlTypesFolders = ((IObjectManager8) APEnvironment.ObjectMgr).GetProjectStructure(projectHandle)
                 .FindNode(CoDeSysHelper.GetActiveApplicationGuid(ref projectHandle), true).GetNodes().ToList()
                 .Where(c => c.IsFolder && c.GetName(false) == FTLHelper.FTLTYPES_FOLDER_NAME).ToList();
 
             // The warning is raised only when types text was generated and no folder with the
             // types folder name exists under the active application. An empty or null text never
             // warns.
-            if (string.IsNullOrEmpty(generatedFtlTypesString) || parent.Any()) return;
+            if (string.IsNullOrEmpty(generatedFtlTypesString) || ftlTypesFolders.Any()) return;
 
             interpretedValidationResults.Add(new FTLValidationResult()
             {
@@ -584,19 +584,19 @@ namespace Zallevia.Robotics.FTLValidation
                                            errorLogEntry?.Filename;
                         break;
                     case filetype.FILETYPE_PROJECT_GLOBAL_VARS:
-                        string name = "";
-                        string robotsName = "";
+                        string robotName = "";
+                        string robotVariablesName = "";
                         type = typeof(RobotVariablesObject);
                         if (robotVariablesObject?.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid))
                         {
-                            name = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid).Name + ".";
+                            robotName = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ParentObjectGuid).Name + ".";
                         }
 
                         if (robotVariablesObject?.MetaObject?.ProjectHandle != null && robotVariablesObject.MetaObject?.ObjectGuid != null && APEnvironment.ObjectMgr.ExistsObject(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid))
                         {
-                            robotsName = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid).Name;
+                            robotVariablesName = APEnvironment.ObjectMgr.GetObjectToRead(robotVariablesObject.MetaObject.ProjectHandle, robotVariablesObject.MetaObject.ObjectGuid).Name;
                         }
-                        objectTypeString = Resources.Resources.Error_FTLValidator_RobotVariables + " " + name + robotsName;
+                        objectTypeString = Resources.Resources.Error_FTLValidator_RobotVariables + " " + robotName + robotVariablesName;
                         break;
                     case filetype.FILETYPE_PROJECT_VAR:
                         objectTypeString = Resources.Resources.Error_FTLValidator_ProjectVariables + " " +
@@ -636,8 +636,8 @@ namespace Zallevia.Robotics.FTLValidation
                 if (errorLogEntry.Filetype == filetype.FILETYPE_API && errorLogEntry.Filename.Contains(FTLGlobalVarList.DefaultName))
                 {
                     int handle = 0;
-                    Guid application = CoDeSysHelper.GetActiveApplicationGuid(ref handle);
-                    IMetaObject ftlGvlMetaObject = CoDeSysHelper.GetFtlGvlMetaObject(handle, application);
+                    Guid applicationGuid = CoDeSysHelper.GetActiveApplicationGuid(ref handle);
+                    IMetaObject ftlGvlMetaObject = CoDeSysHelper.GetFtlGvlMetaObject(handle, applicationGuid);
                     CoDeSysHelper.ModifyObject<GenericValidationObjectBase>(ftlGvlMetaObject.ProjectHandle,
                         ftlGvlMetaObject.ObjectGuid, (ftlGvlToModify) =>
                         {
