@@ -1227,9 +1227,9 @@ namespace Zallevia.Robotics
 					return types;
 				}
 
-				foreach (var robot in robotContainerObjects)
+				foreach (var robotContainer in robotContainerObjects)
 				{
-					var typesContainerStub = CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(_projectHandle, robot.MetaObject.ObjectGuid);
+					var typesContainerStub = CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(_projectHandle, robotContainer.MetaObject.ObjectGuid);
 					if (typesContainerStub == null)
 					{
 						continue;
@@ -1278,9 +1278,9 @@ namespace Zallevia.Robotics
 					return vars;
 				}
 
-				foreach (var robot in robotContainerObjects)
+				foreach (var robotContainer in robotContainerObjects)
 				{
-					var ftlGvlStub = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(_projectHandle, robot.MetaObject.ObjectGuid);
+					var ftlGvlStub = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(_projectHandle, robotContainer.MetaObject.ObjectGuid);
 					if (ftlGvlStub == null)
 					{
 						continue;
