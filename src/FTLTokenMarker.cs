@@ -1043,16 +1043,16 @@ namespace Zallevia.Robotics
 				: currentChar >= '0' && currentChar <= '9';
 			if (!isNumberPart)
 			{
-				bool isConstructPrevention = false;
+				bool isFollowedByRange = false;
 
 				if (currentColumn < stLine.Length)
 				{
 					// When the number is followed by "..", as in "1..5", the end is not moved
 					// back. That leaves the range operator out of the number token.
-					isConstructPrevention = currentChar == '.' && stLine[currentColumn] == '.';
+					isFollowedByRange = currentChar == '.' && stLine[currentColumn] == '.';
 				}
 
-				if (!isConstructPrevention)
+				if (!isFollowedByRange)
 				{
 					currentColumn--;
 				}
