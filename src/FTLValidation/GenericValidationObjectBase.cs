@@ -88,8 +88,7 @@ namespace Zallevia.Robotics.FTLValidation
         }
         private void ObjectMgrOnObjectRemoving(object sender, ObjectCancelEventArgs e)
         {
-            var objectGuid = e.ObjectGuid;
-            if (objectGuid == MetaObject?.ObjectGuid)
+            if (e.ObjectGuid == MetaObject?.ObjectGuid)
             {
                 try
                 {
