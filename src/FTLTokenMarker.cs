@@ -1235,8 +1235,7 @@ namespace Zallevia.Robotics
 						continue;
 					}
 
-					var typesContainerGuid = typesContainerStub.ObjectGuid;
-					var typesContainerObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, typesContainerGuid).Object as IFTLTypes;
+					var typesContainerObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, typesContainerStub.ObjectGuid).Object as IFTLTypes;
 
 					var parsedVariables = _ftlTokenParser.GetParsedVariables(typesContainerObject?.Interface?.TextDocument?.Text);
 					foreach (var parsedVariable in parsedVariables)
@@ -1286,8 +1285,7 @@ namespace Zallevia.Robotics
 						continue;
 					}
 
-					var ftlGvlGuid = ftlGvlStub.ObjectGuid;
-					var varList = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlGvlGuid).Object as IFTLGlobalVarList;
+					var varList = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlGvlStub.ObjectGuid).Object as IFTLGlobalVarList;
 					var parsedVariables = _ftlTokenParser.GetParsedVariables(varList?.Interface?.TextDocument?.Text);
 					foreach (var parsedVariable in parsedVariables)
 					{
