@@ -1417,11 +1417,11 @@ namespace Zallevia.Robotics
 					}
 				}
 
-				var ftlResourceProject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlResourceStub.ObjectGuid).Object as IRobotObjectHandle;
-				var ftlResourceProjectVariablesObjects = FTLHelper.GetRobotVariablesObjects(_projectHandle, new IRobotObjectHandle[] { ftlResourceProject })?.ToList();
+				var ftlResourceRobot = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlResourceStub.ObjectGuid).Object as IRobotObjectHandle;
+				var ftlResourceRobotVariablesObjects = FTLHelper.GetRobotVariablesObjects(_projectHandle, new IRobotObjectHandle[] { ftlResourceRobot })?.ToList();
 				// The variable texts of all robot variable objects are joined with newlines and
 				// parsed as one text. A null list parses as an empty string.
-				var ftlResourceVariables = string.Join("\n", ftlResourceProjectVariablesObjects?.Select(v => v.RobotVariables).ToList() ?? new List<string>());
+				var ftlResourceVariables = string.Join("\n", ftlResourceRobotVariablesObjects?.Select(v => v.RobotVariables).ToList() ?? new List<string>());
 				var ftlResourceParsedVariables = _ftlTokenParser.GetParsedVariables(ftlResourceVariables);
 
 				foreach (var parsedVariable in ftlResourceParsedVariables)
