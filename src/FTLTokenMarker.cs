@@ -1043,16 +1043,16 @@ namespace Zallevia.Robotics
 				: currentChar >= '0' && currentChar <= '9';
 			if (!isNumberPart)
 			{
-				bool isConstructPrevention = false;
+				bool isFollowedByRange = false;
 
 				if (currentColumn < stLine.Length)
 				{
 					// When the number is followed by "..", as in "1..5", the end is not moved
 					// back. That leaves the range operator out of the number token.
-					isConstructPrevention = currentChar == '.' && stLine[currentColumn] == '.';
+					isFollowedByRange = currentChar == '.' && stLine[currentColumn] == '.';
 				}
 
-				if (!isConstructPrevention)
+				if (!isFollowedByRange)
 				{
 					currentColumn--;
 				}
@@ -1227,16 +1227,15 @@ namespace Zallevia.Robotics
 					return types;
 				}
 
-				foreach (var robot in robotContainerObjects)
+				foreach (var robotContainer in robotContainerObjects)
 				{
-					var typesContainerStub = CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(_projectHandle, robot.MetaObject.ObjectGuid);
+					var typesContainerStub = CoDeSysHelper.GetFirstChildOfType<IFTLTypes>(_projectHandle, robotContainer.MetaObject.ObjectGuid);
 					if (typesContainerStub == null)
 					{
 						continue;
 					}
 
-					var typesContainerGuid = typesContainerStub.ObjectGuid;
-					var typesContainerObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, typesContainerGuid).Object as IFTLTypes;
+					var typesContainerObject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, typesContainerStub.ObjectGuid).Object as IFTLTypes;
 
 					var parsedVariables = _ftlTokenParser.GetParsedVariables(typesContainerObject?.Interface?.TextDocument?.Text);
 					foreach (var parsedVariable in parsedVariables)
@@ -1278,16 +1277,15 @@ namespace Zallevia.Robotics
 					return vars;
 				}
 
-				foreach (var robot in robotContainerObjects)
+				foreach (var robotContainer in robotContainerObjects)
 				{
-					var ftlGvlStub = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(_projectHandle, robot.MetaObject.ObjectGuid);
+					var ftlGvlStub = CoDeSysHelper.GetFirstChildOfType<IFTLGlobalVarList>(_projectHandle, robotContainer.MetaObject.ObjectGuid);
 					if (ftlGvlStub == null)
 					{
 						continue;
 					}
 
-					var ftlGvlGuid = ftlGvlStub.ObjectGuid;
-					var varList = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlGvlGuid).Object as IFTLGlobalVarList;
+					var varList = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlGvlStub.ObjectGuid).Object as IFTLGlobalVarList;
 					var parsedVariables = _ftlTokenParser.GetParsedVariables(varList?.Interface?.TextDocument?.Text);
 					foreach (var parsedVariable in parsedVariables)
 					{
@@ -1419,11 +1417,11 @@ namespace Zallevia.Robotics
 					}
 				}
 
-				var ftlResourceProject = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlResourceStub.ObjectGuid).Object as IRobotObjectHandle;
-				var ftlResourceProjectVariablesObjects = FTLHelper.GetRobotVariablesObjects(_projectHandle, new IRobotObjectHandle[] { ftlResourceProject })?.ToList();
+				var ftlResourceRobot = APEnvironment.ObjectMgr.GetObjectToRead(_projectHandle, ftlResourceStub.ObjectGuid).Object as IRobotObjectHandle;
+				var ftlResourceRobotVariablesObjects = FTLHelper.GetRobotVariablesObjects(_projectHandle, new IRobotObjectHandle[] { ftlResourceRobot })?.ToList();
 				// The variable texts of all robot variable objects are joined with newlines and
 				// parsed as one text. A null list parses as an empty string.
-				var ftlResourceVariables = string.Join("\n", ftlResourceProjectVariablesObjects?.Select(v => v.RobotVariables).ToList() ?? new List<string>());
+				var ftlResourceVariables = string.Join("\n", ftlResourceRobotVariablesObjects?.Select(v => v.RobotVariables).ToList() ?? new List<string>());
 				var ftlResourceParsedVariables = _ftlTokenParser.GetParsedVariables(ftlResourceVariables);
 
 				foreach (var parsedVariable in ftlResourceParsedVariables)
