@@ -121,7 +121,7 @@ namespace Zallevia.Robotics.FTLTypes {
             sb.AppendLine(@"VAR_GLOBAL");
             foreach (IMessage validationMessage in this.FTLValidationMessages) {
                 sb.AppendLine("{messageguid '"+validationMessage.ObjectGuid.ToString()+"'}");
-                sb.AppendLine("{warning '"+validationMessage.Text.Replace("$", "$$").Replace("'", "$'")+"'}");
+                sb.AppendLine("{warning '"+EscapeWarningText(validationMessage.Text)+"'}");
             }
             sb.AppendLine(@"END_VAR");
             return sb.ToString();

@@ -180,11 +180,18 @@ namespace Zallevia.Robotics.FTLValidation
             foreach (var message in FTLValidationMessages)
             {
                 builder.AppendLine("{messageguid '" + message.ObjectGuid.ToString() + "'}");
-                // Message text is inserted between single quotes, with '$' and a quote escaped by '$'.
-                builder.AppendLine("{warning '" + message.Text.Replace("$", "$$").Replace("'", "$'") + "'}");
+                builder.AppendLine("{warning '" + EscapeWarningText(message.Text) + "'}");
             }
             builder.AppendLine("END_VAR");
             return builder.ToString();
+        }
+
+        /// <summary>
+        /// Message text is inserted between single quotes, with '$' and a quote escaped by '$'.
+        /// </summary>
+        protected static string EscapeWarningText(string text)
+        {
+            return text.Replace("$", "$$").Replace("'", "$'");
         }
 
 
